@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace FenreDex.Library
+{
+    public static class FiltersApi
+    {
+        public static async Task<List<FilterItem>> FetchFiltersAsync(string url)
+        {
+            var client = new System.Net.Http.HttpClient();
+            var json = await client.GetStringAsync(url);
+            return null;
+        }
+    }
+}
