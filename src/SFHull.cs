@@ -9,7 +9,6 @@ using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using Rhino.UI;
-using FenreDex.UI;
 using Color = System.Drawing.Color;
 using Label = Eto.Forms.Label;
 using Newtonsoft.Json;

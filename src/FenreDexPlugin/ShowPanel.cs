@@ -8,7 +8,7 @@ using Rhino.UI;
 namespace FenreDex
 {
 
-    public class ShowPanel : Command
+    public class ShowPanel : Rhino.Commands.Command
     {
         public ShowPanel()
         {

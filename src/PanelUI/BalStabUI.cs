@@ -7,14 +7,12 @@ using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.UI;
-using Swordfish_3_5;
 using FenreDex.Telemetry;
 using System.ComponentModel;
 using FenreDex.Utils;
 using Rhino.UI.Controls;
 using Rhino.Runtime;
 using FenreDex.GraphEditor;
-using FenreDex.DataHandling;
 
 
 namespace FenreDex.PanelUI
@@ -499,7 +497,7 @@ namespace FenreDex.PanelUI
 
                     if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.New)
                         SFPlugin.MyHull.RunStabilityRoutine(lc, ai, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
-                    else if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.Old)
+                    else if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.Legacy)
                         SFPlugin.MyHull.RunStabilityRoutine_Old(lc, ai, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
                     else
                         MessageBox.Show(this, " ERROR 34305: Invalid stability mode selected.", MessageBoxType.Error);
@@ -1150,17 +1148,17 @@ namespace FenreDex.PanelUI
                 hull.ExportCSVData(
                     SFPlugin.MySettings.DataOutput.Stability,
                     SFPlugin.MySettings.WaterDensity,
-                    includeWallSided: true,
-                    ModelLength: SFPlugin.MySettings.Length,
-                    ModelArea: SFPlugin.MySettings.Area,
-                    ModelVolume: SFPlugin.MySettings.Volume,
-                    AngUnit: "deg",
-                    ModelMoment: SFPlugin.MySettings.Moment,
-                    ModelMass: SFPlugin.MySettings.Mass,
-                    DecimalPlaces: SFPlugin.MySettings.DecimalPlaces,
-                    StabVerticalBreakdown: false,
-                    RowResult: out rows,
-                    csvList: out csvList);
+                    true,
+                    SFPlugin.MySettings.Length,
+                    SFPlugin.MySettings.Area,
+                    SFPlugin.MySettings.Volume,
+                    "deg",
+                    SFPlugin.MySettings.Moment,
+                    SFPlugin.MySettings.Mass,
+                    SFPlugin.MySettings.DecimalPlaces,
+                    false,
+                    out rows,
+                    out csvList);
 
                 Rhino.RhinoApp.InvokeOnUiThread(new Action(() =>
                 {
@@ -1178,11 +1176,11 @@ namespace FenreDex.PanelUI
                 uint undo = doc.BeginUndoRecord("Bake Stability");
                 try
                 {
-                    if (hull.Source == SFHull.SourceEnum.Brep || hull.Source == SFHull.SourceEnum.BrepSections)
+                    if (hull.Source == 0 || hull.Source == 1)
                     {
                         if (StabTempHull?.Hull != null) BakeAll(StabTempHull);
                     }
-                    else if (hull.Source == SFHull.SourceEnum.Mesh && hull.HullMesh != null)
+                    else if (hull.Source == 2 && hull.HullMesh != null)
                     {
                         doc.Objects.AddMesh(StabTempHull.HullMesh);
                     }
@@ -1344,14 +1342,14 @@ namespace FenreDex.PanelUI
             var attribHull = new Rhino.DocObjects.ObjectAttributes();
             attribHull.AddToGroup(groupId);
             attribHull.Name = "Hull";
-            if (sfhull.Source == SFHull.SourceEnum.Brep || sfhull.Source == SFHull.SourceEnum.BrepSections)
+            if (sfhull.Source == 0 || sfhull.Source == 1)
             {
                 if (sfhull.Hull != null)
                 {
                     doc.Objects.AddBrep(sfhull.Hull, attribHull);
                 }
             }
-            else if (sfhull.Source == SFHull.SourceEnum.Mesh)
+            else if (sfhull.Source == 2)
             {
                 if (sfhull.HullMesh != null)
                 {

@@ -21,7 +21,7 @@ namespace FenreDex
             var startProcessTime = DateTime.Now;
             var timingReport = new List<string>();
             timingReport.Add("Angle,Time(ms),Parziale(ms),Iterazioni");
-            if (this.Source == (int)SFHullSource.Brep || this.Source == (int)SFHullSource.Mesh)
+            if (this.Source == 0 || this.Source == 2)
             {
                 if (this.HullMesh == null)
                 {
@@ -464,7 +464,7 @@ namespace FenreDex
                     allZShifts.Add(preHull.GZ);
                     L_mostRecentHull = preHull;
                     currentHull.Stability[i] = preHull;
-                    if (L_mostRecentHull.Source == (int)SFHullSource.Brep || L_mostRecentHull.Source == (int)SFHullSource.Mesh)
+                    if (L_mostRecentHull.Source == 0 || L_mostRecentHull.Source == 2)
                     {
                         UpdateCustomPreview(myPrev, L_mostRecentHull, devMode);
                     }

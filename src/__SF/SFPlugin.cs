@@ -11,15 +11,11 @@ using Rhino.Input.Custom;
 using Rhino.PlugIns;
 using Rhino.UI;
 using FenreDex.Adv;
-using FenreDex.Adv.Adv_Main;
-using FenreDex.Analysis;
-using FenreDex.Commands;
+using static FenreDex.Adv.Adv_Main;
 using FenreDex.Design;
 using FenreDex.Display;
 using FenreDex.Library;
-using FenreDex.Loading;
 using FenreDex.PanelUI;
-using FenreDex.Resistance;
 using FenreDex.Telemetry;
 using FenreDex.Utils;
 using System;
@@ -44,6 +40,20 @@ namespace FenreDex
         public static List<DownfloodingPt> DownfloodingPts { get; set; } = new List<DownfloodingPt>();
 
         public static StabilityMode CurrentStabilityMode { get; set; } = StabilityMode.Legacy;
+
+        // Model units per metre, from the active document's units (the plug-in expects millimetres).
+        public static double UnitConversionDouble
+        {
+            get
+            {
+                switch (RhinoDoc.ActiveDoc?.ModelUnitSystem)
+                {
+                    case UnitSystem.Meters: return 1.0;
+                    case UnitSystem.Centimeters: return 100.0;
+                    default: return 1000.0;
+                }
+            }
+        }
 
         public static string LibraryBaseUrl { get; } = "https://library-host.example";
 

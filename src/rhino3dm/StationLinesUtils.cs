@@ -46,7 +46,7 @@ namespace FenreDex
 
             var boundingBox = hull.GetBoundingBox();
 
-            if (hull.Source == SFHull.HullSource.ByRhGeometry)
+            if (hull.Source == 0)
             {
                 // Flip y-axis for this type of hull as it is different in From 3dm files
                 boundingBox = new BoundingBox(boundingBox.Min, new Point3d(boundingBox.Max.X, -boundingBox.Min.Y, boundingBox.Max.Z));
@@ -93,7 +93,7 @@ namespace FenreDex
                 curvesListFront[6].Add(zAxis);
             }
 
-            if (hull.Source == SFHull.HullSource.ByRhGeometry || hull.Source == SFHull.HullSource.ByStations)
+            if (hull.Source == 0 || hull.Source == 1)
             {
                 if (edgesColor != null)
                 {
@@ -111,7 +111,7 @@ namespace FenreDex
             if (silhouettesColor != null)
             {
                 var brepMesh = new Mesh();
-                if (hull.Source == SFHull.HullSource.ByRhGeometry || hull.Source == SFHull.HullSource.ByStations)
+                if (hull.Source == 0 || hull.Source == 1)
                 {
                     var meshingParameters = new MeshingParameters();
                     meshingParameters = MeshingParameters.QualityRenderMesh;
@@ -122,7 +122,7 @@ namespace FenreDex
                         brepMesh.Append(meshPart);
                     }
                 }
-                else if (hull.Source == SFHull.HullSource.ByRhMesh)
+                else if (hull.Source == 2)
                 {
                     brepMesh = hull.HullMesh;
                 }
@@ -684,7 +684,7 @@ namespace FenreDex
                                 }
                             }
 
-                            if (gridPlan.Type == DesignGridPlane.GridType.Station)
+                            if (gridPlan.Type == DesignGridPlane.GridType.Section)
                             {
                                 if (tagPointsTop.ContainsKey(text))
                                 {
@@ -837,7 +837,7 @@ namespace FenreDex
 
             if (edgesColor != null)
             {
-                if (hull.Source == SFHull.HullSource.ByRhGeometry || hull.Source == SFHull.HullSource.ByStations)
+                if (hull.Source == 0 || hull.Source == 1)
                 {
                     foreach (var be in hull.Hull.Edges)
                     {
@@ -849,7 +849,7 @@ namespace FenreDex
             if (silhouettesColor != null)
             {
                 var brepMesh = new Mesh();
-                if (hull.Source == SFHull.HullSource.ByRhGeometry || hull.Source == SFHull.HullSource.ByStations)
+                if (hull.Source == 0 || hull.Source == 1)
                 {
                     var meshingParameters = MeshingParameters.QualityRenderMesh;
                     var meshArray = Mesh.CreateFromBrep(hull.Hull, meshingParameters);
@@ -859,7 +859,7 @@ namespace FenreDex
                         brepMesh.Append(meshPart);
                     }
                 }
-                else if (hull.Source == SFHull.HullSource.ByRhMesh)
+                else if (hull.Source == 2)
                 {
                     brepMesh = hull.HullMesh;
                 }

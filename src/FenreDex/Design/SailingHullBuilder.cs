@@ -58,9 +58,9 @@ namespace FenreDex.Design
 
             for (int i = 0; i < prof1.Count; i++)
             {
-                Point3d pts = new Point3d(prof1[i]);
-                pts.Transform(Transform.ProjectAlong(pln, Vector3d.XAxis));
-                prof1[i] = pts;
+                Point3d pt = new Point3d(prof1[i]);
+                pt.Transform(Transform.ProjectAlong(pln, Vector3d.XAxis));
+                prof1[i] = pt;
             }
 
             for (int i = 0; i < prof1.Count; i++)

@@ -252,6 +252,51 @@ namespace FenreDex.PanelUI
             public Expander exp;
             public GridView grid;
 
+            public DGBox(string title, string what, Color color)
+            {
+                Text = title;
+                What = what;
+                Padding = 5;
+
+                enable = new CheckBox { Text = "Enable", Checked = true };
+                DispColor = new ColorPicker { Value = color };
+                dType = new RadioButtonList { Orientation = Orientation.Horizontal, Items = { "By Number", "By Distance" }, SelectedIndex = 0 };
+                numInt = new NumericStepper { DecimalPlaces = 0, MinValue = 1, Increment = 1, Value = 10 };
+                numDouble = new NumericStepper { DecimalPlaces = 1, MinValue = 1, Increment = 100, Value = 500 };
+                valueHost = new StackLayout { Items = { numInt } };
+                dropdown = new DropDown { Items = { "Full", "Starboard", "Port" }, SelectedIndex = 0 };
+                grid = new GridView { Height = 150 };
+                hairScale = new NumericStepper { DecimalPlaces = 0, MinValue = 0, Increment = 1000, Value = 10000 };
+                hairDensity = new NumericStepper { DecimalPlaces = 0, MinValue = 1, Increment = 1, Value = 1 };
+                sampleDensity = new NumericStepper { DecimalPlaces = 0, MinValue = 3, Increment = 10, Value = 50 };
+                debouncer = new StepperDebouncer(1);
+
+                var curvature = new DynamicLayout { Spacing = new Size(5, 5) };
+                curvature.AddRow(new Label { Text = "Scale" }, hairScale);
+                curvature.AddRow(new Label { Text = "Hair every" }, hairDensity);
+                curvature.AddRow(new Label { Text = "Samples" }, sampleDensity);
+                curvature.AddRow(grid);
+                exp = new Expander { Header = new Label { Text = "Planes and curvature" }, Content = curvature };
+
+                layout = new DynamicLayout { Spacing = new Size(5, 5) };
+                layout.AddRow(enable, DispColor, dropdown);
+                if (what != "D")
+                    layout.AddRow(dType, valueHost);
+                layout.AddRow(exp);
+                Content = layout;
+
+                hairScale.ValueChanged += DGBox_hairScale_ValueChanged;
+                hairDensity.ValueChanged += DGBox_hairDensity_ValueChanged;
+                sampleDensity.ValueChanged += DGBox_sampleDensity_ValueChanged;
+                dType.SelectedValueChanged += DGBox_dType_SelectedValueChanged;
+                numInt.ValueChanged += Numbers_ValueChanged;
+                numDouble.ValueChanged += SliderDebouncer_ValueChanged;
+                dropdown.SelectedIndexChanged += Numbers_ValueChanged;
+                enable.CheckedChanged += DGBox_enable_CheckedChanged;
+                grid.CellEdited += GraphItems_Checked;
+                exp.ExpandedChanged += GraphItems_CheckedChanged;
+            }
+
             public void DrawCurrentStateLocal()
             {
                 if (!Visible) return;

@@ -11,7 +11,6 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.UI;
 using FenreDex.Display;
-using static SwordfishCS.SettingsHandling;
 
 namespace FenreDex.PanelUI
 {

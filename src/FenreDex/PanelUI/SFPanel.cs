@@ -9,7 +9,6 @@ using System.Reflection;
 using Rhino.Geometry;
 using static Rhino.UI.EtoExtensions;
 using Rhino.Commands;
-using FenreDex.Settings;
 using FenreDex.Adv;
 using FenreDex.Design;
 using FenreDex.Utils;

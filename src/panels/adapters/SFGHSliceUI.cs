@@ -4,10 +4,17 @@ using System;
 using System.Collections.Generic;
 using Rhino;
 using Rhino.Geometry;
+using Rhino.UI;
 using FenreDex.Telemetry;
 
 namespace FenreDex.PanelUI
 {
+    // Values of HydrostaticUI.type: 0 Brep, 2 Sections; Nothing: no mode selected.
+    public static class ModeType
+    {
+        public const int Brep = 0, Nothing = 1, Sections = 2;
+    }
+
     public class hRecord
     {
         public string? Name { get; set; }
@@ -44,6 +51,93 @@ namespace FenreDex.PanelUI
         public Button addLoadCaseBtn;
         private bool runManual { get; set; }
         private bool toUpdate { get; set; }
+
+        public HydrostaticUI()
+        {
+            this.UseRhinoStyle();
+            Title = "Hydrostatic";
+            Padding = 10;
+            MinimumSize = new Size(420, 600);
+            Owner = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc) ?? RhinoEtoApp.MainWindow;
+
+            typeRadio = new RadioButtonList { Orientation = Orientation.Horizontal };
+            runSac = new CheckBox { Text = "Compute SAC", Checked = false };
+            CBPreview = new CheckBox { Text = "CB", Checked = true };
+            CFPreview = new CheckBox { Text = "CF", Checked = true };
+            SACPreview = new CheckBox { Text = "SAC", Checked = false };
+            DWLPreview = new CheckBox { Text = "DWL", Checked = true };
+            grid = new SFUI_Grid { Form = 0 };
+
+            // custom waterplane: one point and a draft, or two / three picked points with their drafts and labels
+            var wp = SFPlugin._WpConduit;
+            SelectPlane = new DropDown { Items = { "1 Point", "2 Points", "3 Points" }, SelectedIndex = 0 };
+            var draft = new NumericStepper { DecimalPlaces = 1, Value = 0 };
+            var drafts = new[] { new NumericStepper { DecimalPlaces = 1 }, new NumericStepper { DecimalPlaces = 1 }, new NumericStepper { DecimalPlaces = 1 } };
+            var labels = new[] { new TextBox { Text = "Aft" }, new TextBox { Text = "Fore" }, new TextBox { Text = "Side" } };
+            var picks = new[] { new Button { Text = "Pick Pt1" }, new Button { Text = "Pick Pt2" }, new Button { Text = "Pick Pt3" } };
+            cwStatus = new Label { Text = "" };
+            runManualBtn = new Button { Text = "Run" };
+            bakeBtn = new Button { Text = "Bake", Enabled = false };
+            addLoadCaseBtn = new Button { Text = "Add load case", Enabled = false };
+
+            EventHandler<EventArgs> customChanged = (s, e) =>
+            {
+                wp.draft = draft.Value;
+                wp.d1 = drafts[0].Value; wp.d2 = drafts[1].Value; wp.d3 = drafts[2].Value;
+                wp.t1 = labels[0].Text; wp.t2 = labels[1].Text; wp.t3 = labels[2].Text;
+                toUpdate = true;
+                EnableCustomBake();
+                RefreshWPCustom();
+            };
+            for (int i = 0; i < 3; i++)
+            {
+                int k = i;
+                picks[k].Click += (s, e) =>
+                {
+                    Visible = false; // hide while picking
+                    var gp = new Rhino.Input.Custom.GetPoint();
+                    gp.SetCommandPrompt($"Pick waterplane point {k + 1}");
+                    gp.Get();
+                    Visible = true;
+                    BringToFront();
+                    if (gp.CommandResult() != Rhino.Commands.Result.Success) return;
+                    if (k == 0) wp.Pt1 = gp.Point(); else if (k == 1) wp.Pt2 = gp.Point(); else wp.Pt3 = gp.Point();
+                    customChanged(s, e);
+                };
+                drafts[k].ValueChanged += customChanged;
+                labels[k].TextChanged += customChanged;
+            }
+            draft.ValueChanged += customChanged;
+            SelectPlane.SelectedIndexChanged += customChanged;
+
+            var custom = new DynamicLayout { Spacing = new Size(5, 5), Padding = 5 };
+            custom.AddRow(new Label { Text = "Waterplane from" }, SelectPlane);
+            custom.AddRow(new Label { Text = "Draft (1 point)" }, draft);
+            for (int i = 0; i < 3; i++)
+                custom.AddRow(picks[i], drafts[i], labels[i]);
+            custom.AddRow(runManualBtn, bakeBtn, addLoadCaseBtn);
+            custom.AddRow(cwStatus);
+            ProExpander = new Expander { Header = new Label { Text = "Custom Waterplane" }, Content = custom, Expanded = false };
+
+            var layout = new DynamicLayout { Spacing = new Size(5, 5) };
+            layout.AddRow(typeRadio);
+            layout.AddRow(runSac);
+            layout.AddRow(new StackLayout { Orientation = Orientation.Horizontal, Spacing = 10, Items = { CBPreview, CFPreview, SACPreview, DWLPreview } });
+            layout.AddRow(ProExpander);
+            layout.AddRow(grid);
+            Content = layout;
+
+            ProExpander.ExpandedChanged += ProExpander_Expanded;
+            addLoadCaseBtn.Click += AddLoadCaseBtn_Click;
+            runManualBtn.Click += RunBtn_Click;
+            bakeBtn.Click += BakeBtn_Click;
+            typeRadio.SelectedIndexChanged += typeRadio_SelectedIndexChanged;
+            runSac.CheckedChanged += runSac_CheckedChanged;
+            CBPreview.CheckedChanged += CBPreview_CheckedChanged;
+            CFPreview.CheckedChanged += CFPreview_CheckedChanged;
+            SACPreview.CheckedChanged += SACPreview_CheckedChanged;
+            DWLPreview.CheckedChanged += DWLPreview_CheckedChanged;
+        }
 
         public void EnableCustomBake()
         {

@@ -1,4 +1,3 @@
-using FenreDex.Model;
 
 namespace FenreDex.GraphEditor
 {

@@ -21,4 +21,7 @@ namespace FenreDex.GraphEditor
         /// </summary>
         public double[] Data { get; set; }
     }
+
+    /// <summary>Visual style of a series: Solid (alias Line), Dashed, MarkersAndLine.</summary>
+    public enum LineStyle { Solid = 0, Line = Solid, Dashed = 1, MarkersAndLine = 2 }
 }

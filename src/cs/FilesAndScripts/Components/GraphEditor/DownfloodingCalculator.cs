@@ -5,6 +5,8 @@ using Rhino.Geometry;
 
 namespace FenreDex.GraphEditor
 {
+    public enum FloodResult { Floods, NeverFloods, AlreadyUnderwater }
+
     internal static class DownfloodingCalculator
     {
         public static FloodResult CheckPoint(SFHull hull, DownfloodingPt pt)

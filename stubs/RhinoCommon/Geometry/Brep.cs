@@ -1,0 +1,373 @@
+// Stand-in for Rhino (RhinoCommon), Rhino.Geometry.Brep, Surface, NurbsSurface, Extrusion, BrepEdge, BrepVertex, Silhouette,
+// and the Rhino.Geometry.Collections lists of a brep and a surface. A brep or surface holds a triangle mesh underneath.
+// Written from the callers in src/, not from RhinoCommon's code.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry.Collections;
+
+namespace Rhino.Geometry
+{
+    public class Brep : GeometryBase
+    {
+        internal Mesh M = new Mesh();
+
+        public Brep() { }
+
+        // a brep over a copy of the mesh: coincident vertices welded, faces wound alike
+        internal static Brep FromMesh(Mesh mesh, double tol = 0)
+        {
+            var m = MeshOps.Welded(mesh, tol);
+            MeshOps.UnifyOrientation(m);
+            if (MeshOps.IsSolid(m, false) && SignedVolume(m) < 0) m.Flip();
+            return new Brep { M = m };
+        }
+
+        private static double SignedVolume(Mesh m)
+        {
+            double v = 0;
+            foreach (var (a, b, c) in m.Triangles()) v += Vector3d.Dot(new Vector3d(m.V[a]), Vector3d.Cross(new Vector3d(m.V[b]), new Vector3d(m.V[c]))) / 6;
+            return v;
+        }
+
+        // host-side helpers (tests): a brep over a mesh (open or closed), and a box
+        public static Brep CreateFromMesh(Mesh mesh, bool trimmedTriangles) => mesh == null || mesh.F.Count == 0 ? null : FromMesh(mesh);
+        public static Brep CreateFromBox(BoundingBox box) => box.ToBrep();
+
+        public override bool IsValid => M.F.Count > 0;
+        public bool IsSolid => M.F.Count > 0 && MeshOps.IsSolid(M, false);
+
+        public BrepEdgeList Edges => new BrepEdgeList(MeshOps.EdgeChains(M, false, false).Select(p => new BrepEdge(p)));
+        public BrepVertexList Vertices => new BrepVertexList(M.V.Select(p => new BrepVertex(p)));
+
+        public override BoundingBox GetBoundingBox(bool accurate) => M.GetBoundingBox(accurate);
+        public override GeometryBase Duplicate() => DuplicateBrep();
+        public Brep DuplicateBrep() => new Brep { M = M.DuplicateMesh() };
+        public override bool Transform(Transform xform) => M.Transform(xform);
+
+        public Curve[] DuplicateEdgeCurves() => DuplicateEdgeCurves(false);
+        public Curve[] DuplicateEdgeCurves(bool nakedOnly) =>
+            MeshOps.EdgeChains(M, nakedOnly, false).Select(p => (Curve)new NurbsCurve(p)).ToArray();
+
+        public double GetArea() => MeshOps.Area(M);
+
+        public double GetVolume()
+        {
+            if (!IsSolid) return 0;
+            MeshOps.VolumeAndCentroid(M, out double v, out _);
+            return v;
+        }
+
+        public static Curve[] CreateContourCurves(Brep brepToContour, Plane sectionPlane)
+        {
+            if (brepToContour == null) return new Curve[0];
+            return MeshOps.Slice(brepToContour.M, sectionPlane, false).Select(p => (Curve)new NurbsCurve(p)).ToArray();
+        }
+
+        public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) => null;
+        public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance, bool manifoldOnly) => null;
+
+        // the merge of solids that do not overlap (shared faces cancel); overlapping solids: null
+        public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance)
+        {
+            if (breps == null) return null;
+            var list = breps.Where(b => b != null && b.IsValid).ToList();
+            if (list.Count == 0) return null;
+            if (list.Count == 1) return new[] { list[0].DuplicateBrep() };
+            double tol = tolerance > 0 ? tolerance : 1e-6;
+            for (int i = 0; i < list.Count; i++)
+                for (int j = i + 1; j < list.Count; j++)
+                {
+                    if (!BoxesOverlap(list[i].GetBoundingBox(false), list[j].GetBoundingBox(false), tol)) continue;
+                    if (!list[i].IsSolid || !list[j].IsSolid) return null;
+                    if (AnyStrictlyInside(list[i].M, list[j].M, tol) || AnyStrictlyInside(list[j].M, list[i].M, tol)) return null;
+                }
+            var all = new Mesh();
+            foreach (var b in list) all.Append(b.M);
+            var w = MeshOps.Welded(all, tol);
+            MeshOps.CancelDoubleFaces(w); // faces met from both sides are inside the union
+            return Components(w).Select(m => FromMesh(m)).ToArray();
+        }
+
+        private static bool BoxesOverlap(BoundingBox a, BoundingBox b, double tol) =>
+            a.Min.X < b.Max.X - tol && b.Min.X < a.Max.X - tol &&
+            a.Min.Y < b.Max.Y - tol && b.Min.Y < a.Max.Y - tol &&
+            a.Min.Z < b.Max.Z - tol && b.Min.Z < a.Max.Z - tol;
+
+        private static bool AnyStrictlyInside(Mesh a, Mesh b, double tol)
+        {
+            var box = b.GetBoundingBox(false);
+            foreach (var p in a.V)
+            {
+                if (p.X <= box.Min.X || p.Y <= box.Min.Y || p.Z <= box.Min.Z || p.X >= box.Max.X || p.Y >= box.Max.Y || p.Z >= box.Max.Z) continue;
+                if (Inside(b, p, new Vector3d(0.5773, 0.5774, 0.5772), tol) && Inside(b, p, new Vector3d(-0.4083, 0.8165, -0.4081), tol)) return true;
+            }
+            return false;
+        }
+
+        // ray parity; a point on the surface is not inside
+        private static bool Inside(Mesh m, Point3d p, Vector3d dir, double tol)
+        {
+            int hits = 0;
+            foreach (var (ia, ib, ic) in m.Triangles())
+            {
+                var a = m.V[ia]; var e1 = m.V[ib] - a; var e2 = m.V[ic] - a;
+                var h = Vector3d.Cross(dir, e2);
+                double det = Vector3d.Dot(e1, h);
+                if (Math.Abs(det) < 1e-300) continue;
+                var s = p - a;
+                double u = Vector3d.Dot(s, h) / det;
+                if (u < 0 || u > 1) continue;
+                var q = Vector3d.Cross(s, e1);
+                double v = Vector3d.Dot(dir, q) / det;
+                if (v < 0 || u + v > 1) continue;
+                double t = Vector3d.Dot(e2, q) / det;
+                if (Math.Abs(t) <= tol) return false;
+                if (t > 0) hits++;
+            }
+            return hits % 2 == 1;
+        }
+
+        // faces grouped by shared vertices
+        private static List<Mesh> Components(Mesh m)
+        {
+            var parent = Enumerable.Range(0, m.V.Count).ToArray();
+            int Find(int x) { while (parent[x] != x) x = parent[x] = parent[parent[x]]; return x; }
+            foreach (var f in m.F) { parent[Find(f.B)] = Find(f.A); parent[Find(f.C)] = Find(f.A); parent[Find(f.D)] = Find(f.A); }
+            var groups = new Dictionary<int, Mesh>();
+            var order = new List<int>();
+            foreach (var f in m.F)
+            {
+                int r = Find(f.A);
+                if (!groups.TryGetValue(r, out var g)) { groups[r] = g = new Mesh(); g.V.AddRange(m.V); order.Add(r); }
+                g.F.Add(f);
+            }
+            return order.Select(r => Compact(groups[r])).ToList();
+        }
+
+        private static Mesh Compact(Mesh m)
+        {
+            var map = new Dictionary<int, int>();
+            var r = new Mesh();
+            int Id(int i) { if (!map.TryGetValue(i, out int k)) { r.V.Add(m.V[i]); map[i] = k = r.V.Count - 1; } return k; }
+            foreach (var f in m.F) r.F.Add(new MeshFace(Id(f.A), Id(f.B), Id(f.C), Id(f.D)));
+            return r;
+        }
+
+        public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)
+        {
+            if (brepsToJoin == null) return null;
+            var all = new Mesh();
+            foreach (var b in brepsToJoin) if (b != null) all.Append(b.M);
+            if (all.F.Count == 0) return null;
+            var w = MeshOps.Welded(all, tolerance);
+            MeshOps.CancelDoubleFaces(w);
+            return Components(w).Select(m => FromMesh(m)).ToArray();
+        }
+
+        // a ruled strip between consecutive curves (resampled to equal point counts when they differ)
+        public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed)
+        {
+            var cs = curves?.Where(c => c != null).ToList();
+            if (cs == null || cs.Count < 2) return new Brep[0];
+            int n = cs.Max(c => c.Points.Count);
+            var rows = cs.Select(c => c.Points.Count == n ? new List<Point3d>(c.Points) : Resample(c, n)).ToList();
+            if (closed) rows.Add(rows[0]);
+            var m = new Mesh();
+            foreach (var r in rows) m.V.AddRange(r);
+            for (int k = 0; k + 1 < rows.Count; k++)
+                for (int i = 0; i + 1 < n; i++)
+                {
+                    int a = k * n + i, b = k * n + i + 1, c = (k + 1) * n + i + 1, d = (k + 1) * n + i;
+                    m.F.Add(new MeshFace(a, b, c));
+                    m.F.Add(new MeshFace(a, c, d));
+                }
+            var w = MeshOps.Welded(m, 0);
+            if (w.F.Count == 0) return new Brep[0];
+            return new[] { FromMesh(w) };
+        }
+
+        private static List<Point3d> Resample(Curve c, int n)
+        {
+            var len = c.GetLength();
+            var r = new List<Point3d>();
+            for (int i = 0; i < n; i++) r.Add(c.PointAtLength(len * i / (n - 1)));
+            return r;
+        }
+
+        public static Brep[] CreatePlanarBreps(Curve inputLoop, double tolerance) => CreatePlanarBreps(new[] { inputLoop }, tolerance);
+
+        public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance)
+        {
+            if (inputLoops == null) return null;
+            var result = new List<Brep>();
+            foreach (var c in Curve.JoinCurves(inputLoops.Where(x => x != null)))
+            {
+                if (!c.IsClosed || !c.IsPlanar() || !c.TryGetPlane(out var plane)) continue;
+                var m = Triangulate(c.Points, plane);
+                if (m != null && m.F.Count > 0) result.Add(FromMesh(m));
+            }
+            return result.Count > 0 ? result.ToArray() : null;
+        }
+
+        // ear clipping of a closed planar loop, in the plane's frame
+        private static Mesh Triangulate(List<Point3d> loop, Plane plane)
+        {
+            var pts = new List<Point3d>(loop);
+            if (pts.Count > 1 && pts[0].DistanceTo(pts[pts.Count - 1]) <= 1e-12 * (1 + pts[0].DistanceTo(Point3d.Origin))) pts.RemoveAt(pts.Count - 1);
+            if (pts.Count < 3) return null;
+            var uv = pts.Select(plane.ToLocal).ToList();
+            double area = 0;
+            for (int i = 0; i < uv.Count; i++) { var p = uv[i]; var q = uv[(i + 1) % uv.Count]; area += p.X * q.Y - q.X * p.Y; }
+            var idx = Enumerable.Range(0, pts.Count).ToList();
+            if (area < 0) idx.Reverse();
+            var m = new Mesh();
+            m.V.AddRange(pts);
+            double Cross(int a, int b, int c) => (uv[b].X - uv[a].X) * (uv[c].Y - uv[a].Y) - (uv[b].Y - uv[a].Y) * (uv[c].X - uv[a].X);
+            bool InTri(int p, int a, int b, int c) => Cross(a, b, p) >= 0 && Cross(b, c, p) >= 0 && Cross(c, a, p) >= 0;
+            int guard = 0;
+            while (idx.Count > 3 && guard++ < 100000)
+            {
+                bool clipped = false;
+                for (int i = 0; i < idx.Count && !clipped; i++)
+                {
+                    int a = idx[(i + idx.Count - 1) % idx.Count], b = idx[i], c = idx[(i + 1) % idx.Count];
+                    double cr = Cross(a, b, c);
+                    if (cr < 0) continue;
+                    if (cr == 0) { idx.RemoveAt(i); clipped = true; break; } // collinear: drop the vertex
+                    bool ear = true;
+                    foreach (int p in idx)
+                    {
+                        if (p == a || p == b || p == c) continue;
+                        if (uv[p].X == uv[a].X && uv[p].Y == uv[a].Y || uv[p].X == uv[c].X && uv[p].Y == uv[c].Y) continue;
+                        if (InTri(p, a, b, c)) { ear = false; break; }
+                    }
+                    if (!ear) continue;
+                    m.F.Add(new MeshFace(a, b, c));
+                    idx.RemoveAt(i);
+                    clipped = true;
+                }
+                if (!clipped)
+                {
+                    // not simple: clip the first convex corner anyway
+                    int a = idx[idx.Count - 1], b = idx[0], c = idx[1];
+                    m.F.Add(new MeshFace(a, b, c));
+                    idx.RemoveAt(0);
+                }
+            }
+            if (idx.Count == 3 && Cross(idx[0], idx[1], idx[2]) != 0) m.F.Add(new MeshFace(idx[0], idx[1], idx[2]));
+            return m;
+        }
+    }
+
+    public class Surface : GeometryBase
+    {
+        internal Mesh M = new Mesh();
+
+        internal Surface() { }
+
+        public override bool IsValid => M.F.Count > 0;
+        public override BoundingBox GetBoundingBox(bool accurate) => M.GetBoundingBox(accurate);
+        public override GeometryBase Duplicate() { var s = (Surface)MemberwiseClone(); s.M = M.DuplicateMesh(); return s; }
+        public override bool Transform(Transform xform) => M.Transform(xform);
+
+        public Brep ToBrep() => M.F.Count > 0 ? Brep.FromMesh(M) : null;
+    }
+
+    public class NurbsSurface : Surface
+    {
+        private Point3d[,] grid = new Point3d[0, 0];
+
+        internal NurbsSurface() { }
+
+        public NurbsSurfacePointList Points => new NurbsSurfacePointList(grid);
+
+        public NurbsSurface Rebuild(int uDegree, int vDegree, int uPointCount, int vPointCount) => null;
+
+        public static NurbsSurface CreateFromPoints(IEnumerable<Point3d> points, int uCount, int vCount, int uDegree, int vDegree) => null;
+
+        public static NurbsSurface CreateNetworkSurface(IEnumerable<Curve> uCurves, int uContinuityStart, int uContinuityEnd,
+            IEnumerable<Curve> vCurves, int vContinuityStart, int vContinuityEnd,
+            double edgeTolerance, double interiorTolerance, double angleTolerance, out int error)
+        {
+            error = 1;
+            return null;
+        }
+
+        public override bool Transform(Transform xform)
+        {
+            for (int i = 0; i < grid.GetLength(0); i++)
+                for (int j = 0; j < grid.GetLength(1); j++) grid[i, j] = xform.Apply(grid[i, j]);
+            return base.Transform(xform);
+        }
+    }
+
+    public class Extrusion : Surface
+    {
+        internal Extrusion() { }
+    }
+
+    public class BrepEdge : Curve
+    {
+        internal BrepEdge(IEnumerable<Point3d> points) : base(points) { }
+    }
+
+    public class BrepVertex
+    {
+        internal BrepVertex(Point3d location) { Location = location; }
+        public Point3d Location { get; }
+    }
+
+    public class Silhouette
+    {
+        public Curve Curve { get; private set; }
+
+        public static Silhouette[] Compute(GeometryBase geometry, SilhouetteType silhouetteType, Vector3d parallelCameraDirection,
+            double tolerance, double angleToleranceRadians) => new Silhouette[0];
+    }
+}
+
+namespace Rhino.Geometry.Collections
+{
+    public class BrepEdgeList : IEnumerable<BrepEdge>
+    {
+        private readonly List<BrepEdge> edges;
+        internal BrepEdgeList(IEnumerable<BrepEdge> edges) { this.edges = edges.ToList(); }
+
+        public IEnumerator<BrepEdge> GetEnumerator() => edges.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class BrepVertexList : IEnumerable<BrepVertex>
+    {
+        private readonly List<BrepVertex> vertices;
+        internal BrepVertexList(IEnumerable<BrepVertex> vertices) { this.vertices = vertices.ToList(); }
+
+        public IEnumerator<BrepVertex> GetEnumerator() => vertices.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class NurbsSurfacePointList : IEnumerable<ControlPoint>
+    {
+        private readonly Point3d[,] grid;
+        internal NurbsSurfacePointList(Point3d[,] grid) { this.grid = grid; }
+
+        public int CountU => grid.GetLength(0);
+        public int CountV => grid.GetLength(1);
+
+        public bool GetPoint(int u, int v, out Point3d point)
+        {
+            point = Point3d.Unset;
+            if (u < 0 || v < 0 || u >= CountU || v >= CountV) return false;
+            point = grid[u, v];
+            return true;
+        }
+
+        public IEnumerator<ControlPoint> GetEnumerator()
+        {
+            for (int i = 0; i < CountU; i++)
+                for (int j = 0; j < CountV; j++) yield return new ControlPoint(grid[i, j]);
+        }
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
