@@ -2,6 +2,7 @@ using Eto.Forms;
 using FenreDex;
 using FenreDex.PanelUI;
 using Rhino;
+using Rhino.Geometry;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -16,6 +17,9 @@ public static class Host
         MessageBox.Hook = null;
         FileDialog.Hook = null;
         Rhino.Input.Custom.GetPoint.Queue.Clear();
+        Rhino.Display.DisplayConduit.HostDisableAll();
+        RhinoDoc.HostClearEvents();
+        RhinoApp.HostClearEvents();
         RhinoDoc.ActiveDoc = new RhinoDoc { ModelUnitSystem = units };
         SFPlugin.HydroModal = null;
         SFPlugin.BalStabModal = null;
@@ -31,6 +35,29 @@ public static class Host
     public static Button Button(this Control root, string text) => root.Find<Button>(b => b.Text == text);
 
     public static void Click(this Control root, string text) => root.Button(text).PerformClick();
+
+    // A closed box mesh from (x0,y0,z0) to (x1,y1,z1).
+    public static Mesh Box(double x0, double y0, double z0, double x1, double y1, double z1) =>
+        Mesh.CreateFromBox(new BoundingBox(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)), 4, 2, 2);
+
+    // Puts the geometry in the document, selects it, picks the import mode and clicks "Load Geometries".
+    public static void LoadHull(this SFPanel panel, string mode, params GeometryBase[] geometry)
+    {
+        var doc = RhinoDoc.ActiveDoc;
+        doc.Objects.UnselectAll();
+        foreach (var g in geometry)
+            doc.Objects.Select(doc.Objects.Add(g));
+        panel.HomeHullBlock.importMode.SelectedKey = mode;
+        panel.Click("Load Geometries");
+    }
+
+    // A 10 m x 4 m x 2 m box hull (mm), loaded as a closed mesh, floating with 1 m under z = 0.
+    public static SFPanel StartWithBoxHull()
+    {
+        var panel = Start();
+        panel.LoadHull("Mesh", Box(0, -2000, -1000, 10000, 2000, 1000));
+        return panel;
+    }
 
     // Answers every message box with the given result and records its text.
     public static List<string> AnswerMessages(DialogResult answer = DialogResult.Ok)
