@@ -16,6 +16,9 @@ namespace Rhino.Input.Custom
     /// <summary>Answers with the active document's selected objects that pass <see cref="GeometryFilter"/> (Rhino's preselection); none: Cancel.</summary>
     public class GetObject
     {
+        /// <summary>Host-side: the selections the user will make, in order (each replaces the document's selection before a get); empty: the current selection.</summary>
+        public static Queue<System.Guid[]> SelectionQueue { get; } = new Queue<System.Guid[]>();
+
         ObjRef[] _objects = new ObjRef[0];
         Result _result = Result.Cancel;
 
@@ -32,6 +35,7 @@ namespace Rhino.Input.Custom
         public GetResult GetMultiple(int minimumNumber, int maximumNumber)
         {
             var doc = RhinoDoc.ActiveDoc;
+            if (doc != null && SelectionQueue.Count > 0) { doc.Objects.UnselectAll(); foreach (var id in SelectionQueue.Dequeue()) doc.Objects.Select(id); }
             var picked = doc == null ? new List<RhinoObject>()
                 : doc.Objects.GetSelectedObjects(false, false).Where(o => o.PassesFilter(GeometryFilter)).ToList();
             if (maximumNumber > 0 && picked.Count > maximumNumber) picked = picked.Take(maximumNumber).ToList();

@@ -175,7 +175,7 @@ namespace Rhino.DocObjects.Tables
     public class GroupTable
     {
         readonly RhinoDoc _doc;
-        readonly List<(string Name, List<Guid> Members)> _groups = new List<(string Name, List<Guid> Members)>();
+        readonly List<string> _groups = new List<string>();
 
         internal GroupTable(RhinoDoc doc) { _doc = doc; }
 
@@ -187,7 +187,7 @@ namespace Rhino.DocObjects.Tables
         public int Add(string groupName, IEnumerable<Guid> objectIds)
         {
             int index = _groups.Count;
-            _groups.Add((groupName ?? "Group" + index.ToString("00"), new List<Guid>()));
+            _groups.Add(groupName ?? "Group" + index.ToString("00"));
             if (objectIds != null) AddToGroup(index, objectIds);
             return index;
         }
@@ -198,7 +198,6 @@ namespace Rhino.DocObjects.Tables
             var obj = _doc.Objects.FindId(objectId);
             if (obj == null) return false;
             obj.Attributes.AddToGroup(groupIndex);
-            if (!_groups[groupIndex].Members.Contains(objectId)) _groups[groupIndex].Members.Add(objectId);
             return true;
         }
 
@@ -209,11 +208,11 @@ namespace Rhino.DocObjects.Tables
             return ok;
         }
 
-        public string GroupName(int groupIndex) => _groups[groupIndex].Name;
+        public string GroupName(int groupIndex) => _groups[groupIndex];
 
-        /// <summary>The group's objects still in the document.</summary>
+        /// <summary>The objects whose attributes list the group.</summary>
         public RhinoObject[] GroupMembers(int groupIndex)
-            => _groups[groupIndex].Members.Select(id => _doc.Objects.FindId(id)).Where(o => o != null).ToArray();
+            => _doc.Objects.Where(o => o.Attributes.GetGroupList().Contains(groupIndex)).ToArray();
     }
 
     public class InstanceDefinitionTable

@@ -94,7 +94,7 @@ namespace Rhino.Geometry
             for (int i = ts.Count - 1; i > 0; i--) if (ts[i] - ts[i - 1] <= eps) ts.RemoveAt(i);
             if (ts.Count == 0) return new Curve[0];
             var result = new List<Curve>();
-            if (IsClosed)
+            if (IsClosed && !t.Any(x => Math.Abs(x) <= eps || Math.Abs(x - len) <= eps)) // a parameter at the seam splits there too
             {
                 for (int i = 0; i + 1 < ts.Count; i++) result.Add(new NurbsCurve(SubPoints(ts[i], ts[i + 1])));
                 var last = SubPoints(ts[ts.Count - 1], len);
