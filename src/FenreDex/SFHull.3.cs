@@ -301,7 +301,7 @@ namespace FenreDex
             {
                 if (momUnit == "kg*m")
                     value /= 1;
-                else if (momUnit == "ton*m")
+                else if (momUnit == "t*m")
                     value /= 1000;
             }
 
