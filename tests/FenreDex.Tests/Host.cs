@@ -17,6 +17,7 @@ public static class Host
         MessageBox.Hook = null;
         FileDialog.Hook = null;
         Rhino.Input.Custom.GetPoint.Queue.Clear();
+        Rhino.Input.Custom.GetObject.SelectionQueue.Clear();
         Rhino.Display.DisplayConduit.HostDisableAll();
         RhinoDoc.HostClearEvents();
         RhinoApp.HostClearEvents();
