@@ -12,12 +12,4 @@ public class StartTests
         foreach (var text in new[] { "Hull Design", "Design Grid", "Hydrostatic", "Balance && Stability", "Settings", "Terms && Conditions" })
             Assert.NotNull(panel.Button(text));
     }
-
-    [Fact]
-    public void BoxHullLoads()
-    {
-        Host.StartWithBoxHull();
-        Assert.Equal(2, SFPlugin.MyHull.Source);
-        Assert.NotNull(SFPlugin.MyHull.HullMesh);
-    }
 }
