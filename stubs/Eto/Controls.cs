@@ -84,11 +84,6 @@ namespace Eto.Forms
         protected virtual void OnMouseUp(MouseEventArgs e) => MouseUp?.Invoke(this, e);
         protected virtual void OnUnLoad(EventArgs e) { }
 
-        // host side: play the user's key and mouse presses
-        public void PerformKeyDown(KeyEventArgs e) => OnKeyDown(e);
-        public void PerformMouseDown(MouseEventArgs e) => OnMouseDown(e);
-        public void PerformMouseUp(MouseEventArgs e) => OnMouseUp(e);
-
         // host side: every descendant (depth first), so a test can find a control
         public IEnumerable<Control> Children
         {

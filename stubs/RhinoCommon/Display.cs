@@ -92,9 +92,6 @@ namespace Rhino.Display
     {
         static readonly List<DisplayConduit> s_enabled = new List<DisplayConduit>();
 
-        /// <summary>The enabled conduits, in the order they were enabled.</summary>
-        public static IReadOnlyList<DisplayConduit> EnabledConduits => s_enabled;
-
         protected DisplayConduit() { }
 
         /// <summary>Host-side: disable every conduit (a fresh Rhino session for the next test).</summary>

@@ -56,23 +56,6 @@ namespace Rhino
         public static event EventHandler<RhinoObjectEventArgs> DeleteRhinoObject;
         public static event EventHandler<RhinoReplaceObjectEventArgs> ReplaceRhinoObject;
 
-        /// <summary>Host-side: make <paramref name="doc"/> the active document and raise NewDocument.</summary>
-        public static void HostNewDocument(RhinoDoc doc)
-        {
-            ActiveDoc = doc;
-            NewDocument?.Invoke(doc, new DocumentEventArgs(doc));
-        }
-
-        /// <summary>Host-side: make <paramref name="doc"/> the active document and raise EndOpenDocument.</summary>
-        public static void HostOpenDocument(RhinoDoc doc)
-        {
-            ActiveDoc = doc;
-            EndOpenDocument?.Invoke(doc, new DocumentOpenEventArgs(doc));
-        }
-
-        /// <summary>Host-side: the user changed the document's properties (units, tolerance): raise DocumentPropertiesChanged.</summary>
-        public static void HostPropertiesChanged(RhinoDoc doc) => DocumentPropertiesChanged?.Invoke(doc, new DocumentEventArgs(doc));
-
         /// <summary>Host-side: drop every handler of the static document events (a fresh Rhino session for the next test).</summary>
         public static void HostClearEvents()
         {
@@ -115,8 +98,5 @@ namespace Rhino
 
         /// <summary>Host-side: drop every handler of Idle and EscapeKeyPressed.</summary>
         public static void HostClearEvents() { Idle = null; EscapeKeyPressed = null; }
-
-        /// <summary>Host-side: the user pressed Escape.</summary>
-        public static void HostPressEscape() => EscapeKeyPressed?.Invoke(null, EventArgs.Empty);
     }
 }

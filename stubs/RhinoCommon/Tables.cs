@@ -250,7 +250,6 @@ namespace Rhino.DocObjects.Tables
 
         /// <summary>The pipeline of the last Redraw (null before the first).</summary>
         public DisplayPipeline LastPipeline { get; private set; }
-        public int RedrawCount { get; private set; }
 
         /// <summary>Runs every enabled DisplayConduit (bounding box, pre/post draw, foreground) against a new pipeline.</summary>
         public bool Redraw()
@@ -258,7 +257,6 @@ namespace Rhino.DocObjects.Tables
             var pipeline = new DisplayPipeline();
             DisplayConduit.DrawAll(pipeline, ActiveView.ActiveViewport, _doc);
             LastPipeline = pipeline;
-            RedrawCount++;
             return true;
         }
     }
