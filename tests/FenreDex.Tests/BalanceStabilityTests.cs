@@ -111,6 +111,30 @@ public class BalanceStabilityTests
     }
 
     [Fact]
+    public void BrepModeBalancesAndHeelsLikeSections()
+    {
+        var panel = Host.Start();
+        panel.LoadHull("Closed Polysurfaces", Brep.CreateFromBox(new BoundingBox(new Point3d(0, -2000, -1000), new Point3d(10000, 2000, 1000))));
+        var ui = OpenWithLoadCase(panel, 5500);
+        ui.tabs.SelectedIndex = 1;
+        ui.S_End.Value = 30;
+        var runs = new List<(SFHull Balanced, SFHull Heeled)>();
+        foreach (var mode in new[] { "Sections", "Brep" })
+        {
+            ui.typeRadio1.SelectedKey = ui.typeRadio2.SelectedKey = mode;
+            ui.Click("Run Balance");
+            ui.Click("Run Stability");
+            runs.Add((ui.BalancedHull, ui.StabComputedHull));
+        }
+        var (hull, heeled) = runs[1];
+        Assert.True(hull.IsInBalance);
+        Assert.Equal(30000, hull.Vol * SFPlugin.MySettings.WaterDensity / 1e9, 30000 * SFPlugin.MySettings.VolumeTolerance / 100 * 2);
+        Assert.Equal(runs[0].Balanced.Trim, hull.Trim, 0.05);
+        foreach (int a in new[] { 10, 20 })
+            Assert.Equal(runs[0].Heeled.Stability[a].GZ, heeled.Stability[a].GZ, Math.Abs(runs[0].Heeled.Stability[a].GZ) * 0.02);
+    }
+
+    [Fact]
     public void InputChecks()
     {
         var panel = Host.Start();

@@ -41,6 +41,26 @@ public static class Host
     public static Mesh Box(double x0, double y0, double z0, double x1, double y1, double z1) =>
         Mesh.CreateFromBox(new BoundingBox(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)), 4, 2, 2);
 
+    // A closed V-bottom prism, 12 m x 3 m x 1.5 m, keel 0.75 m under z = 0, as a closed polysurface (or its mesh).
+    public static Brep VPrism() => Brep.CreateFromMesh(VPrismMesh(), true);
+
+    public static Mesh VPrismMesh()
+    {
+        var m = new Mesh();
+        foreach (var x in new[] { 0.0, 12000 })
+        {
+            m.Vertices.Add(x, 0, -750);
+            m.Vertices.Add(x, 1500, 750);
+            m.Vertices.Add(x, -1500, 750);
+        }
+        m.Faces.AddFace(0, 2, 1);
+        m.Faces.AddFace(3, 4, 5);
+        m.Faces.AddFace(0, 1, 4, 3);
+        m.Faces.AddFace(1, 2, 5, 4);
+        m.Faces.AddFace(2, 0, 3, 5);
+        return m;
+    }
+
     // Puts the geometry in the document, selects it, picks the import mode and clicks "Load Geometries".
     public static void LoadHull(this SFPanel panel, string mode, params GeometryBase[] geometry)
     {

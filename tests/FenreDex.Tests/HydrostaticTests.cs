@@ -42,17 +42,24 @@ public class HydrostaticTests
     }
 
     [Fact]
-    public void BrepModeFallsBackToZeroVolume()
+    public void BrepModeMatchesSections()
     {
-        var panel = Host.Start();
-        panel.LoadHull("Closed Polysurfaces", Brep.CreateFromBox(new BoundingBox(new Point3d(0, -2000, -1000), new Point3d(10000, 2000, 1000))));
-        panel.Click("Hydrostatic");
-        var ui = SFPlugin.HydroModal;
-        Assert.Equal(40, Num(ui, "Vol"), 1); // Sections on the brep hull
-        ui.typeRadio.SelectedKey = "Brep";
-        Assert.Equal(0, ui.type);
-        Assert.Equal(0, Num(ui, "Vol")); // CreateBooleanDifference gives nothing: the code's own fallback
-        Assert.Equal(40, Num(ui, "WPA"), 1);
+        // closed polysurfaces: the box (V 40 m3, VCB -0.5 m) and the V-prism (V 6.75 m3, VCB -0.25 m)
+        foreach (var (hull, vol, vcb) in new[] { (Brep.CreateFromBox(new BoundingBox(new Point3d(0, -2000, -1000), new Point3d(10000, 2000, 1000))), 40, -0.5), (Host.VPrism(), 6.75, -0.25) })
+        {
+            var panel = Host.Start();
+            panel.LoadHull("Closed Polysurfaces", hull);
+            panel.Click("Hydrostatic");
+            var ui = SFPlugin.HydroModal;
+            var names = new[] { "Vol", "Displ", "WPA", "LCB", "VCB", "BM_t", "BM_l", "T" };
+            var sections = names.Select(n => Num(ui, n)).ToList();
+            ui.typeRadio.SelectedKey = "Brep";
+            Assert.Equal(0, ui.type);
+            for (int i = 0; i < names.Length; i++)
+                Assert.Equal(sections[i], Num(ui, names[i]), Math.Abs(sections[i]) * 0.01 + 1e-6);
+            Assert.Equal(vol, Num(ui, "Vol"), 2);
+            Assert.Equal(vcb, Num(ui, "VCB"), 2);
+        }
     }
 
     [Fact]

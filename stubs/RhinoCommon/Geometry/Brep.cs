@@ -1,5 +1,6 @@
 // Stand-in for Rhino (RhinoCommon), Rhino.Geometry.Brep, Surface, NurbsSurface, Extrusion, BrepEdge, BrepVertex, Silhouette,
 // and the Rhino.Geometry.Collections lists of a brep and a surface. A brep or surface holds a triangle mesh underneath.
+// The boolean difference is real for a closed brep and a box that one face plane cuts (clip and cap); other cases: null.
 // Written from the callers in src/, not from RhinoCommon's code.
 using System;
 using System.Collections.Generic;
@@ -64,8 +65,75 @@ namespace Rhino.Geometry
             return MeshOps.Slice(brepToContour.M, sectionPlane, false).Select(p => (Curve)new NurbsCurve(p)).ToArray();
         }
 
-        public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) => null;
-        public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance, bool manifoldOnly) => null;
+        public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) =>
+            CreateBooleanDifference(firstBrep, secondBrep, tolerance, false);
+
+        // a closed brep minus a box: wholly outside, a copy; wholly inside, none; one face plane through it, the part outside
+        // that plane, clipped and capped, one solid per piece; anything else: null
+        public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance, bool manifoldOnly)
+        {
+            if (firstBrep == null || secondBrep == null || !firstBrep.IsSolid || !secondBrep.IsSolid) return null;
+            BoundingBox box = secondBrep.GetBoundingBox(false), a = firstBrep.GetBoundingBox(false);
+            var size = box.Max - box.Min;
+            double boxVolume = size.X * size.Y * size.Z;
+            if (Math.Abs(secondBrep.GetVolume() - boxVolume) > 1e-6 * boxVolume) return null; // not a box
+            double[] lo = { box.Min.X, box.Min.Y, box.Min.Z }, hi = { box.Max.X, box.Max.Y, box.Max.Z };
+            double[] alo = { a.Min.X, a.Min.Y, a.Min.Z }, ahi = { a.Max.X, a.Max.Y, a.Max.Z };
+            var cuts = new List<Plane>();
+            for (int k = 0; k < 3; k++)
+            {
+                if (ahi[k] <= lo[k] + tolerance || alo[k] >= hi[k] - tolerance) return new[] { firstBrep.DuplicateBrep() };
+                var n = new Vector3d(k == 0 ? 1 : 0, k == 1 ? 1 : 0, k == 2 ? 1 : 0);
+                if (alo[k] < lo[k] - tolerance) cuts.Add(new Plane(box.Min, -n));
+                if (ahi[k] > hi[k] + tolerance) cuts.Add(new Plane(box.Max, n));
+            }
+            if (cuts.Count == 0) return new Brep[0];
+            if (cuts.Count > 1) return null;
+
+            // keep what lies on the plane or outside it (the plane's normal points out of the box)
+            var m = MeshOps.Welded(firstBrep.M, 0);
+            var plane = cuts[0];
+            var d = m.V.Select(p => plane.DistanceTo(p)).ToArray();
+            var r = new Mesh();
+            r.V.AddRange(m.V);
+            var onEdge = new Dictionary<(int, int), int>();
+            int Cross(int i, int j)
+            {
+                // the same point as MeshOps.Slice computes on that edge
+                var k = i < j ? (i, j) : (j, i);
+                if (!onEdge.TryGetValue(k, out int id))
+                {
+                    double t = d[k.Item1] / (d[k.Item1] - d[k.Item2]);
+                    r.V.Add(m.V[k.Item1] + (m.V[k.Item2] - m.V[k.Item1]) * t);
+                    onEdge[k] = id = r.V.Count - 1;
+                }
+                return id;
+            }
+            foreach (var (i0, i1, i2) in m.Triangles())
+            {
+                int[] t = { i0, i1, i2 };
+                var poly = new List<int>();
+                for (int k = 0; k < 3; k++)
+                {
+                    int i = t[k], j = t[(k + 1) % 3];
+                    if (d[i] >= 0) poly.Add(i);
+                    if ((d[i] >= 0) != (d[j] >= 0) && d[d[i] >= 0 ? i : j] != 0) poly.Add(Cross(i, j));
+                }
+                for (int k = 1; k + 1 < poly.Count; k++) r.F.Add(new MeshFace(poly[0], poly[k], poly[k + 1]));
+            }
+            // each cut loop capped by a fan from its centroid
+            foreach (var loop in MeshOps.Slice(m, plane, false).Where(l => l.Count >= 4 && l[0] == l[l.Count - 1]))
+            {
+                var c = new Point3d(loop.Skip(1).Average(p => p.X), loop.Skip(1).Average(p => p.Y), loop.Skip(1).Average(p => p.Z));
+                int n0 = r.V.Count;
+                r.V.Add(c);
+                r.V.AddRange(loop);
+                for (int k = 0; k + 1 < loop.Count; k++) r.F.Add(new MeshFace(n0, n0 + 1 + k, n0 + 2 + k));
+            }
+            var w = MeshOps.Welded(r, 0);
+            if (w.F.Count == 0) return new Brep[0];
+            return Components(w).Select(x => FromMesh(x)).ToArray();
+        }
 
         // the merge of solids that do not overlap (shared faces cancel); overlapping solids: null
         public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance)
