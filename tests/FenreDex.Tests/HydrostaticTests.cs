@@ -92,6 +92,7 @@ public class HydrostaticTests
         var lc = SFPlugin.LoadCases.Last();
         Assert.Equal("Custom Waterplane", lc.Name);
         Assert.Equal(SFPlugin.MySettings.WaterDensity * 60, lc.Weight, 0);
+        Assert.True(lc.CG.DistanceTo(new Point3d(5000, 0, -250)) < 1); // the CB on the hull as it stands
         Assert.Single(messages);
 
         // two points with drafts: aft 1 m, fore 1.5 m under the waterplane: a trimmed plane

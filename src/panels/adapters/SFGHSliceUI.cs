@@ -375,12 +375,14 @@ namespace FenreDex.PanelUI
             RhinoDoc.ActiveDoc.Views.Redraw();
 
             string loadCaseName = "Custom Waterplane";
+            Point3d cg = CustomHull.CB;
+            cg.Transform(Transform.PlaneToPlane(Plane.WorldXY, PlanePro.Value));
 
             SFLoadCase loadCase = new()
             {
                 Name = loadCaseName,
                 Weight = CustomHull.Displ,
-                CG = CustomHull.CB
+                CG = cg
             };
 
             SFPlugin.LoadCases.Add(loadCase);
