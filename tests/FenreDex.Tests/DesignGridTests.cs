@@ -62,19 +62,41 @@ public class DesignGridTests
     }
 
     [Fact]
-    public void SidesOfAClosedPolysurfaceAreEmpty()
+    public void SidesOfClosedHullsAreTheirHalves()
     {
-        var panel = Host.Start();
-        panel.LoadHull("Closed Polysurfaces", Brep.CreateFromBox(new BoundingBox(new Point3d(0, -2000, -1000), new Point3d(10000, 2000, 1000))));
-        panel.Click("Design Grid");
-        var ui = SFPlugin.DesignGridModal;
-        Assert.Equal(12000, Plane(ui.boxSec, 1).Curves.Single().GetLength(), 3);
-        ui.boxSec.dropdown.SelectedKey = "Starboard";
-        ui.boxDwl.dropdown.SelectedKey = "Port";
-        Assert.Equal(12, Positions(ui.boxSec).Length);
-        Assert.All(SFPlugin.MyHull.Sections.Concat(SFPlugin.MyHull.DesignDWL), p => Assert.Empty(p.Curves));
-        Assert.Empty(SFPlugin.DispSections.Curves);
-        Assert.Empty(SFPlugin.DispDWL.Curves);
+        var m = new Mesh(); // a V-prism 12 m x 3 m x 1.5 m, 0.75 m under z = 0
+        foreach (var x in new[] { 0.0, 12000 }) { m.Vertices.Add(x, -1500, 750); m.Vertices.Add(x, 1500, 750); m.Vertices.Add(x, 0, -750); }
+        m.Faces.AddFace(0, 1, 2); m.Faces.AddFace(3, 5, 4); m.Faces.AddFace(0, 3, 4, 1); m.Faces.AddFace(1, 4, 5, 2); m.Faces.AddFace(2, 5, 3, 0);
+        foreach (var (mode, hull) in new (string, GeometryBase)[] { ("Mesh", m), ("Closed Polysurfaces", Brep.CreateFromMesh(m, true)) })
+        {
+            var panel = Host.Start();
+            panel.LoadHull(mode, hull);
+            panel.Click("Design Grid");
+            var ui = SFPlugin.DesignGridModal;
+            var boxes = new[] { ui.boxSec, ui.boxWat, ui.boxDwl };
+            var full = boxes.Select(b => Plane(b, b == ui.boxDwl ? 0 : 5).Curves.Max(c => c.GetLength())).ToArray(); // the full DWL has a spur too
+            foreach (var (side, sign) in new[] { ("Starboard", -1), ("Port", 1) })
+            {
+                // each curve is the side's half of the full one: y <= 0 (starboard) or y >= 0 (port)
+                foreach (var b in boxes) b.dropdown.SelectedKey = side;
+                for (int k = 0; k < 3; k++)
+                {
+                    var half = Plane(boxes[k], k == 2 ? 0 : 5).Curves.Single();
+                    var box = half.GetBoundingBox(true);
+                    Assert.Equal(full[k] / 2, half.GetLength(), 3);
+                    Assert.Equal((0, sign), (Math.Round(sign < 0 ? box.Max.Y : box.Min.Y, 6), Math.Sign(box.Center.Y)));
+                }
+                var sec = Plane(ui.boxSec, 5);
+                var c = sec.Curves.Single(); // from the centreplane at the deck to the keel
+                Assert.True(c.PointAtStart.DistanceTo(new Point3d(sec.Plane.Origin.X, 0, 750)) < 1e-6 && c.PointAtEnd.DistanceTo(new Point3d(sec.Plane.Origin.X, 0, -750)) < 1e-6);
+                Assert.Contains(SFPlugin.DispSections.Curves, d => d.Curve == c);
+                ui.boxSec.grid.PerformCellClick(5, ui.boxSec.grid.Columns.Count - 1); // Bake
+                Assert.Equal(c.GetLength(), ((Curve)RhinoDoc.ActiveDoc.Objects.Last().Geometry).GetLength(), 6);
+            }
+            // split at midship (not in the drop-down: GetSBW as the panel calls it): starboard forward, port aft
+            var split = SFPlugin.MyHull.GetSBW("S", 0, 11, "Split at Midship");
+            Assert.Equal((1, -1), (Math.Sign(split[1].Curves.Single().GetBoundingBox(true).Center.Y), Math.Sign(split[10].Curves.Single().GetBoundingBox(true).Center.Y)));
+        }
     }
 
     [Fact]

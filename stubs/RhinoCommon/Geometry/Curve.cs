@@ -1,5 +1,7 @@
 // Stand-in for Rhino (RhinoCommon), Rhino.Geometry.GeometryBase, Curve, NurbsCurve, AreaMassProperties.
 // Curves are polylines underneath (a list of points); the parameter is the arc length.
+// ProjectToBrep / ProjectToMesh: of a straight curve along a direction across it (the cut by the plane through
+// both, kept over the curve); any other curve gives none.
 // Written from the callers in src/, not from RhinoCommon's code.
 using System;
 using System.Collections.Generic;
@@ -267,9 +269,31 @@ namespace Rhino.Geometry
             return result;
         }
 
-        public static Curve[] ProjectToBrep(Curve curve, Brep brep, Vector3d direction, double tolerance) => new Curve[0];
+        public static Curve[] ProjectToBrep(Curve curve, Brep brep, Vector3d direction, double tolerance) => ProjectToMesh(curve, brep?.M, direction, tolerance);
 
-        public static Curve[] ProjectToMesh(Curve curve, Mesh mesh, Vector3d direction, double tolerance) => new Curve[0];
+        // a straight curve along a direction across it: the mesh's cut by the plane through both, kept over the curve
+        public static Curve[] ProjectToMesh(Curve curve, Mesh mesh, Vector3d direction, double tolerance)
+        {
+            if (curve == null || mesh == null || !curve.IsValid) return new Curve[0];
+            var a = curve.PointAtStart; var u = curve.PointAtEnd - a; double len = u.Length;
+            var n = Vector3d.Cross(u, direction);
+            if (curve.GetLength() - len > curve.Tolerance || n.Length <= 1e-9 * len * direction.Length) return new Curve[0];
+            u.Unitize();
+            var segs = new List<List<Point3d>>();
+            foreach (var pl in MeshOps.Slice(mesh, new Plane(a, n)))
+                for (int i = 1; i < pl.Count; i++)
+                {
+                    // the part of each segment between the planes square to the curve at its ends
+                    var d = pl[i] - pl[i - 1];
+                    double s0 = Vector3d.Dot(pl[i - 1] - a, u), ds = Vector3d.Dot(d, u), t0 = 0, t1 = 1;
+                    if (ds != 0) { t0 = Math.Max(0, Math.Min(-s0 / ds, (len - s0) / ds)); t1 = Math.Min(1, Math.Max(-s0 / ds, (len - s0) / ds)); }
+                    else if (s0 < 0 || s0 > len) continue;
+                    if (t1 > t0) segs.Add(new List<Point3d> { pl[i - 1] + d * t0, pl[i - 1] + d * t1 });
+                }
+            // joined, each starting at its end nearer the curve's start
+            return JoinPointLists(segs, 1e3 * MeshOps.DefaultTolerance(mesh))
+                .Select(p => (Curve)new NurbsCurve(p[0].DistanceTo(a) > p[p.Count - 1].DistanceTo(a) ? Enumerable.Reverse(p) : p)).ToArray();
+        }
 
         public static NurbsCurve ProjectToPlane(Curve curve, Plane plane)
         {
