@@ -64,10 +64,7 @@ public class DesignGridTests
     [Fact]
     public void SidesOfClosedHullsAreTheirHalves()
     {
-        var m = new Mesh(); // a V-prism 12 m x 3 m x 1.5 m, 0.75 m under z = 0
-        foreach (var x in new[] { 0.0, 12000 }) { m.Vertices.Add(x, -1500, 750); m.Vertices.Add(x, 1500, 750); m.Vertices.Add(x, 0, -750); }
-        m.Faces.AddFace(0, 1, 2); m.Faces.AddFace(3, 5, 4); m.Faces.AddFace(0, 3, 4, 1); m.Faces.AddFace(1, 4, 5, 2); m.Faces.AddFace(2, 5, 3, 0);
-        foreach (var (mode, hull) in new (string, GeometryBase)[] { ("Mesh", m), ("Closed Polysurfaces", Brep.CreateFromMesh(m, true)) })
+        foreach (var (mode, hull) in new (string, GeometryBase)[] { ("Mesh", Host.VPrismMesh()), ("Closed Polysurfaces", Host.VPrism()) })
         {
             var panel = Host.Start();
             panel.LoadHull(mode, hull);
@@ -93,9 +90,12 @@ public class DesignGridTests
                 ui.boxSec.grid.PerformCellClick(5, ui.boxSec.grid.Columns.Count - 1); // Bake
                 Assert.Equal(c.GetLength(), ((Curve)RhinoDoc.ActiveDoc.Objects.Last().Geometry).GetLength(), 6);
             }
-            // split at midship (not in the drop-down: GetSBW as the panel calls it): starboard forward, port aft
-            var split = SFPlugin.MyHull.GetSBW("S", 0, 11, "Split at Midship");
-            Assert.Equal((1, -1), (Math.Sign(split[1].Curves.Single().GetBoundingBox(true).Center.Y), Math.Sign(split[10].Curves.Single().GetBoundingBox(true).Center.Y)));
+            // split: port on the aft planes and starboard forward of midship, the other way round inverted
+            foreach (var (split, aft) in new[] { ("Split at Midship", 1), ("Split Inverse", -1) })
+            {
+                ui.boxSec.dropdown.SelectedKey = split;
+                Assert.Equal((aft, -aft), (Math.Sign(Plane(ui.boxSec, 1).Curves.Single().GetBoundingBox(true).Center.Y), Math.Sign(Plane(ui.boxSec, 10).Curves.Single().GetBoundingBox(true).Center.Y)));
+            }
         }
     }
 

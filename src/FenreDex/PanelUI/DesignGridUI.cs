@@ -264,7 +264,7 @@ namespace FenreDex.PanelUI
                 numInt = new NumericStepper { DecimalPlaces = 0, MinValue = 1, Increment = 1, Value = 10 };
                 numDouble = new NumericStepper { DecimalPlaces = 1, MinValue = 1, Increment = 100, Value = 500 };
                 valueHost = new StackLayout { Items = { numInt } };
-                dropdown = new DropDown { Items = { "Full", "Starboard", "Port" }, SelectedIndex = 0 };
+                dropdown = new DropDown { Items = { "Full", "Starboard", "Port", "Split at Midship", "Split Inverse" }, SelectedIndex = 0 };
                 grid = new GridView { Height = 150 };
                 hairScale = new NumericStepper { DecimalPlaces = 0, MinValue = 0, Increment = 1000, Value = 10000 };
                 hairDensity = new NumericStepper { DecimalPlaces = 0, MinValue = 1, Increment = 1, Value = 1 };
