@@ -129,14 +129,14 @@ namespace FenreDex.Design
                     _shInput.Value = lastParameters.SH;
                     _baInput.Value = lastParameters.Ba;
 
-                    _bpSlider.Value = (int)(lastParameters.Bp * 100);
+                    _bpSlider.Value = (int)Math.Round(lastParameters.Bp * 100);
                     _bpValueLabel.Text = lastParameters.Bp.ToString("0.00");
 
                     double chineUiValue = 1.0 - lastParameters.C;
-                    _chineSlider.Value = (int)(chineUiValue * 100);
+                    _chineSlider.Value = (int)Math.Round(chineUiValue * 100);
                     _chineValueLabel.Text = chineUiValue.ToString("0.00");
 
-                    _swpSlider.Value = (int)(lastParameters.SWp * 100);
+                    _swpSlider.Value = (int)Math.Round(lastParameters.SWp * 100);
                     _swpValueLabel.Text = lastParameters.SWp.ToString("0.00");
                 }
                 finally

@@ -117,28 +117,50 @@ public class DesignGridTests
     }
 
     [Fact]
-    public void HullDesignKeepsItsParametersAndShowsTheBuilderError()
+    public void HullDesignDrawsGeneratesAndKeepsItsHull()
     {
         var panel = Host.Start();
         var shown = Host.AnswerMessages();
         SFPlugin.LastDesignParams = null;
         panel.Click("Hull Design");
         var dlg = SFPlugin.DesignHullModal;
-        var steppers = dlg.Children.OfType<NumericStepper>().ToList(); // LOA, BOA, LOA/BOA, Draft, Freeboard, ...
-        Assert.Equal(new double[] { 18000, 4500, 4, 300, 1220, 0, 50, 0, 7 }, steppers.Select(n => n.Value));
-        // the network surface is a CAD kernel's work: the builder's error is shown at each rebuild
-        Assert.Equal(new[] { "Problem creating network surface. Error code: 1" }, shown);
+        var doc = RhinoDoc.ActiveDoc;
+        double Mass() => double.Parse(SFPlugin.DesignHullModal.DisplacementLabel.Text.Split(' ')[1]); // "Displacement: 1234.56 kg"
+        double[] Values() => SFPlugin.DesignHullModal.Children.OfType<NumericStepper>().Select(n => n.Value)
+            .Concat(SFPlugin.DesignHullModal.Children.OfType<Slider>().Select(s => (double)s.Value)).ToArray();
+        Assert.Equal(new double[] { 18000, 4500, 4, 300, 1220, 0, 50, 0, 7, 70, 90, 85 }, Values()); // LOA, BOA, ratio, ...; sliders x 100
+        Assert.Empty(shown);
+        doc.Views.Redraw();
+        var drawn = doc.Views.LastPipeline.Drawn;
+        Assert.Single(drawn, d => d.Method == "DrawBrepShaded");
+        Assert.Equal(7 * 7, drawn.Count(d => d.Method == "DrawSphere")); // control points: 7 along each profile, 7 columns
+        Assert.True(drawn.Count(d => d.Method == "DrawCurve") > 10); // preview grid and DWL
+        double mass = Mass();
+        Assert.True(mass > 0);
+        var box = dlg.ResultSurface.GetBoundingBox(true);
 
-        steppers[0].Value = 12000; // LOA with the ratio locked: BOA = 12000 / 4
-        dlg.Children.OfType<Slider>().ElementAt(1).Value = 50; // Chine 0.5
-        Assert.Equal(3, shown.Count);
+        dlg.Click("Generate");
+        Assert.Equal(new[] { "Sailing hull generated successfully!" }, shown);
+        var half = (Brep)doc.Objects.Single().Geometry;
+        Assert.Equal(box, half.GetBoundingBox(true));
+
+        dlg.Children.OfType<NumericStepper>().First().Value = 12000; // LOA, ratio locked
+        var small = dlg.ResultSurface.GetBoundingBox(true);
+        Assert.Equal(2.0 / 3, small.Diagonal.X / box.Diagonal.X, 3);
+        Assert.Equal(2.0 / 3, small.Diagonal.Y / box.Diagonal.Y, 3);
+        var sliders = dlg.Children.OfType<Slider>().ToList();
+        (sliders[0].Value, sliders[1].Value, sliders[2].Value) = (57, 43, 58);
+        var values = Values();
         dlg.Close();
-        Assert.Null(SFPlugin.DesignHullModal);
-        var kept = SFPlugin.LastDesignParams;
-        Assert.Equal((12000.0, 3000.0, 0.5, 0.7, 0.85, 7), (kept.LOA, kept.BOA, kept.C, kept.Bp, kept.SWp, kept.Columns));
-
         panel.Click("Hull Design");
-        Assert.Equal(new double[] { 12000, 3000, 4 }, SFPlugin.DesignHullModal.Children.OfType<NumericStepper>().Take(3).Select(n => n.Value));
-        Assert.Equal(50, SFPlugin.DesignHullModal.Children.OfType<Slider>().ElementAt(1).Value);
+        Assert.Equal(values, Values());
+        Assert.True(Mass() < mass);
+
+        // the Hydrostatic window (Sections) on the closed hull made from the generated half
+        SFPlugin.DesignHullModal.Close();
+        panel.LoadHull("Half Stb Polysurface", half);
+        panel.Click("Hydrostatic");
+        var displ = double.Parse(((IEnumerable<hRecord>)SFPlugin.HydroModal.grid.DataStore).First(r => r.Name == "Displ").Value);
+        Assert.Equal(1, mass / displ, 2);
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for Rhino (RhinoCommon), Rhino.Geometry.Brep, Surface, NurbsSurface, Extrusion, BrepEdge, BrepVertex, Silhouette,
 // and the Rhino.Geometry.Collections lists of a brep and a surface. A brep or surface holds a triangle mesh underneath.
 // The boolean difference is real for a closed brep and a box that one face plane cuts (clip and cap); other cases: null.
+// A NurbsSurface also keeps its control grid: CreateFromPoints and Rebuild give the clamped uniform B-spline it controls,
+// CreateNetworkSurface a surface through its profile curves (Hull Design).
 // Written from the callers in src/, not from RhinoCommon's code.
 using System;
 using System.Collections.Generic;
@@ -345,21 +347,100 @@ namespace Rhino.Geometry
     public class NurbsSurface : Surface
     {
         private Point3d[,] grid = new Point3d[0, 0];
+        private int du = 1, dv = 1;
 
         internal NurbsSurface() { }
 
         public NurbsSurfacePointList Points => new NurbsSurfacePointList(grid);
 
-        public NurbsSurface Rebuild(int uDegree, int vDegree, int uPointCount, int vPointCount) => null;
+        // the surface a grid of control points gives: a clamped uniform B-spline (degree 1: through the points);
+        // the mesh underneath samples it
+        private static NurbsSurface FromGrid(Point3d[,] g, int uDegree, int vDegree)
+        {
+            int nu = g.GetLength(0), nv = g.GetLength(1);
+            if (nu < 2 || nv < 2 || uDegree < 1 || vDegree < 1) return null;
+            var s = new NurbsSurface { grid = g, du = Math.Min(uDegree, nu - 1), dv = Math.Min(vDegree, nv - 1) };
+            int su = Math.Max(nu, 33), sv = Math.Max(nv, 33);
+            for (int i = 0; i < su; i++)
+                for (int j = 0; j < sv; j++)
+                {
+                    s.M.V.Add(s.PointAt((double)i / (su - 1), (double)j / (sv - 1)));
+                    if (i > 0 && j > 0) s.M.F.Add(new MeshFace((i - 1) * sv + j - 1, i * sv + j - 1, i * sv + j, (i - 1) * sv + j));
+                }
+            return s;
+        }
 
-        public static NurbsSurface CreateFromPoints(IEnumerable<Point3d> points, int uCount, int vCount, int uDegree, int vDegree) => null;
+        private Point3d PointAt(double u, double v)
+        {
+            var bu = Basis(grid.GetLength(0), du, u); var bv = Basis(grid.GetLength(1), dv, v);
+            var q = new Vector3d();
+            for (int i = 0; i < bu.Length; i++)
+                for (int j = 0; j < bv.Length; j++)
+                    if (bu[i] * bv[j] != 0) q = q + new Vector3d(grid[i, j]) * (bu[i] * bv[j]);
+            return new Point3d(q.X, q.Y, q.Z);
+        }
 
+        // the n clamped uniform B-spline basis functions of degree p at t in [0, 1] (Cox-de Boor)
+        private static double[] Basis(int n, int p, double t)
+        {
+            var k = Enumerable.Range(0, n + p + 1).Select(i => Math.Clamp((i - p) / (double)(n - p), 0, 1)).ToArray();
+            var b = Enumerable.Range(0, n + p).Select(i => k[i] <= t && (t < k[i + 1] || t >= 1 && k[i] < 1 && k[i + 1] >= 1) ? 1.0 : 0).ToArray();
+            for (int d = 1; d <= p; d++)
+                for (int i = 0; i + d < n + p; i++)
+                    b[i] = (k[i + d] > k[i] ? (t - k[i]) / (k[i + d] - k[i]) * b[i] : 0)
+                         + (k[i + d + 1] > k[i + 1] ? (k[i + d + 1] - t) / (k[i + d + 1] - k[i + 1]) * b[i + 1] : 0);
+            return b.Take(n).ToArray();
+        }
+
+        // control points sampled on this surface at uniform parameters
+        public NurbsSurface Rebuild(int uDegree, int vDegree, int uPointCount, int vPointCount)
+        {
+            if (uPointCount < 2 || vPointCount < 2) return null;
+            var g = new Point3d[uPointCount, vPointCount];
+            for (int i = 0; i < uPointCount; i++)
+                for (int j = 0; j < vPointCount; j++) g[i, j] = PointAt((double)i / (uPointCount - 1), (double)j / (vPointCount - 1));
+            return FromGrid(g, uDegree, vDegree);
+        }
+
+        // points u-major: points[u * vCount + v]
+        public static NurbsSurface CreateFromPoints(IEnumerable<Point3d> points, int uCount, int vCount, int uDegree, int vDegree)
+        {
+            var pts = points?.ToList();
+            if (pts == null || uCount < 2 || vCount < 2 || pts.Count != uCount * vCount) return null;
+            var g = new Point3d[uCount, vCount];
+            for (int i = 0; i < uCount; i++)
+                for (int j = 0; j < vCount; j++) g[i, j] = pts[i * vCount + j];
+            return FromGrid(g, uDegree, vDegree);
+        }
+
+        // through the u curves (profiles), each sampled by arc length along u; along v, in x, from one profile to the next
+        // ordered by x: level at the inner profiles (as a sheer at the largest section), a parabola towards the end ones;
+        // the v curves are not used
         public static NurbsSurface CreateNetworkSurface(IEnumerable<Curve> uCurves, int uContinuityStart, int uContinuityEnd,
             IEnumerable<Curve> vCurves, int vContinuityStart, int vContinuityEnd,
             double edgeTolerance, double interiorTolerance, double angleTolerance, out int error)
         {
             error = 1;
-            return null;
+            var cs = uCurves?.Where(c => c != null && c.IsValid).OrderBy(c => c.PointAtStart.X + c.PointAtEnd.X).ToList();
+            if (cs == null || cs.Count < 2) return null;
+            const int nu = 25, nv = 33;
+            var g = new Point3d[nu, nv];
+            for (int i = 0; i < nu; i++)
+            {
+                var p = cs.Select(c => c.PointAtLength(c.GetLength() * i / (nu - 1))).ToList();
+                for (int k = 1; k < p.Count; k++) if (p[k].X - p[k - 1].X <= 1e-9) return null;
+                for (int j = 0; j < nv; j++)
+                {
+                    double x = p[0].X + (p[p.Count - 1].X - p[0].X) * j / (nv - 1);
+                    int k = 0;
+                    while (k + 2 < p.Count && x > p[k + 1].X) k++;
+                    double t = (x - p[k].X) / (p[k + 1].X - p[k].X);
+                    bool a = k > 0, b = k + 2 < p.Count;
+                    g[i, j] = p[k] + (p[k + 1] - p[k]) * (a && b ? t * t * (3 - 2 * t) : a ? t * t : b ? t * (2 - t) : t);
+                }
+            }
+            error = 0;
+            return FromGrid(g, 1, 1);
         }
 
         public override bool Transform(Transform xform)
