@@ -126,6 +126,10 @@ public class DesignGridTests
             var fr = doc.Layers.FindByFullPath(name + "::Sections::FR_+909", -1);
             Assert.Contains(added, o => o.Attributes.LayerIndex == fr && o.Geometry is Curve);
             Assert.True(doc.Groups.Count > groups);
+            // the box's outlines in plan, profile and body plan: 10 x 4, 10 x 2 and 4 x 2 m
+            var silhouettes = doc.Layers.FindByFullPath(name + "::Silhouettes", -1);
+            Assert.Equal(new[] { 8e6, 20e6, 40e6 }, added.Where(o => o.Attributes.LayerIndex == silhouettes)
+                .Select(o => Math.Round(AreaMassProperties.Compute((Curve)o.Geometry).Area)).OrderBy(a => a));
         }
         // in place the section stays where it is
         var inPlace = doc.Objects.Where(o => o.Attributes.LayerIndex == doc.Layers.FindByFullPath("InPlace::Sections::FR_+909", -1) && o.Geometry is Curve).Single();

@@ -1,9 +1,10 @@
-// Stand-in for Rhino (RhinoCommon), Rhino.Geometry.Mesh (a real vertex/face mesh), MeshFace, MeshingParameters,
+// Stand-in for Rhino (RhinoCommon), Rhino.Geometry.Mesh (a real vertex/face mesh; its outlines merged with Clipper2), MeshFace, MeshingParameters,
 // VolumeMassProperties, and the Rhino.Geometry.Collections lists of a mesh.
 // Written from the callers in src/, not from RhinoCommon's code.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Clipper2Lib;
 using Rhino.Geometry.Collections;
 
 namespace Rhino.Geometry
@@ -83,7 +84,20 @@ namespace Rhino.Geometry
             }
         }
 
-        public Polyline[] GetOutlines(Plane plane) => null;
+        // the outline seen square to the plane: every face projected, all turned the same way round, merged by
+        // Clipper2's union; each loop (outer or hole) comes back closed, on the plane
+        public Polyline[] GetOutlines(Plane plane)
+        {
+            var faces = new PathsD();
+            foreach (var (a, b, c) in Triangles())
+            {
+                var face = new PathD(new[] { V[a], V[b], V[c] }.Select(p => new PointD(Vector3d.Dot(p - plane.Origin, plane.XAxis), Vector3d.Dot(p - plane.Origin, plane.YAxis))));
+                if (Clipper.Area(face) < 0) face.Reverse();
+                faces.Add(face);
+            }
+            return Clipper.Union(faces, FillRule.NonZero)
+                .Select(loop => new Polyline(loop.Append(loop[0]).Select(q => plane.Origin + plane.XAxis * q.x + plane.YAxis * q.y))).ToArray();
+        }
 
         public static Curve[] CreateContourCurves(Mesh meshToContour, Plane sectionPlane, double tolerance)
         {
