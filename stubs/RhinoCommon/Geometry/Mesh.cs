@@ -1,5 +1,5 @@
-// Stand-in for Rhino (RhinoCommon), Rhino.Geometry.Mesh (a real vertex/face mesh; its outlines merged with Clipper2), MeshFace, MeshingParameters,
-// VolumeMassProperties, and the Rhino.Geometry.Collections lists of a mesh.
+// Stand-in for Rhino (RhinoCommon), Rhino.Geometry.Mesh (a real vertex/face mesh), MeshFace, MeshingParameters,
+// VolumeMassProperties, and the Rhino.Geometry.Collections lists of a mesh. A mesh's outlines are merged with Clipper2.
 // Written from the callers in src/, not from RhinoCommon's code.
 using System;
 using System.Collections.Generic;
@@ -91,12 +91,12 @@ namespace Rhino.Geometry
             var faces = new PathsD();
             foreach (var (a, b, c) in Triangles())
             {
-                var face = new PathD(new[] { V[a], V[b], V[c] }.Select(p => new PointD(Vector3d.Dot(p - plane.Origin, plane.XAxis), Vector3d.Dot(p - plane.Origin, plane.YAxis))));
+                var face = new PathD(new[] { V[a], V[b], V[c] }.Select(plane.ToLocal).Select(p => new PointD(p.X, p.Y)));
                 if (Clipper.Area(face) < 0) face.Reverse();
                 faces.Add(face);
             }
             return Clipper.Union(faces, FillRule.NonZero)
-                .Select(loop => new Polyline(loop.Append(loop[0]).Select(q => plane.Origin + plane.XAxis * q.x + plane.YAxis * q.y))).ToArray();
+                .Select(loop => new Polyline(loop.Append(loop[0]).Select(q => plane.PointAt(q.x, q.y)))).ToArray();
         }
 
         public static Curve[] CreateContourCurves(Mesh meshToContour, Plane sectionPlane, double tolerance)
