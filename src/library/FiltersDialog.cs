@@ -87,7 +87,8 @@ namespace FenreDex.Library
 			if (item == null)
 				return false;
 
-			return _preselectedFilters.Any(x => string.Equals(x.Name, item.Name, StringComparison.OrdinalIgnoreCase));
+			return _preselectedFilters.Any(x => x.Type == item.Type
+				&& string.Equals(x.Guid ?? x.Name, item.Guid ?? item.Name, StringComparison.OrdinalIgnoreCase));
 		}
 
 		private void BuildLayout()

@@ -288,7 +288,9 @@ namespace FenreDex.Library
 
 			var item = new FilterItem
 			{
-				Name = displayName
+				Name = displayName,
+				Guid = companyCode,
+				Type = "company"
 			};
 
 			if (ContainsFilter(item))
