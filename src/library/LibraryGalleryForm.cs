@@ -30,6 +30,7 @@ namespace FenreDex.Library
 		private string _currentSort = null;
 		private bool _pageReady;
 		private bool _isHandlingWebCommand;
+		private int _fetchSeq;
 
 		public LibraryGalleryForm(List<FilterItem> allFilters)
 		{
@@ -191,7 +192,7 @@ namespace FenreDex.Library
 				if (!fullTempFile.StartsWith(fullTempDir, StringComparison.OrdinalIgnoreCase))
 					throw new InvalidOperationException("Invalid model file name: " + guid + "." + format);
 
-				var response = await _http.GetAsync(fileUrl);
+				using var response = await _http.GetAsync(fileUrl);
 				response.EnsureSuccessStatusCode();
 
 				using (var fs = new FileStream(tempFile, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -383,12 +384,13 @@ namespace FenreDex.Library
 
 		private async Task FetchAndRenderModelsAsync(GetModelsRequest request)
 		{
+			int seq = ++_fetchSeq;
 			try
 			{
 				var json = JsonConvert.SerializeObject(request);
-				var content = new StringContent(json, Encoding.UTF8, "application/json");
+				using var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-				var response = await _http.PostAsync(GetModelsUrl, content);
+				using var response = await _http.PostAsync(GetModelsUrl, content);
 				response.EnsureSuccessStatusCode();
 
 				string raw = await response.Content.ReadAsStringAsync();
@@ -401,21 +403,22 @@ namespace FenreDex.Library
 
 				var itemsJson = JsonConvert.SerializeObject(data.Items.Where(m => m.Enabled));
 
-				int totalPages = (data.Total + _currentLimit - 1) / _currentLimit;
+				int totalPages = (data.Total + request.Limit - 1) / request.Limit;
 
 				Application.Instance.Invoke(() =>
 				{
-					if (!_pageReady)
+					if (!_pageReady || seq != _fetchSeq)
 						return;
 					_web.ExecuteScript("window.renderModels(" + itemsJson + ");");
 					_web.ExecuteScript("window.updatePageSelect(" + totalPages + ");");
 
 				});
 			}
-			catch {
+			catch (Exception ex) {
+				RhinoApp.WriteLine("*** SWORDFISH ERROR: Library models could not be loaded: " + ex.Message);
 				Application.Instance.Invoke(() =>
 				{
-					if (_pageReady)
+					if (_pageReady && seq == _fetchSeq)
 						_web.ExecuteScript("window.renderModels([]);");
 				});
 			}
