@@ -9,7 +9,7 @@ namespace FenreDex.Library
     {
         public static async Task<List<FilterItem>> FetchFiltersAsync(string url)
         {
-            var client = new System.Net.Http.HttpClient();
+            using var client = new System.Net.Http.HttpClient();
             var json = await client.GetStringAsync(url);
             return null;
         }
