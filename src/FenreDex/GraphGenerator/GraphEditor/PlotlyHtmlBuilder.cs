@@ -387,11 +387,11 @@ namespace FenreDex.GraphEditor
                     if (!first) sb.Append(',');
                     first = false;
                     var x = m.HeelAngle.ToString(CultureInfo.InvariantCulture);
-                    var text = (m.Name.Replace("'", "\\'") + " @ " + m.HeelAngle.ToString("0.#", CultureInfo.InvariantCulture) + "°");
+                    var text = JsString(m.Name + " @ " + m.HeelAngle.ToString("0.#", CultureInfo.InvariantCulture) + "°");
                     var color = $"rgba({m.Color.Rb},{m.Color.Gb},{m.Color.Bb},1)";
                     sb.AppendFormat(
                         "{{x:{0},y:0.06,yref:'paper',xanchor:'left',yanchor:'bottom'," +
-                        "text:'{1}',showarrow:false,font:{{size:11,color:'{2}'}},textangle:-90}}",
+                        "text:{1},showarrow:false,font:{{size:11,color:'{2}'}},textangle:-90}}",
                         x, text, color);
                 }
 
@@ -443,7 +443,7 @@ namespace FenreDex.GraphEditor
             return "[" + string.Join(",", v.Select(x => x.ToString("0.############", CultureInfo.InvariantCulture))) + "]";
         }
 
-        static string JsString(string s) => s == null ? "''" : "'" + s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\n", "") + "'";
+        static string JsString(string s) => s == null ? "''" : "'" + s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "").Replace("\n", "").Replace("</", "<\\/") + "'";
 
         static string JsColor(Color c) => $"'rgb({c.Rb},{c.Gb},{c.Bb})'";
 
