@@ -213,7 +213,7 @@ namespace FenreDex.PanelUI
             SFPlugin.DispSections.Clear();
             SFPlugin.DispDWL.Clear();
             RhinoDoc.ActiveDoc.Views.Redraw();
-            base.OnClosed(e);
+            base.OnClosing(e);
         }
 
         public List<System.Drawing.Color?> CreateColorList()

@@ -334,7 +334,7 @@ namespace FenreDex.PanelUI
             ProExpander.Expanded = false;
 
             RhinoDoc.ActiveDoc.Views.Redraw();
-            base.OnClosed(e);
+            base.OnClosing(e);
         }
 
         private void ProExpander_Expanded(object s, EventArgs e)
