@@ -465,7 +465,7 @@ namespace FenreDex.PanelUI
             if (SFPlugin.MyHull != null)
                 UpdateHydrostatics();
 
-            if (runManual)
+            if (isProEnabled)
             {
                 toUpdate = true;
                 EnableCustomBake();
