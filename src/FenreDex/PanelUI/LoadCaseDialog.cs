@@ -324,6 +324,7 @@ namespace FenreDex.PanelUI
         row.CGY = dlg.ResultRow.CGY;
         row.CGZ = dlg.ResultRow.CGZ;
         RefreshGrid();
+        ShowPts();
       }
     }
     void DoRemoveSelected()
@@ -331,6 +332,7 @@ namespace FenreDex.PanelUI
       if (grid.SelectedItem is not Record row) return;
       rows.Remove(row);
       RefreshGrid();
+      ShowPts();
     }
     void DoImport()
     {
@@ -347,6 +349,7 @@ namespace FenreDex.PanelUI
         rows = new List<Record>(incoming);
 
         grid.DataStore = rows;
+        ShowPts();
         RhinoApp.WriteLine(
             $"Imported {rows.Count} Load Cases from {Path.GetFileName(ofd.FileName)}");
       }
