@@ -343,6 +343,7 @@ namespace FenreDex.PanelUI
                 // Reset into editable rows and refresh the grid
                 rows = new List<DfRecord>(imported);
                 grid.DataStore = rows;
+                ShowPts();
 
                 RhinoApp.WriteLine($"Imported {rows.Count} Downflooding Points from {Path.GetFileName(dlg.FileName)}");
             }
