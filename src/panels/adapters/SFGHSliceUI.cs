@@ -334,7 +334,7 @@ namespace FenreDex.PanelUI
             ProExpander.Expanded = false;
 
             RhinoDoc.ActiveDoc.Views.Redraw();
-            base.OnClosed(e);
+            base.OnClosing(e);
         }
 
         private void ProExpander_Expanded(object s, EventArgs e)
@@ -465,7 +465,7 @@ namespace FenreDex.PanelUI
             if (SFPlugin.MyHull != null)
                 UpdateHydrostatics();
 
-            if (runManual)
+            if (isProEnabled)
             {
                 toUpdate = true;
                 EnableCustomBake();
