@@ -37,7 +37,9 @@ namespace FenreDex
             Rhino.UI.RhinoEtoApp.MainWindowForDocument(Rhino.RhinoDoc.ActiveDoc);
             Pform.Closing += (s, e) => { _escPressed = true; };
             Pform.Show();
-            RhinoApp.EscapeKeyPressed += delegate { _escPressed = true; Pform.Close(); };
+            EventHandler escHandler = delegate { _escPressed = true; Pform.Close(); };
+            RhinoApp.EscapeKeyPressed += escHandler;
+            Pform.Closed += (s, e) => { RhinoApp.EscapeKeyPressed -= escHandler; };
             var currentHull = this.DuplicateSFHull(true);
             Array.Clear(currentHull.Stability, 0, 181);
             var L_mostRecentHull = this.DuplicateSFHull(true);

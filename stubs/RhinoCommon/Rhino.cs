@@ -98,5 +98,8 @@ namespace Rhino
 
         /// <summary>Host-side: drop every handler of Idle and EscapeKeyPressed.</summary>
         public static void HostClearEvents() { Idle = null; EscapeKeyPressed = null; }
+
+        /// <summary>Host-side: how many handlers EscapeKeyPressed holds.</summary>
+        public static int HostEscapeHandlerCount => EscapeKeyPressed?.GetInvocationList().Length ?? 0;
     }
 }

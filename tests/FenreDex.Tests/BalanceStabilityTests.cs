@@ -77,7 +77,9 @@ public class BalanceStabilityTests
         var ui = OpenWithLoadCase(panel);
         ui.tabs.SelectedIndex = 1;
         ui.S_End.Value = 30;
+        int esc = RhinoApp.HostEscapeHandlerCount;
         ui.Click("Run Stability");
+        Assert.Equal(esc, RhinoApp.HostEscapeHandlerCount); // the ended run no longer listens to Esc
 
         var res = ui.StabComputedHull;
         for (int a = 0; a <= 30; a++) Assert.NotNull(res.Stability[a]);

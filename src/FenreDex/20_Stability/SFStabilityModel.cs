@@ -30,11 +30,13 @@ namespace FenreDex
             Pform.Closing += (s, e) => { _escPressed = true;};
             Pform.Show();
             
-            RhinoApp.EscapeKeyPressed += (s, e) =>
+            EventHandler escHandler = (s, e) =>
             {
                 _escPressed = true;
                 Pform.Close();
             };
+            RhinoApp.EscapeKeyPressed += escHandler;
+            Pform.Closed += (s, e) => { RhinoApp.EscapeKeyPressed -= escHandler; };
 
             CreateStabilityDisplayCurves();
 
