@@ -1180,7 +1180,7 @@ namespace FenreDex.PanelUI
                     {
                         if (StabTempHull?.Hull != null) BakeAll(StabTempHull);
                     }
-                    else if (hull.Source == 2 && hull.HullMesh != null)
+                    else if (hull.Source == 2 && StabTempHull?.HullMesh != null)
                     {
                         doc.Objects.AddMesh(StabTempHull.HullMesh);
                     }

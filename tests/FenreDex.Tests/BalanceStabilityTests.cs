@@ -110,6 +110,25 @@ public class BalanceStabilityTests
         var baked = doc.Groups.GroupMembers(doc.Groups.Count - 1).First(o => o.Attributes.Name == "Hull");
         double heel = 20 * Math.PI / 180; // heeled 4 m x 2 m section: height 2000 cos + 4000 sin
         Assert.Equal(2000 * Math.Cos(heel) + 4000 * Math.Sin(heel), ((Brep)baked.Geometry).GetBoundingBox(true).Diagonal.Z, 5.0);
+
+        // the box as a mesh, with an iteration budget that ends before 30 deg: the quick grid cuts the mesh,
+        // and baking an angle left without a result adds nothing
+        Host.AnswerMessages();
+        panel.LoadHull("Mesh", Host.Box(0, -2000, -1000, 10000, 2000, 1000));
+        panel.Click("Balance && Stability");
+        SFPlugin.MySettings.StabilityMaxI = 10;
+        ui.Click("Run Stability");
+        res = ui.StabComputedHull;
+        Assert.Null(res.Stability[30]);
+        slider = ui.Output2.Find<Slider>(_ => true);
+        slider.Value = 1;
+        Assert.Same(res.Stability[1], ui.StabTempHull);
+        foreach (var dg in new[] { ui.DGSections, ui.DGButtocks, ui.DGWaterlines })
+            Assert.NotEmpty(dg);
+        slider.Value = 30;
+        int count = doc.Objects.Count;
+        ui.Output2.Click("Bake to Rhino");
+        Assert.Equal(count, doc.Objects.Count);
     }
 
     [Fact]

@@ -36,7 +36,7 @@ namespace FenreDex.Utils
                 if (hull.Hull != null)
                     bbox = hull.Hull.GetBoundingBox(true);
             }
-            else if (hull.Source == 2) // Brep
+            else if (hull.Source == 2) // Mesh
             {
                 if (hull.HullMesh != null)
                     bbox = hull.HullMesh.GetBoundingBox(true);
@@ -127,6 +127,15 @@ namespace FenreDex.Utils
                     if (Rhino.Geometry.Intersect.Intersection.BrepPlane(hull.Hull, bp, tol, out var cr, out var pts))
                         buts.AddRange(cr);
                 }
+            }
+            else if (hull.Source == 2)   // Mesh
+            {
+                foreach (var bp in secPlanes)
+                    secs.AddRange(Mesh.CreateContourCurves(hull.HullMesh, bp, tol));
+                foreach (var bp in watPlanes)
+                    wats.AddRange(Mesh.CreateContourCurves(hull.HullMesh, bp, tol));
+                foreach (var bp in butPlanes)
+                    buts.AddRange(Mesh.CreateContourCurves(hull.HullMesh, bp, tol));
             }
 
             sections = secs;
