@@ -93,6 +93,7 @@ namespace FenreDex
                 report.Add(losMsg);
                 outHull = null;
                 outReport = isDevMode ? report : shortReport;
+                Pform.Close();
                 return;
             }
             if (mode == 2)
@@ -104,6 +105,7 @@ namespace FenreDex
                     report.Add(losMsg);
                     outHull = null;
                     outReport = isDevMode ? report : shortReport;
+                    Pform.Close();
                     return;
                 }
             }

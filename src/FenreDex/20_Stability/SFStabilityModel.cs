@@ -135,6 +135,8 @@ namespace FenreDex
                     outReport = shortReport;
                 }
 
+                Pform.Close();
+                myPrev.Clear();
                 return;
             }
 
@@ -153,6 +155,8 @@ namespace FenreDex
                     outReport = shortReport;
                 }
 
+                Pform.Close();
+                myPrev.Clear();
                 return;
             }
 
