@@ -393,7 +393,7 @@ namespace FenreDex
                     RhinoApp.WriteLine("iMax reached. Operation aborted");
                     break;
                 }
-                else if (distance <= tolLOA)
+                else if ((distance <= tolLOA) && (i <= iTot))
                 {
                     report.Add("Distance ok");
                     shortReport.Add("Result: Success");

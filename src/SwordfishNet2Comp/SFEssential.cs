@@ -366,6 +366,7 @@ namespace FenreDex
                             processCounter += 1;
                         }
                     }
+                    if (i_tot > itotMax) escapeLoop = true;
                     if (escapeLoop)
                     {
                         break;
@@ -433,6 +434,7 @@ namespace FenreDex
                         {
                             report.Add("-----------------  iTotMax REACHED -----------------");
                             report.Add("operation aborted");
+                            escapeLoop = true;
                             break;
                         }
                         else if (L_distance <= tolDistance && !escapeLoop)

@@ -42,7 +42,8 @@ public class BalanceStabilityTests
     [Fact]
     public void BalanceSinksTheBoxToTheLoadCaseAndBakes()
     {
-        var ui = OpenWithLoadCase(Host.StartWithBoxHull(), 5500);
+        var panel = Host.StartWithBoxHull();
+        var ui = OpenWithLoadCase(panel, 5500);
         Assert.True(ui.runBtn1.Enabled);
         ui.Click("Run Balance");
 
@@ -66,6 +67,18 @@ public class BalanceStabilityTests
         var names = doc.Groups.GroupMembers(doc.Groups.Count - 1).Select(o => o.Attributes.Name).ToList();
         foreach (var n in new[] { "CG", "CB", "CF", "DWL", "Hull" })
             Assert.Contains(n, names);
+
+        // a V hull with its centre of buoyancy under the CG, and a budget of one iteration that ends before the
+        // volume is reached: no balanced hull
+        var texts = Host.AnswerMessages();
+        var vHull = Host.VPrismMesh();
+        vHull.Transform(Transform.Scale(new Point3d(6500, 0, 0), 2)); // 24 x 6 x 3 m, centre at x = 5500
+        panel.LoadHull("Mesh", vHull);
+        panel.Click("Balance && Stability");
+        SFPlugin.MySettings.BalanceMaxI = 1;
+        ui.Click("Run Balance");
+        Assert.Null(ui.BalancedHull);
+        Assert.Contains("Balance routine did not converge. Hull result is null.", texts);
     }
 
     [Fact]

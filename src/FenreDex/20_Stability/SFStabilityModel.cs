@@ -488,6 +488,7 @@ namespace FenreDex
                         iTimeout++;
                     }
 
+                    if (iTot > iTotMax) error = true;
                     if (error == true) break;
 
                     iterationsReport.Add("Starting TRIM ROUTINE");
@@ -567,6 +568,7 @@ namespace FenreDex
                     {
                         iterationsReport.Add("-----------------  iTotMax REACHED -----------------");
                         iterationsReport.Add("operation aborted");
+                        error = true;
                         break;
                     }
                     else if (distance <= iTolLOA && error == false)
