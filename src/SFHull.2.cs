@@ -208,9 +208,9 @@ namespace FenreDex
                 report.Add("Self CG generated");
             }
 
-            report.Add("Target volume = " + Math.Round(targetVol, 2).ToString() + " mm3 = " + Math.Round((targetVol / 1e+9) * 1025, 2).ToString() + " kg");
-            report.Add("Starting volume = " + Math.Round(hull.Vol, 2).ToString() + " mm3 = " + Math.Round((hull.Vol / 1e+9) * 1025, 2).ToString() + " kg");
-            report.Add("Tolerance volume: " + Math.Round((tolVolume * hull.Vol), 2).ToString() + " mm3 = " + Math.Round((tolVolume * hull.Vol / 1e+9) * 1025, 2).ToString() + " kg");
+            report.Add("Target volume = " + Math.Round(targetVol, 2).ToString() + " mm3 = " + Math.Round((targetVol / 1e+9) * waterdensity, 2).ToString() + " kg");
+            report.Add("Starting volume = " + Math.Round(hull.Vol, 2).ToString() + " mm3 = " + Math.Round((hull.Vol / 1e+9) * waterdensity, 2).ToString() + " kg");
+            report.Add("Tolerance volume: " + Math.Round((tolVolume * hull.Vol), 2).ToString() + " mm3 = " + Math.Round((tolVolume * hull.Vol / 1e+9) * waterdensity, 2).ToString() + " kg");
 
             foreach (string x in report)
             {

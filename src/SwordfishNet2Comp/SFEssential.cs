@@ -84,8 +84,8 @@ namespace FenreDex
             tolDistance *= refLength;
             report.Add("Tolerance distance to start: " + Math.Round(tolDistance, 2).ToString() + " mm");
             double refVol = L_mostRecentHull.Weight / waterdensity * 1E09;
-            report.Add("Volume = " + Math.Round(refVol, 2).ToString() + " mm3 = " + Math.Round(refVol / 1E09 * 1025, 2).ToString() + " kg");
-            report.Add("Tolerance volume: " + Math.Round(tolVol_i * refVol, 2).ToString() + " mm3 = " + Math.Round(tolVol_i * refVol / 1E09 * 1025, 2).ToString() + " kg");
+            report.Add("Volume = " + Math.Round(refVol, 2).ToString() + " mm3 = " + Math.Round(refVol / 1E09 * waterdensity, 2).ToString() + " kg");
+            report.Add("Tolerance volume: " + Math.Round(tolVol_i * refVol, 2).ToString() + " mm3 = " + Math.Round(tolVol_i * refVol / 1E09 * waterdensity, 2).ToString() + " kg");
             if (mode == 1)
             {
                 var losMsg = "Mode = 1 is under development. Please use mode = 0 from a Brep routine or mode = 2 for a Hydro Sections routine.";

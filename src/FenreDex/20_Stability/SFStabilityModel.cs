@@ -116,8 +116,8 @@ namespace FenreDex
             iterationsReport.Add("Tolerance distance to start: " + Math.Round(iTolLOA, 2).ToString() + " mm");
 
             iTolVol = (outSFHull_TimeCheck.Weight / waterdensity) * 1000000000;
-            iterationsReport.Add("Volume = " + Math.Round(iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVol / 1000000000 * 1025,2) + " kg");
-            iterationsReport.Add("Tolerance volume: " + Math.Round(iTolVolPrc * iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVolPrc * iTolVol / 1000000000 * 1025, 2) + " kg");
+            iterationsReport.Add("Volume = " + Math.Round(iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVol / 1000000000 * waterdensity,2) + " kg");
+            iterationsReport.Add("Tolerance volume: " + Math.Round(iTolVolPrc * iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVolPrc * iTolVol / 1000000000 * waterdensity, 2) + " kg");
 
 
             if (mode == 1)
