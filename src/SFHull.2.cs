@@ -99,7 +99,8 @@ namespace FenreDex
 
             // **********************************  定义  **********************************
             bool _escPressed = false;
-            RhinoApp.EscapeKeyPressed += (s, e) => { _escPressed = true; };
+            EventHandler escHandler = (s, e) => { _escPressed = true; };
+            RhinoApp.EscapeKeyPressed += escHandler;
 
             // inputs
             SFLoadCase scenario = LoadCase;
@@ -147,6 +148,7 @@ namespace FenreDex
 
                 newHull = null;
                 if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                RhinoApp.EscapeKeyPressed -= escHandler;
                 return;
             }
 
@@ -159,6 +161,7 @@ namespace FenreDex
                 newHull = null;
 
                 if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                RhinoApp.EscapeKeyPressed -= escHandler;
                 return;
             }
 
@@ -171,6 +174,7 @@ namespace FenreDex
                 newHull = null;
 
                 if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                RhinoApp.EscapeKeyPressed -= escHandler;
                 return;
             }
 
@@ -249,6 +253,7 @@ namespace FenreDex
                     RhinoApp.WriteLine("Operation aborted by ESC button.");
                     newHull = null;
                     if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                    RhinoApp.EscapeKeyPressed -= escHandler;
                     return;
                 }
 
@@ -259,6 +264,7 @@ namespace FenreDex
                         RhinoApp.WriteLine("Operation aborted by ESC button.");
                         newHull = null;
                         if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                        RhinoApp.EscapeKeyPressed -= escHandler;
                         return;
                     }
 
@@ -435,6 +441,7 @@ namespace FenreDex
             report.Add("distanceList");
             report.AddRange(distanceList);
 
+            RhinoApp.EscapeKeyPressed -= escHandler;
             //************ Output ************
             if (operationSucceeds)
             {
