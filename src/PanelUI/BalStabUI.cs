@@ -868,7 +868,7 @@ namespace FenreDex.PanelUI
                     Title = "Report",
                     ClientSize = new Size(800, 600)
                 };
-                this.UseRhinoStyle();
+                dlg.UseRhinoStyle();
 
                 var textArea = new TextArea
                 {
@@ -1082,7 +1082,7 @@ namespace FenreDex.PanelUI
                     Title = "Report",
                     ClientSize = new Size(800, 600)
                 };
-                this.UseRhinoStyle();
+                dlg.UseRhinoStyle();
 
                 var textArea = new TextArea
                 {
@@ -1357,7 +1357,7 @@ namespace FenreDex.PanelUI
                 }
             }
 
-            if (DGSections != null)
+            if (DGSections != null && sfhull == StabTempHull)
             {
                 var attribDG = new Rhino.DocObjects.ObjectAttributes();
                 attribDG.Name = "DG_Sections";
@@ -1372,7 +1372,7 @@ namespace FenreDex.PanelUI
                     }
                 }
             }
-            if (DGButtocks != null)
+            if (DGButtocks != null && sfhull == StabTempHull)
             {
                 var attribDG = new Rhino.DocObjects.ObjectAttributes();
                 attribDG.Name = "DG_Buttocks";
@@ -1387,7 +1387,7 @@ namespace FenreDex.PanelUI
                     }
                 }
             }
-            if (DGWaterlines != null)
+            if (DGWaterlines != null && sfhull == StabTempHull)
             {
                 var attribDG = new Rhino.DocObjects.ObjectAttributes();
                 attribDG.Name = "DG_Waterlines";
@@ -1508,7 +1508,7 @@ namespace FenreDex.PanelUI
             SFPlugin._StabilityGridConduit.Clear();
             SFPlugin._StabilityGridConduit.Enabled = false;
             RhinoDoc.ActiveDoc?.Views.Redraw();
-            base.OnClosed(e);
+            base.OnClosing(e);
         }
     }
 }
