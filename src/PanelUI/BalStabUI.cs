@@ -375,10 +375,10 @@ namespace FenreDex.PanelUI
             var mainWindow = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
             Owner = mainWindow ?? RhinoEtoApp.MainWindow;
             this.UseRhinoStyle();
-            Owner = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
+            Owner = mainWindow ?? RhinoEtoApp.MainWindow;
 
-            this.UpdateInput();
             this.BuildLayout();
+            this.UpdateInput();
             UpdateRunButtons();
 
             CustomDisplay tempDisplay = SFPlugin.DynamicDisplay;
