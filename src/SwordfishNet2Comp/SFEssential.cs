@@ -507,7 +507,7 @@ namespace FenreDex
             }
             else if (i_tot < itotMax + 1)
             {
-                i_tot -= 1;
+                i_tot = Math.Max(i_tot - 1, 0);
             }
             currentHull.TimingReport = timingReport;
             outHull = currentHull;

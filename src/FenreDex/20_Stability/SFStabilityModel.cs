@@ -650,7 +650,7 @@ namespace FenreDex
             }
             else if (iTot < iTotMax + 1)
             {
-                iTot = iTot - 1;
+                iTot = Math.Max(iTot - 1, 0);
             }
 
             outSFHull.TimingReport = timingReport;
