@@ -99,7 +99,8 @@ namespace FenreDex
 
             // **********************************  定义  **********************************
             bool _escPressed = false;
-            RhinoApp.EscapeKeyPressed += (s, e) => { _escPressed = true; };
+            EventHandler escHandler = (s, e) => { _escPressed = true; };
+            RhinoApp.EscapeKeyPressed += escHandler;
 
             // inputs
             SFLoadCase scenario = LoadCase;
@@ -147,6 +148,7 @@ namespace FenreDex
 
                 newHull = null;
                 if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                RhinoApp.EscapeKeyPressed -= escHandler;
                 return;
             }
 
@@ -159,6 +161,7 @@ namespace FenreDex
                 newHull = null;
 
                 if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                RhinoApp.EscapeKeyPressed -= escHandler;
                 return;
             }
 
@@ -171,6 +174,7 @@ namespace FenreDex
                 newHull = null;
 
                 if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                RhinoApp.EscapeKeyPressed -= escHandler;
                 return;
             }
 
@@ -208,9 +212,9 @@ namespace FenreDex
                 report.Add("Self CG generated");
             }
 
-            report.Add("Target volume = " + Math.Round(targetVol, 2).ToString() + " mm3 = " + Math.Round((targetVol / 1e+9) * 1025, 2).ToString() + " kg");
-            report.Add("Starting volume = " + Math.Round(hull.Vol, 2).ToString() + " mm3 = " + Math.Round((hull.Vol / 1e+9) * 1025, 2).ToString() + " kg");
-            report.Add("Tolerance volume: " + Math.Round((tolVolume * hull.Vol), 2).ToString() + " mm3 = " + Math.Round((tolVolume * hull.Vol / 1e+9) * 1025, 2).ToString() + " kg");
+            report.Add("Target volume = " + Math.Round(targetVol, 2).ToString() + " mm3 = " + Math.Round((targetVol / 1e+9) * waterdensity, 2).ToString() + " kg");
+            report.Add("Starting volume = " + Math.Round(hull.Vol, 2).ToString() + " mm3 = " + Math.Round((hull.Vol / 1e+9) * waterdensity, 2).ToString() + " kg");
+            report.Add("Tolerance volume: " + Math.Round((tolVolume * hull.Vol), 2).ToString() + " mm3 = " + Math.Round((tolVolume * hull.Vol / 1e+9) * waterdensity, 2).ToString() + " kg");
 
             foreach (string x in report)
             {
@@ -249,6 +253,7 @@ namespace FenreDex
                     RhinoApp.WriteLine("Operation aborted by ESC button.");
                     newHull = null;
                     if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                    RhinoApp.EscapeKeyPressed -= escHandler;
                     return;
                 }
 
@@ -259,6 +264,7 @@ namespace FenreDex
                         RhinoApp.WriteLine("Operation aborted by ESC button.");
                         newHull = null;
                         if (DEV_MODE) { outReport = report; } else { outReport = shortReport; }
+                        RhinoApp.EscapeKeyPressed -= escHandler;
                         return;
                     }
 
@@ -393,7 +399,7 @@ namespace FenreDex
                     RhinoApp.WriteLine("iMax reached. Operation aborted");
                     break;
                 }
-                else if (distance <= tolLOA)
+                else if ((distance <= tolLOA) && (i <= iTot))
                 {
                     report.Add("Distance ok");
                     shortReport.Add("Result: Success");
@@ -435,6 +441,7 @@ namespace FenreDex
             report.Add("distanceList");
             report.AddRange(distanceList);
 
+            RhinoApp.EscapeKeyPressed -= escHandler;
             //************ Output ************
             if (operationSucceeds)
             {

@@ -37,7 +37,9 @@ namespace FenreDex
             Rhino.UI.RhinoEtoApp.MainWindowForDocument(Rhino.RhinoDoc.ActiveDoc);
             Pform.Closing += (s, e) => { _escPressed = true; };
             Pform.Show();
-            RhinoApp.EscapeKeyPressed += delegate { _escPressed = true; Pform.Close(); };
+            EventHandler escHandler = delegate { _escPressed = true; Pform.Close(); };
+            RhinoApp.EscapeKeyPressed += escHandler;
+            Pform.Closed += (s, e) => { RhinoApp.EscapeKeyPressed -= escHandler; };
             var currentHull = this.DuplicateSFHull(true);
             Array.Clear(currentHull.Stability, 0, 181);
             var L_mostRecentHull = this.DuplicateSFHull(true);
@@ -82,8 +84,8 @@ namespace FenreDex
             tolDistance *= refLength;
             report.Add("Tolerance distance to start: " + Math.Round(tolDistance, 2).ToString() + " mm");
             double refVol = L_mostRecentHull.Weight / waterdensity * 1E09;
-            report.Add("Volume = " + Math.Round(refVol, 2).ToString() + " mm3 = " + Math.Round(refVol / 1E09 * 1025, 2).ToString() + " kg");
-            report.Add("Tolerance volume: " + Math.Round(tolVol_i * refVol, 2).ToString() + " mm3 = " + Math.Round(tolVol_i * refVol / 1E09 * 1025, 2).ToString() + " kg");
+            report.Add("Volume = " + Math.Round(refVol, 2).ToString() + " mm3 = " + Math.Round(refVol / 1E09 * waterdensity, 2).ToString() + " kg");
+            report.Add("Tolerance volume: " + Math.Round(tolVol_i * refVol, 2).ToString() + " mm3 = " + Math.Round(tolVol_i * refVol / 1E09 * waterdensity, 2).ToString() + " kg");
             if (mode == 1)
             {
                 var losMsg = "Mode = 1 is under development. Please use mode = 0 from a Brep routine or mode = 2 for a Hydro Sections routine.";
@@ -91,6 +93,7 @@ namespace FenreDex
                 report.Add(losMsg);
                 outHull = null;
                 outReport = isDevMode ? report : shortReport;
+                Pform.Close();
                 return;
             }
             if (mode == 2)
@@ -102,6 +105,7 @@ namespace FenreDex
                     report.Add(losMsg);
                     outHull = null;
                     outReport = isDevMode ? report : shortReport;
+                    Pform.Close();
                     return;
                 }
             }
@@ -362,6 +366,7 @@ namespace FenreDex
                             processCounter += 1;
                         }
                     }
+                    if (i_tot > itotMax) escapeLoop = true;
                     if (escapeLoop)
                     {
                         break;
@@ -429,6 +434,7 @@ namespace FenreDex
                         {
                             report.Add("-----------------  iTotMax REACHED -----------------");
                             report.Add("operation aborted");
+                            escapeLoop = true;
                             break;
                         }
                         else if (L_distance <= tolDistance && !escapeLoop)
@@ -501,7 +507,7 @@ namespace FenreDex
             }
             else if (i_tot < itotMax + 1)
             {
-                i_tot -= 1;
+                i_tot = Math.Max(i_tot - 1, 0);
             }
             currentHull.TimingReport = timingReport;
             outHull = currentHull;

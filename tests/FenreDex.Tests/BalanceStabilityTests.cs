@@ -42,7 +42,8 @@ public class BalanceStabilityTests
     [Fact]
     public void BalanceSinksTheBoxToTheLoadCaseAndBakes()
     {
-        var ui = OpenWithLoadCase(Host.StartWithBoxHull(), 5500);
+        var panel = Host.StartWithBoxHull();
+        var ui = OpenWithLoadCase(panel, 5500);
         Assert.True(ui.runBtn1.Enabled);
         ui.Click("Run Balance");
 
@@ -66,6 +67,18 @@ public class BalanceStabilityTests
         var names = doc.Groups.GroupMembers(doc.Groups.Count - 1).Select(o => o.Attributes.Name).ToList();
         foreach (var n in new[] { "CG", "CB", "CF", "DWL", "Hull" })
             Assert.Contains(n, names);
+
+        // a V hull with its centre of buoyancy under the CG, and a budget of one iteration that ends before the
+        // volume is reached: no balanced hull
+        var texts = Host.AnswerMessages();
+        var vHull = Host.VPrismMesh();
+        vHull.Transform(Transform.Scale(new Point3d(6500, 0, 0), 2)); // 24 x 6 x 3 m, centre at x = 5500
+        panel.LoadHull("Mesh", vHull);
+        panel.Click("Balance && Stability");
+        SFPlugin.MySettings.BalanceMaxI = 1;
+        ui.Click("Run Balance");
+        Assert.Null(ui.BalancedHull);
+        Assert.Contains("Balance routine did not converge. Hull result is null.", texts);
     }
 
     [Fact]
@@ -77,7 +90,9 @@ public class BalanceStabilityTests
         var ui = OpenWithLoadCase(panel);
         ui.tabs.SelectedIndex = 1;
         ui.S_End.Value = 30;
+        int esc = RhinoApp.HostEscapeHandlerCount;
         ui.Click("Run Stability");
+        Assert.Equal(esc, RhinoApp.HostEscapeHandlerCount); // the ended run no longer listens to Esc
 
         var res = ui.StabComputedHull;
         for (int a = 0; a <= 30; a++) Assert.NotNull(res.Stability[a]);
@@ -108,6 +123,25 @@ public class BalanceStabilityTests
         var baked = doc.Groups.GroupMembers(doc.Groups.Count - 1).First(o => o.Attributes.Name == "Hull");
         double heel = 20 * Math.PI / 180; // heeled 4 m x 2 m section: height 2000 cos + 4000 sin
         Assert.Equal(2000 * Math.Cos(heel) + 4000 * Math.Sin(heel), ((Brep)baked.Geometry).GetBoundingBox(true).Diagonal.Z, 5.0);
+
+        // the box as a mesh, with an iteration budget that ends before 30 deg: the quick grid cuts the mesh,
+        // and baking an angle left without a result adds nothing
+        Host.AnswerMessages();
+        panel.LoadHull("Mesh", Host.Box(0, -2000, -1000, 10000, 2000, 1000));
+        panel.Click("Balance && Stability");
+        SFPlugin.MySettings.StabilityMaxI = 10;
+        ui.Click("Run Stability");
+        res = ui.StabComputedHull;
+        Assert.Null(res.Stability[30]);
+        slider = ui.Output2.Find<Slider>(_ => true);
+        slider.Value = 1;
+        Assert.Same(res.Stability[1], ui.StabTempHull);
+        foreach (var dg in new[] { ui.DGSections, ui.DGButtocks, ui.DGWaterlines })
+            Assert.NotEmpty(dg);
+        slider.Value = 30;
+        int count = doc.Objects.Count;
+        ui.Output2.Click("Bake to Rhino");
+        Assert.Equal(count, doc.Objects.Count);
     }
 
     [Fact]

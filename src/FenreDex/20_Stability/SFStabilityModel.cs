@@ -30,11 +30,13 @@ namespace FenreDex
             Pform.Closing += (s, e) => { _escPressed = true;};
             Pform.Show();
             
-            RhinoApp.EscapeKeyPressed += (s, e) =>
+            EventHandler escHandler = (s, e) =>
             {
                 _escPressed = true;
                 Pform.Close();
             };
+            RhinoApp.EscapeKeyPressed += escHandler;
+            Pform.Closed += (s, e) => { RhinoApp.EscapeKeyPressed -= escHandler; };
 
             CreateStabilityDisplayCurves();
 
@@ -114,8 +116,8 @@ namespace FenreDex
             iterationsReport.Add("Tolerance distance to start: " + Math.Round(iTolLOA, 2).ToString() + " mm");
 
             iTolVol = (outSFHull_TimeCheck.Weight / waterdensity) * 1000000000;
-            iterationsReport.Add("Volume = " + Math.Round(iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVol / 1000000000 * 1025,2) + " kg");
-            iterationsReport.Add("Tolerance volume: " + Math.Round(iTolVolPrc * iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVolPrc * iTolVol / 1000000000 * 1025, 2) + " kg");
+            iterationsReport.Add("Volume = " + Math.Round(iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVol / 1000000000 * waterdensity,2) + " kg");
+            iterationsReport.Add("Tolerance volume: " + Math.Round(iTolVolPrc * iTolVol, 2).ToString() + " mm3 = " + Math.Round(iTolVolPrc * iTolVol / 1000000000 * waterdensity, 2) + " kg");
 
 
             if (mode == 1)
@@ -133,6 +135,8 @@ namespace FenreDex
                     outReport = shortReport;
                 }
 
+                Pform.Close();
+                myPrev.Clear();
                 return;
             }
 
@@ -151,6 +155,8 @@ namespace FenreDex
                     outReport = shortReport;
                 }
 
+                Pform.Close();
+                myPrev.Clear();
                 return;
             }
 
@@ -482,6 +488,7 @@ namespace FenreDex
                         iTimeout++;
                     }
 
+                    if (iTot > iTotMax) error = true;
                     if (error == true) break;
 
                     iterationsReport.Add("Starting TRIM ROUTINE");
@@ -561,6 +568,7 @@ namespace FenreDex
                     {
                         iterationsReport.Add("-----------------  iTotMax REACHED -----------------");
                         iterationsReport.Add("operation aborted");
+                        error = true;
                         break;
                     }
                     else if (distance <= iTolLOA && error == false)
@@ -642,7 +650,7 @@ namespace FenreDex
             }
             else if (iTot < iTotMax + 1)
             {
-                iTot = iTot - 1;
+                iTot = Math.Max(iTot - 1, 0);
             }
 
             outSFHull.TimingReport = timingReport;
