@@ -271,33 +271,34 @@ namespace FenreDex
             {
                 if (what == "S")
                 {
-                    for (int i = (int)units; i < b.Max.X; i += (int)units)
+                    for (double i = units; i < b.Max.X; i += units)
                     {
                         planeList.Add(new Plane(new Point3d(i, 0, 0), lookup));
                     }
-                    for (int i = 0; i > b.Min.X; i -= (int)units)
+                    for (double i = 0; i > b.Min.X; i -= units)
                     {
                         planeList.Add(new Plane(new Point3d(i, 0, 0), lookup));
                     }
+                    planeList = planeList.OrderByDescending(p => p.OriginX).ToList(); // bow first, as by number, for the split sides
                 }
                 else if (what == "B")
                 {
-                    for (int i = (int)units; i < b.Max.Y; i += (int)units)
+                    for (double i = units; i < b.Max.Y; i += units)
                     {
                         planeList.Add(new Plane(new Point3d(0, i, 0), lookup));
                     }
-                    for (int i = 0; i > b.Min.Y; i -= (int)units)
+                    for (double i = 0; i > b.Min.Y; i -= units)
                     {
                         planeList.Add(new Plane(new Point3d(0, i, 0), lookup));
                     }
                 }
                 else if (what == "W")
                 {
-                    for (int i = (int)units; i < b.Max.Z; i += (int)units)
+                    for (double i = units; i < b.Max.Z; i += units)
                     {
                         planeList.Add(new Plane(new Point3d(0, 0, i), lookup));
                     }
-                    for (int i = -(int)units; i > b.Min.Z; i -= (int)units)
+                    for (double i = -units; i > b.Min.Z; i -= units)
                     {
                         planeList.Add(new Plane(new Point3d(0, 0, i), lookup));
                     }
@@ -350,7 +351,7 @@ namespace FenreDex
                     {
                         continue;
                     }
-                    po.X = 0;
+                    po.X = b.Max.X;
                     po.Z = b.Min.Z;
                 }
 

@@ -59,6 +59,11 @@ public class DesignGridTests
         Assert.Contains(comb.Hairs, h => h.Length > 1);
         doc.Views.Redraw();
         Assert.Equal(drawn + 49, doc.Views.LastPipeline.Drawn.Count(d => d.Method == "DrawCurve"));
+
+        ui.boxWat.numDouble.Value = 333.3; // a spacing with decimals is kept as it is
+        Thread.Sleep(1100);
+        Application.Instance.RunIteration();
+        Assert.Equal(new[] { "-1", "-0.667", "-0.333", "0.333", "0.667", "1" }, Positions(ui.boxWat));
     }
 
     [Fact]
@@ -76,6 +81,9 @@ public class DesignGridTests
             {
                 // each curve is the side's half of the full one: y <= 0 (starboard) or y >= 0 (port)
                 foreach (var b in boxes) b.dropdown.SelectedKey = side;
+                ui.boxBut.dropdown.SelectedKey = side; // the side's buttocks run the whole length
+                Assert.All(SFPlugin.MyHull.Buttocks.SelectMany(p => p.Curves), c => Assert.Equal(12000, c.GetBoundingBox(true).Diagonal.X, 3));
+                Assert.All(SFPlugin.MyHull.Buttocks, p => Assert.True(p.Position * sign >= 0));
                 for (int k = 0; k < 3; k++)
                 {
                     var half = Plane(boxes[k], k == 2 ? 0 : 5).Curves.Single();
