@@ -93,7 +93,7 @@ namespace FenreDex
                 curvesListFront[6].Add(zAxis);
             }
 
-            if (hull.Source == 0 || hull.Source == 1)
+            if ((hull.Source == 0 || hull.Source == 1) && hull.Hull != null)
             {
                 if (edgesColor != null)
                 {
@@ -117,7 +117,7 @@ namespace FenreDex
                     meshingParameters = MeshingParameters.QualityRenderMesh;
                     var meshArray = Mesh.CreateFromBrep(hull.Hull, meshingParameters);
 
-                    foreach (var meshPart in meshArray)
+                    foreach (var meshPart in meshArray ?? new Mesh[0])
                     {
                         brepMesh.Append(meshPart);
                     }
@@ -837,7 +837,7 @@ namespace FenreDex
 
             if (edgesColor != null)
             {
-                if (hull.Source == 0 || hull.Source == 1)
+                if ((hull.Source == 0 || hull.Source == 1) && hull.Hull != null)
                 {
                     foreach (var be in hull.Hull.Edges)
                     {
@@ -854,7 +854,7 @@ namespace FenreDex
                     var meshingParameters = MeshingParameters.QualityRenderMesh;
                     var meshArray = Mesh.CreateFromBrep(hull.Hull, meshingParameters);
 
-                    foreach (var meshPart in meshArray)
+                    foreach (var meshPart in meshArray ?? new Mesh[0])
                     {
                         brepMesh.Append(meshPart);
                     }

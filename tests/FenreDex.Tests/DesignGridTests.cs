@@ -148,6 +148,16 @@ public class DesignGridTests
         empty.Click("Design Grid");
         SFPlugin.DesignGridModal.Click("Generate Linesplan Sheet");
         Assert.Equal(new[] { "SFHull is null." }, shown);
+
+        // a half hull that was not closed (a closed box given as a half): drawn from its half, without the closed hull
+        var half = Host.Start();
+        half.LoadHull("Half Stb Polysurface", Brep.CreateFromBox(new BoundingBox(new Point3d(0, -2000, -1000), new Point3d(10000, 0, 1000))));
+        Assert.Null(SFPlugin.MyHull.Hull);
+        half.Click("Design Grid");
+        SFPlugin.DesignGridModal.Find<TextBox>(t => true).Text = "Half";
+        SFPlugin.DesignGridModal.Click("Generate Linesplan In Place");
+        var sections = RhinoDoc.ActiveDoc.Layers.FindByFullPath("Half::Sections::FR_+909", -1);
+        Assert.Contains(RhinoDoc.ActiveDoc.Objects, o => o.Attributes.LayerIndex == sections && o.Geometry is Curve);
     }
 
     [Fact]
