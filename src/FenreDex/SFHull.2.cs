@@ -242,7 +242,7 @@ namespace FenreDex
                 // bounding box computation below - compute bounding box for whole model and hull
                 Point3d mergedMin = totalBB.Min;
                 Point3d oppTrPoint = new Point3d(mergedMin.X, 0, 0);
-                Point3d oppPoint = new Point3d(rotDWLbb.Max.X, 0, 0);
+                Point3d oppPoint = new Point3d(totalBB.Max.X, 0, 0);
                 Line baseCurve = new Line(oppTrPoint, oppPoint);
 
                 // line is reduced by length / subdivisions - will be the sample span
@@ -560,6 +560,10 @@ namespace FenreDex
                     }
                 }
 
+                // no immersed breps: the largest area the samples cut from the hull
+                if (ImmersedBrep.Count == 0)
+                    Am = normMax1;
+
 
 
             }
@@ -655,7 +659,7 @@ namespace FenreDex
                 VolumeFwd += Cp_ARef_Fp[i].GetVolume();
             }
 
-            if (AmX != null && Am != null)
+            if (AmX != null && Am != null && ImmersedBrep.Count > 0)
             {
                 Cp_aft = VolumeAft / ((double)Am * Math.Abs(totalBB.Min.X - (double)AmX));
                 Cp_fwd = VolumeFwd / (Am * Math.Abs((double)AmX - totalBB.Max.X));
@@ -704,7 +708,7 @@ namespace FenreDex
 
             double mFrm = Math.Abs(bbCM.Min.Y - bbCM.Max.Y);
 
-            if (Am != null)
+            if (Am != null && ImmersedBrep.Count > 0)
                 Cm = (double)Am / (mFrm * Math.Abs(bbCM.Min.Z));
             else
                 Cm = null;
@@ -774,11 +778,14 @@ namespace FenreDex
 
             foreach (var indx in dist021) dist1.Add(BBpoints[dist011.IndexOf(indx)]);
 
-            FFpt = dist[0];
-            FF = dist[0].Z;
+            if (dist.Count > 0)
+            {
+                FFpt = dist[0];
+                FF = dist[0].Z;
 
-            FApt = dist1[0];
-            FA = dist1[0].Z;
+                FApt = dist1[0];
+                FA = dist1[0].Z;
+            }
 
 
             Curve[] Trimcurve = new Curve[0];

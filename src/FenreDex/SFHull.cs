@@ -57,6 +57,9 @@ namespace FenreDex
 
             }
 
+            if (sourceGeometry == null)
+                return;
+
             sourceGeometry.Transform(tr);
 
             BoundingBox bbs = sourceGeometry.GetBoundingBox(true);
@@ -551,8 +554,11 @@ namespace FenreDex
                 
             }
 
-            BM_l = Ix / Vol;
-            BM_t = Iy / Vol;
+            if (Vol != 0)
+            {
+                BM_l = Ix / Vol;
+                BM_t = Iy / Vol;
+            }
 
             //Perform Transformation between the given FoR and the WorldXY; it allows we all transformations
             //But the heel, drift and BM are "locked" in the way

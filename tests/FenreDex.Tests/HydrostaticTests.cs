@@ -53,6 +53,10 @@ public class HydrostaticTests
             var ui = SFPlugin.HydroModal;
             var names = new[] { "Vol", "Displ", "WPA", "LCB", "VCB", "BM_t", "BM_l", "T" };
             var sections = names.Select(n => Num(ui, n)).ToList();
+            ui.runSac.Checked = true; // SAC on sections: no immersed brep, the hull is cut; both hulls are prisms: Cp 1
+            Assert.Equal(1, Num(ui, "Cp"), 2);
+            Assert.Equal(new[] { "null", "null", "null" }, new[] { "Cm", "Cp_aft", "Cp_fwd" }.Select(n => Row(ui, n))); // they need the immersed brep
+            ui.runSac.Checked = false;
             ui.typeRadio.SelectedKey = "Brep";
             Assert.Equal(0, ui.type);
             for (int i = 0; i < names.Length; i++)
@@ -118,6 +122,19 @@ public class HydrostaticTests
         var messages = Host.AnswerMessages();
         panel.Click("Hydrostatic");
         Assert.Contains("You can't use this module with a null SFHull", messages);
+
+        // a closed box loaded as a half hull is not closed again: no hull to compute on, nothing computed
+        panel = Host.Start();
+        panel.LoadHull("Half Stb Polysurface", Brep.CreateFromBox(new BoundingBox(new Point3d(0, -2000, -1000), new Point3d(10000, 2000, 1000))));
+        Assert.Null(SFPlugin.MyHull.Hull);
+        panel.Click("Hydrostatic");
+        Assert.Equal(0, Num(SFPlugin.HydroModal, "Vol"));
+
+        // a hull clear of the water: no volume, no metacentre above it
+        panel = Host.Start();
+        panel.LoadHull("Mesh", Host.Box(0, -2000, 100, 10000, 2000, 1100));
+        panel.Click("Hydrostatic");
+        Assert.Equal((0.0, 0.0), (Num(SFPlugin.HydroModal, "BM_t"), Num(SFPlugin.HydroModal, "BM_l")));
 
         panel = Host.StartWithBoxHull();
         panel.Click("Hydrostatic");
