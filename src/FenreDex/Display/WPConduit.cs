@@ -117,10 +117,12 @@ namespace FenreDex.Display
 
         public Plane? DrawXYPlane()
         {
+            waterplane = null;
             currentMode = null;
             Pln = Plane.WorldXY;
             Plane wlp = Rhino.Geometry.Plane.WorldXY;
             Curve cn = GetProjectedCurve(wlp);
+            if (cn == null) { return null; }
             double tol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             Brep[] wl = Brep.CreatePlanarBreps(cn, tol);
             if (wl == null) { return null; }
@@ -143,6 +145,7 @@ namespace FenreDex.Display
             Pln = tempPlane;
 
             Curve cn = GetProjectedCurve(tempPlane);
+            if (cn == null) { return null; }
             double tol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             Brep[] wl = Brep.CreatePlanarBreps(cn, tol);
             if (wl == null) { return null; }
@@ -169,6 +172,7 @@ namespace FenreDex.Display
             Pln = pln0;
 
             Curve cn = GetProjectedCurve(pln0);
+            if (cn == null) { return null; }
             double tol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             Brep[] wl = Brep.CreatePlanarBreps(cn, tol);
             if (wl == null) { return null; }
@@ -199,6 +203,7 @@ namespace FenreDex.Display
             Pln = pln0;
             
             Curve cn = GetProjectedCurve(pln0);
+            if (cn == null) { return null; }
             double tol = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             Brep[] wl = Brep.CreatePlanarBreps(cn, tol);
             if (wl == null) { return null; }
