@@ -152,6 +152,11 @@ public partial class SFHull
         if (type == 0) { divs = Convert.ToInt32(checkCurve.GetLength()/step); }
         else if (type == 1) { divs = Convert.ToInt32(parameter-1); }
         double[] t = checkCurve.DivideByCount(divs, true);
+        if (t == null)
+        {
+            Application.WriteLine("*** SWORDFISH ERROR: from Create HydroSection Curves: cannot divide the hull in {0} sections.", parameter);
+            return;
+        }
 
         double realStep = (checkCurve.PointAt(t[0])).DistanceTo(checkCurve.PointAt(t[1]));
 
@@ -280,6 +285,13 @@ public partial class SFHull
             thisHull.Weight = this.Weight;
 
             thisHull.FoR = this.FoR;
+
+            thisHull.Compartments = this.Compartments.Select(c => new Compartment()
+            {
+                BrepGeo = c.BrepGeo.DuplicateBrep(),
+                isDamaged = c.isDamaged,
+                Sections = c.Sections.Select(crv => crv.DuplicateCurve()).ToList()
+            }).ToList();
 
             return thisHull;
         }
@@ -827,9 +839,10 @@ public partial class SFHull
             Point3d[] divpoints;
 
             int divs = Convert.ToInt32(bbchord.Length / dist);
-            divdist = bbchord.Length / divs;
 
             if (divs == 0) { divs = 2; }
+
+            divdist = bbchord.Length / divs;
 
             bbchord.ToNurbsCurve().DivideByCount(divs, true, out divpoints);
 
@@ -881,7 +894,7 @@ public partial class SFHull
             }
         }
 
-        center = center / totArea;
+        if (totArea != 0) center = center / totArea;
     }
 
 }
