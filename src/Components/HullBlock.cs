@@ -700,6 +700,7 @@ namespace FenreDex.PanelUI
 				{
 					foreach (var id in _pendingDeletes)
 					{
+						if (doc.Objects.FindId(id) != null) continue;
 						_trackedIds.Remove(id);
 						_trackedIdsHalf.Remove(id);
 						_trackedIdsClosed.Remove(id);

@@ -90,7 +90,7 @@ namespace Rhino.DocObjects.Tables
         public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips)
             => _objects.Where(o => o.IsSelected(false) != 0).ToList();
 
-        /// <summary>Replaces the geometry of an object; the new object keeps the id, attributes and selection. Raises RhinoDoc.ReplaceRhinoObject.</summary>
+        /// <summary>Replaces the geometry of an object; the new object keeps the id, attributes and selection. Raises RhinoDoc.ReplaceRhinoObject, then DeleteRhinoObject for the old object, as Rhino does.</summary>
         public bool Replace(Guid objectId, GeometryBase geometry)
         {
             int i = _objects.FindIndex(o => o.Id == objectId);
@@ -102,6 +102,7 @@ namespace Rhino.DocObjects.Tables
             old.IsDeleted = true;
             old.Select(false);
             _doc.OnReplaceRhinoObject(new RhinoReplaceObjectEventArgs(_doc, old, obj));
+            _doc.OnDeleteRhinoObject(new RhinoObjectEventArgs(old));
             return true;
         }
         public bool Replace(ObjRef objref, GeometryBase geometry) => objref != null && Replace(objref.ObjectId, geometry);
