@@ -389,6 +389,7 @@ namespace FenreDex.PanelUI
 				if (go.CommandResult() == Result.Success)
 				{
 					// Create SFHull object each time selection is made
+					var previousHull = SFPlugin.MyHull;
 					SFPlugin.MyHull = new SFHull();
 
 					ObjRef[] rhinoObjects = go.Objects();
@@ -533,6 +534,7 @@ namespace FenreDex.PanelUI
 							if (go2.CommandResult() != Result.Success)
 							{
 								RhinoApp.WriteLine("No closed polysurfaces selected. Operation cancelled.");
+								SFPlugin.MyHull = previousHull;
 								return false;
 							}
 

@@ -105,6 +105,14 @@ public class HullImportTests
         Assert.True(hull.Hull.IsSolid);
         Assert.Equal(4000 * 3000 * 1000.0, hull.Hull.GetVolume(), 1e-3);
         Assert.Equal("✓ Ok!", Block(panel).resFH.Text);
+
+        // the second selection cancelled: the loaded hull stays
+        Host.AnswerMessages(DialogResult.Ok);
+        GetObject.SelectionQueue.Enqueue(new[] { half });
+        GetObject.SelectionQueue.Enqueue(new Guid[0]);
+        var output = CommandLine(() => panel.Click("Load Geometries"));
+        Assert.Contains("No closed polysurfaces selected", output);
+        Assert.Same(hull, SFPlugin.MyHull);
     }
 
     [Fact]
