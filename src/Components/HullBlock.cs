@@ -106,14 +106,12 @@ namespace FenreDex.PanelUI
 					}
 				};
 
-				var doc = RhinoDoc.ActiveDoc;
-
 				btnHH.Click += (s, e) =>
 				{
 					if (SFPlugin.MyHull != null)
 					{
 						RhinoDoc.ActiveDoc.Objects.AddBrep(SFPlugin.MyHull.HalfHull);
-						doc.Views.Redraw();
+						RhinoDoc.ActiveDoc.Views.Redraw();
 					}
 				};
 				btnFH.Click += (s, e) =>
@@ -121,7 +119,7 @@ namespace FenreDex.PanelUI
 					if (SFPlugin.MyHull != null)
 					{
 						RhinoDoc.ActiveDoc.Objects.AddBrep(SFPlugin.MyHull.Hull);
-						doc.Views.Redraw();
+						RhinoDoc.ActiveDoc.Views.Redraw();
 					}
 				};
 				btnHS.Click += (s, e) =>
@@ -134,14 +132,14 @@ namespace FenreDex.PanelUI
 							SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, SFPlugin.DynamicDisplay, resHS, false);
 						}
 
-						int gId = doc.Groups.Add("HydroSections");
+						int gId = RhinoDoc.ActiveDoc.Groups.Add("HydroSections");
 						foreach (Curve section in SFPlugin.MyHull.HydroSections)
 						{
 							var attributes = new ObjectAttributes();
 							attributes.AddToGroup(gId);
-							doc.Objects.AddCurve(section, attributes);
+							RhinoDoc.ActiveDoc.Objects.AddCurve(section, attributes);
 						}
-						doc.Views.Redraw();
+						RhinoDoc.ActiveDoc.Views.Redraw();
 					}
 				};
 				btnMesh.Click += (s, e) =>
@@ -149,7 +147,7 @@ namespace FenreDex.PanelUI
 					if (SFPlugin.MyHull != null)
 					{
 						RhinoDoc.ActiveDoc.Objects.AddMesh(SFPlugin.MyHull.HullMesh);
-						doc.Views.Redraw();
+						RhinoDoc.ActiveDoc.Views.Redraw();
 					}
 				};
 				prevHH.CheckedChanged += (s, e) => UpdateDiagnosticPreview();

@@ -183,6 +183,14 @@ public class HullImportTests
         Assert.Equal("HydroSections", doc.Groups.GroupName(0));
         Assert.Equal(100, doc.Groups.GroupMembers(0).Length);
 
+        // another document active: the sections go to it
+        var other = new RhinoDoc();
+        RhinoDoc.ActiveDoc = other;
+        b.btnHS.PerformClick();
+        Assert.Equal(100, other.Objects.Count());
+        Assert.Equal(100, other.Groups.GroupMembers(0).Length);
+        RhinoDoc.ActiveDoc = doc;
+
         Host.AnswerMessages(DialogResult.Ok);
         panel.LoadHull("Mesh", Host.Box(0, -1000, -1000, 4000, 1000, 0));
         b.prevMesh.Checked = true;
