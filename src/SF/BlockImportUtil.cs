@@ -33,11 +33,11 @@ namespace FenreDex
 
             if (ext == ".3dm")
             {
-                ReadFrom3dm(filePath, geometries, attributes);
+                ReadFrom3dm(targetDoc, filePath, geometries, attributes);
             }
             else if (ext == ".obj" || ext == ".stl" || ext == ".fbx")
             {
-                ReadViaHeadlessImport(filePath, geometries, attributes);
+                ReadViaHeadlessImport(targetDoc, filePath, geometries, attributes);
             }
             else
             {
@@ -63,7 +63,7 @@ namespace FenreDex
             return instanceId;
         }
 
-        private static void ReadFrom3dm(string filePath, List<GeometryBase> geometries, List<ObjectAttributes> attributes)
+        private static void ReadFrom3dm(RhinoDoc targetDoc, string filePath, List<GeometryBase> geometries, List<ObjectAttributes> attributes)
         {
             var f3dm = File3dm.Read(filePath);
             if (f3dm == null) throw new InvalidOperationException("Impossibile leggere il file 3dm.");
@@ -79,6 +79,9 @@ namespace FenreDex
 
                 // attributi: File3dmObject.Attributes è proprietà
                 ObjectAttributes attr = obj.Attributes != null ? obj.Attributes.Duplicate() : new ObjectAttributes();
+                // layer e materiale: gli indici del file sorgente non valgono nel documento di destinazione
+                attr.LayerIndex = TargetLayerIndex(targetDoc, f3dm.AllLayers.FindIndex(attr.LayerIndex));
+                attr.MaterialIndex = -1;
 
                 geometries.Add(g);
                 attributes.Add(attr);
@@ -86,7 +89,7 @@ namespace FenreDex
         }
 
         // Fallback per obj/stl/fbx: crea RhinoDoc headless, importa e raccoglie geometria
-        private static void ReadViaHeadlessImport(string filePath, List<GeometryBase> geometries, List<ObjectAttributes> attributes)
+        private static void ReadViaHeadlessImport(RhinoDoc targetDoc, string filePath, List<GeometryBase> geometries, List<ObjectAttributes> attributes)
         {
             RhinoDoc headless = null;
             try
@@ -105,6 +108,9 @@ namespace FenreDex
                     var g = rgeom.Duplicate();
                     if (g == null) continue;
                     var attr = ro.Attributes != null ? ro.Attributes.Duplicate() : new ObjectAttributes();
+                    // layer e materiale: gli indici del doc headless non valgono nel documento di destinazione
+                    attr.LayerIndex = TargetLayerIndex(targetDoc, attr.LayerIndex >= 0 && attr.LayerIndex < headless.Layers.Count ? headless.Layers[attr.LayerIndex] : null);
+                    attr.MaterialIndex = -1;
                     geometries.Add(g);
                     attributes.Add(attr);
                 }
@@ -113,6 +119,15 @@ namespace FenreDex
             {
                 if (headless != null) headless.Dispose();
             }
+        }
+
+        // Layer del documento di destinazione con il nome del layer sorgente (creato se manca); altrimenti il layer corrente
+        private static int TargetLayerIndex(RhinoDoc targetDoc, Layer sourceLayer)
+        {
+            if (sourceLayer == null || string.IsNullOrEmpty(sourceLayer.Name)) return targetDoc.Layers.CurrentLayerIndex;
+            var layer = targetDoc.Layers.FindName(sourceLayer.Name);
+            int index = layer != null ? layer.Index : targetDoc.Layers.Add(new Layer { Name = sourceLayer.Name, Color = sourceLayer.Color });
+            return index >= 0 ? index : targetDoc.Layers.CurrentLayerIndex;
         }
 
         private static string GetUniqueBlockName(RhinoDoc doc, string baseName)

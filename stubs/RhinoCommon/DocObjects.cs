@@ -39,6 +39,7 @@ namespace Rhino.DocObjects
         public Color ObjectColor { get; set; } = Color.Black;
         public ObjectColorSource ColorSource { get; set; } = ObjectColorSource.ColorFromLayer;
         public int LayerIndex { get; set; } = -1;
+        public int MaterialIndex { get; set; } = -1;
 
         public void AddToGroup(int groupIndex) { if (!_groups.Contains(groupIndex)) _groups.Add(groupIndex); }
         public int[] GetGroupList() => _groups.ToArray();

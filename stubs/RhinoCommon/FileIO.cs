@@ -22,9 +22,17 @@ namespace Rhino.FileIO
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
+    public class File3dmLayerTable
+    {
+        readonly List<Layer> _layers = new List<Layer>();
+        /// <summary>The layer at that index; null when there is none.</summary>
+        public Layer FindIndex(int index) => index >= 0 && index < _layers.Count ? _layers[index] : null;
+    }
+
     public class File3dm : IDisposable
     {
         public File3dmObjectTable Objects { get; } = new File3dmObjectTable();
+        public File3dmLayerTable AllLayers { get; } = new File3dmLayerTable();
 
         /// <summary>Plain: null.</summary>
         public static File3dm Read(string path) => null;
