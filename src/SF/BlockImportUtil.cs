@@ -65,7 +65,7 @@ namespace FenreDex
 
         private static void ReadFrom3dm(RhinoDoc targetDoc, string filePath, List<GeometryBase> geometries, List<ObjectAttributes> attributes)
         {
-            var f3dm = File3dm.Read(filePath);
+            using var f3dm = File3dm.Read(filePath);
             if (f3dm == null) throw new InvalidOperationException("Impossibile leggere il file 3dm.");
 
             foreach (var obj in f3dm.Objects)
