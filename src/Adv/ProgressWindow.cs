@@ -97,8 +97,7 @@ public class ProgressWindow : Form
             int value = Math.Min(Math.Max(_bar.Value + step, _min), _max);
             _bar.Value = value;
             _label.Text = $"{_baseText}{value} / {_max}";
+            RhinoDoc.ActiveDoc?.Views.Redraw();
         });
-
-        RhinoDoc.ActiveDoc.Views.Redraw();
     }
 }
