@@ -290,7 +290,7 @@ namespace FenreDex.Design
 
             foreach (var plane in planes)
             {
-                if (Intersection.BrepPlane(brep, plane, Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out Curve[] curves, out Point3d[] points))
+                if (Intersection.BrepPlane(brep, plane, Rhino.RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.01, out Curve[] curves, out Point3d[] points))
                 {
                     foreach (Curve curve in curves)
                     {
@@ -299,7 +299,7 @@ namespace FenreDex.Design
                 }
             }
 
-            if (Intersection.BrepPlane(brep, Plane.WorldXY, Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out Curve[] dwlCurvesArray, out Point3d[] dwlPointsArray))
+            if (Intersection.BrepPlane(brep, Plane.WorldXY, Rhino.RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.01, out Curve[] dwlCurvesArray, out Point3d[] dwlPointsArray))
             {
                 foreach (var dwlCurve in dwlCurvesArray)
                 {
