@@ -455,6 +455,7 @@ namespace FenreDex.Design
             // 2) marca che la dialog non è più aperta
             SFPlugin.IsDesignHullOpen = false;
             SFPlugin.DesignHullModal = null;
+            SFPlugin.AdsCacheUpdated -= OnAdsCacheUpdated;
 
             if (ResultParameters != null)
             {
