@@ -21,6 +21,7 @@ namespace FenreDex.Utils
             if (_timer != null)
             {
                 _timer.Stop();
+                _timer.Dispose();
                 _timer = null;
             }
 
@@ -33,6 +34,7 @@ namespace FenreDex.Utils
             _timer.Elapsed += (s, e) =>
             {
                 _timer.Stop();
+                _timer.Dispose();
                 _timer = null;
                 _action?.Invoke();
             };

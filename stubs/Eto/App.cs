@@ -46,6 +46,8 @@ namespace Eto.Forms
             lock (s_started) s_started.Remove(this);
         }
 
+        public void Dispose() => Stop();
+
         internal static void RunDue()
         {
             UITimer[] timers;
