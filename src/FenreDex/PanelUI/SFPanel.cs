@@ -183,7 +183,7 @@ namespace FenreDex.PanelUI
           SFPlugin._BalanceConduit.CG0name = null;
           SFPlugin.BalStabModal.UpdateStabilityPreview(SFPlugin.BalStabModal.StabTempHull);
         }
-        RhinoDoc.ActiveDoc.Views.Redraw();
+        RhinoDoc.ActiveDoc?.Views.Redraw();
 
         if (SFPlugin.MyHull == null)
         {
