@@ -401,6 +401,8 @@ namespace FenreDex
             DispButtocks.Dispose();
             DispSections.Dispose();
             DispWaterlines.Dispose();
+            DispDWL.Dispose();
+            DynamicDisplay.Dispose();
 
             // Disable conduits
             _HullDisplay.Enabled = false;
@@ -409,6 +411,7 @@ namespace FenreDex
             _BalanceConduit.Enabled = false;
             _StabilityConduit.Enabled = false;
             _StabilityGridConduit.Enabled = false;
+            CurvatureGraph.Enabled = false;
 
 
             _WpConduit.Enabled = false;
