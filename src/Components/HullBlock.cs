@@ -737,7 +737,10 @@ namespace FenreDex.PanelUI
 				{
 					RunFullHull(updatedBreps);
 				}
-				// NOTE: For mesh source we don't rebuild here.
+				else if (SFPlugin.MyHull.Source == 2)
+				{
+					RunMeshJoin(GetUpdatedMeshes(doc, Guid.Empty, null));
+				}
 
 				UpdateUI();
 				UpdateDiagnostic();

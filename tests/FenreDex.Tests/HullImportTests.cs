@@ -135,6 +135,12 @@ public class HullImportTests
         doc.Objects.Delete(ids[1], true);
         RhinoApp.Wait();
         Assert.Null(SFPlugin.MyHull);
+
+        // a mesh hull drops a deleted mesh too
+        panel.LoadHull("Mesh", Host.Box(0, -1000, -1000, 4000, 1000, 0), Host.Box(5000, -1000, -1000, 6000, 1000, 0));
+        doc.Objects.Delete(doc.Objects.GetSelectedObjects(false, false).First().Id, true);
+        RhinoApp.Wait();
+        Assert.Equal(Host.Box(0, 0, 0, 1, 1, 1).Faces.Count, SFPlugin.MyHull.HullMesh.Faces.Count);
     }
 
     [Fact]
