@@ -105,6 +105,14 @@ public class HullImportTests
         Assert.True(hull.Hull.IsSolid);
         Assert.Equal(4000 * 3000 * 1000.0, hull.Hull.GetVolume(), 1e-3);
         Assert.Equal("✓ Ok!", Block(panel).resFH.Text);
+
+        // the second selection cancelled: the loaded hull stays
+        Host.AnswerMessages(DialogResult.Ok);
+        GetObject.SelectionQueue.Enqueue(new[] { half });
+        GetObject.SelectionQueue.Enqueue(new Guid[0]);
+        var output = CommandLine(() => panel.Click("Load Geometries"));
+        Assert.Contains("No closed polysurfaces selected", output);
+        Assert.Same(hull, SFPlugin.MyHull);
     }
 
     [Fact]
@@ -127,6 +135,12 @@ public class HullImportTests
         doc.Objects.Delete(ids[1], true);
         RhinoApp.Wait();
         Assert.Null(SFPlugin.MyHull);
+
+        // a mesh hull drops a deleted mesh too
+        panel.LoadHull("Mesh", Host.Box(0, -1000, -1000, 4000, 1000, 0), Host.Box(5000, -1000, -1000, 6000, 1000, 0));
+        doc.Objects.Delete(doc.Objects.GetSelectedObjects(false, false).First().Id, true);
+        RhinoApp.Wait();
+        Assert.Equal(Host.Box(0, 0, 0, 1, 1, 1).Faces.Count, SFPlugin.MyHull.HullMesh.Faces.Count);
     }
 
     [Fact]
@@ -174,6 +188,14 @@ public class HullImportTests
         Assert.Equal(before + 102, doc.Objects.Count());
         Assert.Equal("HydroSections", doc.Groups.GroupName(0));
         Assert.Equal(100, doc.Groups.GroupMembers(0).Length);
+
+        // another document active: the sections go to it
+        var other = new RhinoDoc();
+        RhinoDoc.ActiveDoc = other;
+        b.btnHS.PerformClick();
+        Assert.Equal(100, other.Objects.Count());
+        Assert.Equal(100, other.Groups.GroupMembers(0).Length);
+        RhinoDoc.ActiveDoc = doc;
 
         Host.AnswerMessages(DialogResult.Ok);
         panel.LoadHull("Mesh", Host.Box(0, -1000, -1000, 4000, 1000, 0));
