@@ -109,7 +109,7 @@ namespace FenreDex
                     if (g == null) continue;
                     var attr = ro.Attributes != null ? ro.Attributes.Duplicate() : new ObjectAttributes();
                     // layer e materiale: gli indici del doc headless non valgono nel documento di destinazione
-                    attr.LayerIndex = TargetLayerIndex(targetDoc, attr.LayerIndex >= 0 && attr.LayerIndex < headless.Layers.Count ? headless.Layers[attr.LayerIndex] : null);
+                    attr.LayerIndex = TargetLayerIndex(targetDoc, headless.Layers.FindIndex(attr.LayerIndex));
                     attr.MaterialIndex = -1;
                     geometries.Add(g);
                     attributes.Add(attr);

@@ -134,6 +134,8 @@ namespace Rhino.DocObjects.Tables
 
         public int Count => _layers.Count;
         public Layer this[int index] => _layers[index];
+        /// <summary>The layer at that index; null when there is none.</summary>
+        public Layer FindIndex(int index) => index >= 0 && index < _layers.Count ? _layers[index] : null;
         public int CurrentLayerIndex { get; private set; }
 
         public IEnumerator<Layer> GetEnumerator() => _layers.ToList().GetEnumerator();
