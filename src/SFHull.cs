@@ -136,7 +136,7 @@ public partial class SFHull
 
         BoundingBox bb = GetBoundingBox();
 
-        Brep broke =  Hull;
+        Brep hullBrep =  Hull;
 
         Line LBP = new Line(new Point3d(bb.Min.X, bb.Min.Y, bb.Min.Z), new Point3d(bb.Max.X, bb.Min.Y, bb.Min.Z));
         
@@ -172,7 +172,7 @@ public partial class SFHull
 
             if (Source == 0 || Source == 1)
             {
-                if (Hull != null) { sects = Brep.CreateContourCurves(broke, pl); }
+                if (Hull != null) { sects = Brep.CreateContourCurves(hullBrep, pl); }
                 else
                 {
                     Application.WriteLine("*** SWORDFISH ERROR: from Create HydroSection Curves: Hull is null.");
@@ -220,26 +220,26 @@ public partial class SFHull
 
     public SFHull DuplicateSFHull(bool withProperties)
     {
-        SFHull thisHull = new SFHull();
+        SFHull newHull = new SFHull();
 
-        thisHull.Source = this.Source;
+        newHull.Source = this.Source;
 
-        if(HalfHull != null) thisHull.HalfHull = this.HalfHull.DuplicateBrep();
-        if (Hull != null) thisHull.Hull = this.Hull.DuplicateBrep();
-        if (HullMesh != null) thisHull.HullMesh = this.HullMesh.DuplicateMesh();
+        if(HalfHull != null) newHull.HalfHull = this.HalfHull.DuplicateBrep();
+        if (Hull != null) newHull.Hull = this.Hull.DuplicateBrep();
+        if (HullMesh != null) newHull.HullMesh = this.HullMesh.DuplicateMesh();
 
-        thisHull.Name = this.Name;
+        newHull.Name = this.Name;
 
         var cCurves = new List<Curve>();
         foreach (Curve c in this.StabilityDisplayCurves) cCurves.Add(c.DuplicateCurve());
-        thisHull.StabilityDisplayCurves = cCurves;
+        newHull.StabilityDisplayCurves = cCurves;
 
 
         if (!(withProperties)) // simple copy action
         {
             var hycurves = new List<Curve>();
             foreach (Curve c in this.HydroSections) hycurves.Add(c.DuplicateCurve());
-            thisHull.HydroSections = hycurves;
+            newHull.HydroSections = hycurves;
 
             var newCompartments = new List<Compartment>();
 
@@ -256,44 +256,44 @@ public partial class SFHull
                 });
             }
 
-            thisHull.Compartments = newCompartments;
-            thisHull.step = this.step;
-            thisHull.CG = this.CG;
+            newHull.Compartments = newCompartments;
+            newHull.step = this.step;
+            newHull.CG = this.CG;
 
-            return thisHull;
+            return newHull;
         }
 
         else
         {
             var hycurves = new List<Curve>();
             foreach (Curve c in this.HydroSections) hycurves.Add(c.DuplicateCurve());
-            thisHull.HydroSections = hycurves;
+            newHull.HydroSections = hycurves;
 
-            thisHull.step = this.step;
-            thisHull.CG = this.CG;
+            newHull.step = this.step;
+            newHull.CG = this.CG;
 
-            thisHull.Name = this.Name;
-            thisHull.Vol = this.Vol;
-            thisHull.LOA = this.LOA;
-            thisHull.BOA = this.BOA;
-            thisHull.WPA = this.WPA;
-            thisHull.CB = this.CB;
-            thisHull.CF = this.CF;
-            thisHull.BM_l = this.BM_l;
-            thisHull.BM_t = this.BM_t;
-            thisHull.M_t = this.M_t;
-            thisHull.Weight = this.Weight;
+            newHull.Name = this.Name;
+            newHull.Vol = this.Vol;
+            newHull.LOA = this.LOA;
+            newHull.BOA = this.BOA;
+            newHull.WPA = this.WPA;
+            newHull.CB = this.CB;
+            newHull.CF = this.CF;
+            newHull.BM_l = this.BM_l;
+            newHull.BM_t = this.BM_t;
+            newHull.M_t = this.M_t;
+            newHull.Weight = this.Weight;
 
-            thisHull.FoR = this.FoR;
+            newHull.FoR = this.FoR;
 
-            thisHull.Compartments = this.Compartments.Select(c => new Compartment()
+            newHull.Compartments = this.Compartments.Select(c => new Compartment()
             {
                 BrepGeo = c.BrepGeo.DuplicateBrep(),
                 isDamaged = c.isDamaged,
                 Sections = c.Sections.Select(crv => crv.DuplicateCurve()).ToList()
             }).ToList();
 
-            return thisHull;
+            return newHull;
         }
     }
 
@@ -849,13 +849,13 @@ public partial class SFHull
 
             foreach (Point3d point in divpoints)
             {
-                var ineqPlane = new Plane(point, Vector3d.YAxis);
-                var ineqCurve = Intersection.CurvePlane(sec, ineqPlane, 0.1);
+                var cutPlane = new Plane(point, Vector3d.YAxis);
+                var intersections = Intersection.CurvePlane(sec, cutPlane, 0.1);
                 CurveIntersections points = null;
 
-                if (ineqCurve != null)
+                if (intersections != null)
                 {
-                    points = ineqCurve;
+                    points = intersections;
 
                     var tempPoints = new List<Point3d>();
 
