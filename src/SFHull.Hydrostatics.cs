@@ -80,15 +80,15 @@ namespace FenreDex
 
             if (Source == 0 || Source == 1)
             {
-                Rhino.Geometry.Curve[] mlccrv;
-                Point3d[] mlcP3;
+                Rhino.Geometry.Curve[] wlCurves;
+                Point3d[] wlPoints;
 
-                if (Intersection.BrepPlane(Hull, WL, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out mlccrv, out mlcP3))
+                if (Intersection.BrepPlane(Hull, WL, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out wlCurves, out wlPoints))
                 {
-                    if (mlccrv.Length > 0)
+                    if (wlCurves.Length > 0)
                     {
                         isValid = true;
-                        Curve[] cc = Curve.JoinCurves(mlccrv);
+                        Curve[] cc = Curve.JoinCurves(wlCurves);
                         foreach (Curve c in cc)
                         {
                             DWL.Add(c);
@@ -175,13 +175,13 @@ namespace FenreDex
                 {
                     if (plCrv.Length > 0)
                     {
-                        List<Curve> mlccrv = new List<Curve>();
+                        List<Curve> wlCurves = new List<Curve>();
                         foreach (Polyline c in plCrv)
                         {
-                            mlccrv.Add(c.ToNurbsCurve());
+                            wlCurves.Add(c.ToNurbsCurve());
                         }
                         isValid = true;
-                        Curve[] cc = Curve.JoinCurves(mlccrv);
+                        Curve[] cc = Curve.JoinCurves(wlCurves);
                         foreach (Curve c in cc)
                         {
                             DWL.Add(c);
@@ -341,9 +341,9 @@ namespace FenreDex
                         CurveIntersections cIntersect = Intersection.CurvePlane(c, Plane.WorldXY, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                         if (cIntersect != null)
                         {
-                            foreach (IntersectionEvent mlciEvent in cIntersect)
+                            foreach (IntersectionEvent intersectionEvent in cIntersect)
                             {
-                                intPrm.Add(mlciEvent.ParameterA);
+                                intPrm.Add(intersectionEvent.ParameterA);
                             }
                         }
                         else
@@ -608,8 +608,8 @@ namespace FenreDex
             if(Hull != null && Hull.IsSolid)
             {
                 double displTonnes = Hull.GetVolume() / 1000000000;
-                double ABC = 0.2 + 0.02 * Math.Log10(displTonnes); //Wang (2004) published the equation Cb = 0.2 + 0.02 * Log10(DISPLACEMENT IN TONNES),
-                GT = ABC * displTonnes;
+                double gtCoeff = 0.2 + 0.02 * Math.Log10(displTonnes); //Wang (2004) published the equation Cb = 0.2 + 0.02 * Log10(DISPLACEMENT IN TONNES),
+                GT = gtCoeff * displTonnes;
             }
             else
             {
