@@ -82,7 +82,7 @@ namespace FenreDex
 
             //Compute Cut Water Plane
             List<Brep> preplanarBrep = new List<Brep>();
-            List<Curve> joinedBreps = new List<Curve>();
+            List<Curve> projectedCurves = new List<Curve>();
 
 
             foreach (Brep immBrep in ImmersedBrep)
@@ -100,7 +100,7 @@ namespace FenreDex
                     if (imEdge != null)
                     {
                         var projected = Curve.ProjectToPlane(imEdge, Plane.WorldZX);
-                        joinedBreps.Add(projected);
+                        projectedCurves.Add(projected);
                     }
                 }
 
@@ -110,14 +110,14 @@ namespace FenreDex
                     if (sil.Curve != null)
                     {
                         var projected = Curve.ProjectToPlane(sil.Curve, Rhino.Geometry.Plane.WorldZX);
-                        joinedBreps.Add(projected);
+                        projectedCurves.Add(projected);
                     }
 
                 }
             }
 
 
-            Brep[] tmpPlanarBrep = Brep.CreatePlanarBreps(joinedBreps, 1);
+            Brep[] tmpPlanarBrep = Brep.CreatePlanarBreps(projectedCurves, 1);
 
             if (tmpPlanarBrep != null)
             {
@@ -597,24 +597,24 @@ namespace FenreDex
             List<Brep> Cp_ARef_Fp = new List<Brep>();
 
             // remove the part forward of the section to keep the aft part
-            var box2d = new BoundingBox();
+            var fwdBox = new BoundingBox();
             if (AmX != null)
-                box2d = new BoundingBox(new Point3d((double)AmX, -LWL, -LWL), new Point3d((double)AmX + LWL, LWL, LWL));
+                fwdBox = new BoundingBox(new Point3d((double)AmX, -LWL, -LWL), new Point3d((double)AmX + LWL, LWL, LWL));
 
-            var cube2b = box2d.ToBrep();
+            var fwdCube = fwdBox.ToBrep();
 
-            if (cube2b != null)
+            if (fwdCube != null)
             {
                 for (int i = 0; i < ImmersedBrep.Count; i++)
                 {
                     if (ImmersedBrep[i] != null)
                     {
-                        var differenceBrep = Brep.CreateBooleanDifference(ImmersedBrep[i], cube2b, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                        var differenceBrep = Brep.CreateBooleanDifference(ImmersedBrep[i], fwdCube, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                         if (differenceBrep != null)
                         {
-                            foreach (var brab in differenceBrep)
+                            foreach (var part in differenceBrep)
                             {
-                                Cp_ARef_Ap.Add(brab);
+                                Cp_ARef_Ap.Add(part);
                             }
                         }
                     }
@@ -622,24 +622,24 @@ namespace FenreDex
             }
 
             // remove the part aft of the section to keep the forward part
-            var box3d = new BoundingBox();
+            var aftBox = new BoundingBox();
             if (AmX != null)
-                box3d = new BoundingBox(new Point3d((double)AmX - LWL, -LWL, -LWL), new Point3d((double)AmX, LWL, LWL));
+                aftBox = new BoundingBox(new Point3d((double)AmX - LWL, -LWL, -LWL), new Point3d((double)AmX, LWL, LWL));
 
-            var cube3b = box3d.ToBrep();
+            var aftCube = aftBox.ToBrep();
 
-            if (cube3b != null)
+            if (aftCube != null)
             {
                 for (int i = 0; i < ImmersedBrep.Count; i++)
                 {
                     if (ImmersedBrep[i] != null)
                     {
-                        var differenceBrep = Brep.CreateBooleanDifference(ImmersedBrep[i], cube3b, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                        var differenceBrep = Brep.CreateBooleanDifference(ImmersedBrep[i], aftCube, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                         if (differenceBrep != null)
                         {
-                            foreach (var brab in differenceBrep)
+                            foreach (var part in differenceBrep)
                             {
-                                Cp_ARef_Fp.Add(brab);
+                                Cp_ARef_Fp.Add(part);
                             }
                         }
                     }
@@ -728,7 +728,7 @@ namespace FenreDex
             
 
 
-            var cornerst = BBoxH.GetCorners();
+            var corners = BBoxH.GetCorners();
             var BBpoints = new List<Point3d>();
 
             if (Source == 0 || Source == 1)
@@ -745,7 +745,7 @@ namespace FenreDex
                 }
             }
 
-            var targetP = cornerst[5];
+            var targetP = corners[5];
             targetP.Z =targetP.Z*2;
             var dist = new List<Point3d>();
             var dist01 = new List<double>();
@@ -761,7 +761,7 @@ namespace FenreDex
 
             foreach (var indx in dist02) dist.Add(BBpoints[dist01.IndexOf(indx)]);
 
-            var targetP2 = cornerst[4];
+            var targetP2 = corners[4];
             targetP2.Z =targetP2.Z*2;
 
             var dist1 = new List<Point3d>();
