@@ -254,7 +254,7 @@ namespace FenreDex
             }
         }
 
-        private string ParseNumber(double? value, int decPlace, string lenUnit, string areaUnit, string volUnit, string angleUnit, string momUnit, string weiUnit, string type, bool comma)
+        private string FormatNumber(double? value, int decPlace, string lenUnit, string areaUnit, string volUnit, string angleUnit, string momUnit, string weiUnit, string type, bool comma)
         {
             if (!value.HasValue)
                 return null;
@@ -385,7 +385,7 @@ namespace FenreDex
                             case "Vol":
                                 outD[v].Add(hull.Vol);
 
-                                val = ParseNumber(hull.Vol, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "volume", comma);
+                                val = FormatNumber(hull.Vol, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "volume", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -393,7 +393,7 @@ namespace FenreDex
                             case "Displ":
                                 outD[v].Add(hull.Displ);
 
-                                val = ParseNumber(hull.Displ, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "weight", comma);
+                                val = FormatNumber(hull.Displ, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "weight", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -401,7 +401,7 @@ namespace FenreDex
                             case "LOA":
                                 outD[v].Add(hull.LOA);
 
-                                val = ParseNumber(hull.LOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.LOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -409,7 +409,7 @@ namespace FenreDex
                             case "BOA":
                                 outD[v].Add(hull.BOA);
 
-                                val = ParseNumber(hull.BOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.BOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -417,7 +417,7 @@ namespace FenreDex
                             case "LOAonBOA":
                                 outD[v].Add(hull.LOAonBOA);
 
-                                val = ParseNumber(hull.LOAonBOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.LOAonBOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -425,7 +425,7 @@ namespace FenreDex
                             case "LWL":
                                 outD[v].Add(hull.LWL);
 
-                                val = ParseNumber(hull.LWL, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.LWL, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -433,7 +433,7 @@ namespace FenreDex
                             case "BWL":
                                 outD[v].Add(hull.BWL);
 
-                                val = ParseNumber(hull.BWL, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.BWL, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -441,7 +441,7 @@ namespace FenreDex
                             case "T":
                                 outD[v].Add(hull.T);
 
-                                val = ParseNumber(hull.T, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.T, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -449,7 +449,7 @@ namespace FenreDex
                             case "WSA":
                                 outD[v].Add(hull.WSA);
 
-                                val = ParseNumber(hull.WSA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "area", comma);
+                                val = FormatNumber(hull.WSA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "area", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -457,7 +457,7 @@ namespace FenreDex
                             case "WPA":
                                 outD[v].Add(hull.WPA);
 
-                                val = ParseNumber(hull.WPA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "area", comma);
+                                val = FormatNumber(hull.WPA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "area", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -465,7 +465,7 @@ namespace FenreDex
                             case "Cp":
                                 outD[v].Add(hull.Cp);
 
-                                val = ParseNumber(hull.Cp, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.Cp, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -473,7 +473,7 @@ namespace FenreDex
                             case "Cp_aft":
                                 outD[v].Add(hull.Cp_aft);
 
-                                val = ParseNumber(hull.Cp_aft, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.Cp_aft, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -481,7 +481,7 @@ namespace FenreDex
                             case "Cp_fwd":
                                 outD[v].Add(hull.Cp_fwd);
 
-                                val = ParseNumber(hull.Cp_fwd, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.Cp_fwd, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -489,7 +489,7 @@ namespace FenreDex
                             case "Cb":
                                 outD[v].Add(hull.Cb);
 
-                                val = ParseNumber(hull.Cb, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.Cb, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -497,7 +497,7 @@ namespace FenreDex
                             case "Cm":
                                 outD[v].Add(hull.Cm);
 
-                                val = ParseNumber(hull.Cm, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.Cm, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -505,7 +505,7 @@ namespace FenreDex
                             case "Cwp":
                                 outD[v].Add(hull.Cwp);
 
-                                val = ParseNumber(hull.Cwp, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.Cwp, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -513,7 +513,7 @@ namespace FenreDex
                             case "LCB":
                                 outD[v].Add(hull.LCB);
 
-                                val = ParseNumber(hull.LCB, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.LCB, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -521,7 +521,7 @@ namespace FenreDex
                             case "LCF":
                                 outD[v].Add(hull.LCF);
 
-                                val = ParseNumber(hull.LCF, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.LCF, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -529,7 +529,7 @@ namespace FenreDex
                             case "LCB_perc":
                                 outD[v].Add(hull.LCB_perc);
 
-                                val = ParseNumber(hull.LCB_perc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.LCB_perc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -537,7 +537,7 @@ namespace FenreDex
                             case "LCF_perc":
                                 outD[v].Add(hull.LCF_perc);
 
-                                val = ParseNumber(hull.LCF_perc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.LCF_perc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -545,7 +545,7 @@ namespace FenreDex
                             case "LCB_LCF_perc":
                                 outD[v].Add(hull.LCB_LCF_perc);
 
-                                val = ParseNumber(hull.LCB_LCF_perc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.LCB_LCF_perc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -553,7 +553,7 @@ namespace FenreDex
                             case "TCB":
                                 outD[v].Add(hull.TCB);
 
-                                val = ParseNumber(hull.TCB, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.TCB, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -561,7 +561,7 @@ namespace FenreDex
                             case "VCB":
                                 outD[v].Add(hull.VCB);
 
-                                val = ParseNumber(hull.VCB, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.VCB, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
                                 
                                 break;
@@ -569,7 +569,7 @@ namespace FenreDex
                             case "BM_t":
                                 outD[v].Add(hull.BM_t);
 
-                                val = ParseNumber(hull.BM_t, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.BM_t, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -577,7 +577,7 @@ namespace FenreDex
                             case "BM_l":
                                 outD[v].Add(hull.BM_l);
 
-                                val = ParseNumber(hull.BM_l, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.BM_l, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -585,7 +585,7 @@ namespace FenreDex
                             case "PA":
                                 outD[v].Add(hull.PA);
 
-                                val = ParseNumber(hull.PA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "area", comma);
+                                val = FormatNumber(hull.PA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "area", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -593,7 +593,7 @@ namespace FenreDex
                             case "LCP":
                                 outD[v].Add(hull.LCP);
 
-                                val = ParseNumber(hull.LCP, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.LCP, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -601,7 +601,7 @@ namespace FenreDex
                             case "VCP":
                                 outD[v].Add(hull.VCP);
 
-                                val = ParseNumber(hull.VCP, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.VCP, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -609,7 +609,7 @@ namespace FenreDex
                             case "TPc":
                                 outD[v].Add(hull.TPc);
 
-                                val = ParseNumber(hull.TPc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "t/cm", comma);
+                                val = FormatNumber(hull.TPc, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "t/cm", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -617,7 +617,7 @@ namespace FenreDex
                             case "LWLonV13":
                                 outD[v].Add(hull.LWLonV13);
 
-                                val = ParseNumber(hull.LWLonV13, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.LWLonV13, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -625,7 +625,7 @@ namespace FenreDex
                             case "LWLonBWL":
                                 outD[v].Add(hull.LWLonBWL);
 
-                                val = ParseNumber(hull.LWLonBWL, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.LWLonBWL, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -633,7 +633,7 @@ namespace FenreDex
                             case "LWLonT":
                                 outD[v].Add(hull.LWLonT);
 
-                                val = ParseNumber(hull.LWLonT, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.LWLonT, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -641,7 +641,7 @@ namespace FenreDex
                             case "BWLonT":
                                 outD[v].Add(hull.BWLonT);
 
-                                val = ParseNumber(hull.BWLonT, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.BWLonT, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -649,7 +649,7 @@ namespace FenreDex
                             case "BWLonBOA":
                                 outD[v].Add(hull.BWLonBOA);
 
-                                val = ParseNumber(hull.BWLonBOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.BWLonBOA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -657,7 +657,7 @@ namespace FenreDex
                             case "Trim":
                                 outD[v].Add(hull.Trim);
 
-                                val = ParseNumber(hull.Trim, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "angle", comma);
+                                val = FormatNumber(hull.Trim, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "angle", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -665,7 +665,7 @@ namespace FenreDex
                             case "Heel":
                                 outD[v].Add(hull.Heel);
 
-                                val = ParseNumber(hull.Heel, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "angle", comma);
+                                val = FormatNumber(hull.Heel, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "angle", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -673,7 +673,7 @@ namespace FenreDex
                             case "ZShift":
                                 outD[v].Add(hull.ZShift);
 
-                                val = ParseNumber(hull.ZShift, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.ZShift, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -681,7 +681,7 @@ namespace FenreDex
                             case "RM":
                                 outD[v].Add(hull.RM);
 
-                                val = ParseNumber(hull.RM, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "momentum", comma);
+                                val = FormatNumber(hull.RM, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "momentum", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -689,7 +689,7 @@ namespace FenreDex
                             case "RMat1deg":
                                 outD[v].Add(hull.RMat1deg);
 
-                                val = ParseNumber(hull.RMat1deg, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "momentum", comma);
+                                val = FormatNumber(hull.RMat1deg, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "momentum", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -697,7 +697,7 @@ namespace FenreDex
                             case "GZ":
                                 outD[v].Add(hull.GZ);
 
-                                val = ParseNumber(hull.GZ, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.GZ, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -705,7 +705,7 @@ namespace FenreDex
                             case "FF":
                                 outD[v].Add(hull.FF);
 
-                                val = ParseNumber(hull.FF, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.FF, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -713,7 +713,7 @@ namespace FenreDex
                             case "FA":
                                 outD[v].Add(hull.FA);
 
-                                val = ParseNumber(hull.FA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.FA, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -721,7 +721,7 @@ namespace FenreDex
                             case "FM":
                                 outD[v].Add(hull.FM);
 
-                                val = ParseNumber(hull.FM, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
+                                val = FormatNumber(hull.FM, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "length", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
@@ -737,7 +737,7 @@ namespace FenreDex
                             case "GT":
                                 outD[v].Add(hull.GT);
 
-                                val = ParseNumber(hull.GT, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
+                                val = FormatNumber(hull.GT, dp, lenUnit, areaUnit, volUnit, angleUnit, momUnit, weiUnit, "ratio", comma);
                                 outC[v + 1] += ";" + val;
 
                                 break;
