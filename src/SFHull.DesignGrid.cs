@@ -304,7 +304,7 @@ namespace FenreDex
                     }
                 }
             }
-            double tools = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+            double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             for (int i = 0; i < planeList.Count; i++)
             {
                 DesignGridPlane newPlane = new DesignGridPlane { Plane = planeList[i], Hull = this};
@@ -451,7 +451,7 @@ namespace FenreDex
                     }
                     else
                     {
-                        Curve[] bufferCurve = Curve.ProjectToBrep(line.ToNurbsCurve(), h, projectVector, tools);
+                        Curve[] bufferCurve = Curve.ProjectToBrep(line.ToNurbsCurve(), h, projectVector, tol);
                         List<Curve> contourC = bufferCurve.ToList();
                         Curve[] joinedCurve = Curve.JoinCurves(bufferCurve);
                         foreach (Curve c in joinedCurve)
@@ -465,7 +465,7 @@ namespace FenreDex
                     Mesh m = HullMesh;
                     if (side == "Full")
                     {
-                        Curve[] tempCrv = Mesh.CreateContourCurves(m, newPlane.Plane, tools);
+                        Curve[] tempCrv = Mesh.CreateContourCurves(m, newPlane.Plane, tol);
                         List<Curve> contourC = tempCrv.ToList();
                         Curve[] joinedCurve = Curve.JoinCurves(tempCrv);
                         foreach (Curve c in joinedCurve)
@@ -475,7 +475,7 @@ namespace FenreDex
                     }
                     else
                     {
-                        Curve[] bufferCurve = Curve.ProjectToMesh(line.ToNurbsCurve(), m, projectVector, tools);
+                        Curve[] bufferCurve = Curve.ProjectToMesh(line.ToNurbsCurve(), m, projectVector, tol);
                         List<Curve> contourC = bufferCurve.ToList();
                         Curve[] joinedCurve = Curve.JoinCurves(bufferCurve);
                         foreach (Curve c in joinedCurve)
@@ -490,7 +490,7 @@ namespace FenreDex
             {
                 double myTol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
                 List<Curve> buffer = new List<Curve>();
-                List<Plane> noonPlanes;
+                List<Plane> buttockPlanes;
 
                 // Loop through each design grid plane
                 foreach (DesignGridPlane d in design)
@@ -506,25 +506,25 @@ namespace FenreDex
                 }
 
                 design.Clear();
-                noonPlanes = new List<Plane>();
+                buttockPlanes = new List<Plane>();
                 foreach (Curve c in buffer)
                 {
-                    bool add = false;
-                    foreach (Plane p in noonPlanes)
+                    bool exists = false;
+                    foreach (Plane p in buttockPlanes)
                     {
                         if (Math.Abs(p.Origin.Y - c.PointAtStart.Y) < myTol)
                         {
-                            add = true;
+                            exists = true;
                             break;
                         }
                     }
-                    if (!add)
+                    if (!exists)
                     {
-                        noonPlanes.Add(new Plane(new Point3d(0, c.PointAtStart.Y, 0), Vector3d.YAxis));
+                        buttockPlanes.Add(new Plane(new Point3d(0, c.PointAtStart.Y, 0), Vector3d.YAxis));
                     }
                 }
-                noonPlanes = noonPlanes.OrderBy(p => p.Origin.Y).ToList();
-                foreach (Plane p in noonPlanes)
+                buttockPlanes = buttockPlanes.OrderBy(p => p.Origin.Y).ToList();
+                foreach (Plane p in buttockPlanes)
                 {
                     DesignGridPlane newPlane = new DesignGridPlane { Type = DesignGridPlane.GridType.Buttock, Plane = p, Curves = new List<Curve>(), Hull=this };
                     foreach (Curve c in buffer)
