@@ -514,23 +514,23 @@ namespace FenreDex
 
             // 根据点数确定度数
             int degree = Math.Min(3, pts.Count - 1); // 保证度数有效
-            NurbsCurve hull = NurbsCurve.Create(false, degree, pts);
+            NurbsCurve curve = NurbsCurve.Create(false, degree, pts);
 
-            if (hull == null)
+            if (curve == null)
             {
                 return null;
             }
 
             // 延长曲线
-            var creased = hull.Extend(CurveEnd.End, 100, CurveExtensionStyle.Line);
-            if (creased == null)
+            var extended = curve.Extend(CurveEnd.End, 100, CurveExtensionStyle.Line);
+            if (extended == null)
             {
                 return null;
             }
             Plane p = new Plane(new Point3d(angle, 0, 0), Vector3d.XAxis);
 
             // 计算曲线与p平面的交点
-            var intersections = Intersection.CurvePlane(creased, p, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+            var intersections = Intersection.CurvePlane(extended, p, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
             if (intersections == null || intersections.Count==0)
             {
                 return null;
@@ -579,16 +579,16 @@ namespace FenreDex
 
             // 根据点数确定度数
             int degree = Math.Min(3, pts.Count - 1); // 保证度数有效
-            NurbsCurve hull = NurbsCurve.Create(false, degree, pts);
+            NurbsCurve curve = NurbsCurve.Create(false, degree, pts);
 
-            if (hull == null)
+            if (curve == null)
             {
                 return null;
             }
 
             // 延伸曲线
-            var creased = hull.Extend(CurveEnd.End, 100, CurveExtensionStyle.Line);
-            if (creased == null)
+            var extended = curve.Extend(CurveEnd.End, 100, CurveExtensionStyle.Line);
+            if (extended == null)
             {
                 return null;
             }
@@ -596,7 +596,7 @@ namespace FenreDex
             Plane p = new Plane(new Point3d(angle, 0, 0), Vector3d.XAxis);
 
             // 计算与平面p的交点
-            var intersections = Intersection.CurvePlane(creased, p, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+            var intersections = Intersection.CurvePlane(extended, p, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
             if (intersections == null || intersections.Count == 0)
             {
                 return null;
