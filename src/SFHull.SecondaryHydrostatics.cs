@@ -39,8 +39,7 @@ namespace FenreDex
                         allDWLs = rotDWL[0].GetBoundingBox(true);
                     else
                     {
-                        var bb = rotDWL[j].GetBoundingBox(true);
-                        allDWLs.Union(bb);
+                        allDWLs.Union(rotDWL[j].GetBoundingBox(true));
                     }
                 }
 
@@ -63,8 +62,7 @@ namespace FenreDex
                     totalBB = DWL[0].GetBoundingBox(true);
                 else
                 {
-                    var bb = DWL[i].GetBoundingBox(true);
-                    totalBB.Union(bb);
+                    totalBB.Union(DWL[i].GetBoundingBox(true));
                 }
             }
 
@@ -701,8 +699,7 @@ namespace FenreDex
                 if (i == 0) bbCM = outcurves[0].GetBoundingBox(false);
                 else
                 {
-                    BoundingBox b = outcurves[i].GetBoundingBox(false);
-                    bbCM.Union(b);
+                    bbCM.Union(outcurves[i].GetBoundingBox(false));
                 }
             }
 
