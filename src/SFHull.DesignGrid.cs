@@ -261,8 +261,7 @@ namespace FenreDex
                     {
                         foreach (double t in parameters)
                         {
-                            Plane bufferPlane = new Plane(refC.PointAt(t), lookup);
-                            planeList.Add(bufferPlane);
+                            planeList.Add(new Plane(refC.PointAt(t), lookup));
                         }
                     }
                 }
@@ -365,9 +364,7 @@ namespace FenreDex
                         projectionDirection.Reverse();
                     }
                 }
-                Point3d location = po;
-                Vector3d direction = projectionDirection;
-                var line = new Line(location, direction * b.Diagonal.Length);
+                var line = new Line(po, projectionDirection * b.Diagonal.Length);
 
                 if (Source == 0 && HalfHull != null)
                 {
