@@ -377,10 +377,9 @@ namespace FenreDex
 
                     for (int v = 0; v < propList.Count; v++)
                     {
-                        string idx = propList[v];
                         string val;
 
-                        switch (idx)
+                        switch (propList[v])
                         {
                             case "Vol":
                                 outD[v].Add(hull.Vol);
