@@ -40,8 +40,8 @@ namespace FenreDex
             EventHandler escHandler = delegate { _escPressed = true; Pform.Close(); };
             RhinoApp.EscapeKeyPressed += escHandler;
             Pform.Closed += (s, e) => { RhinoApp.EscapeKeyPressed -= escHandler; };
-            var currentHull = this.DuplicateSFHull(true);
-            Array.Clear(currentHull.Stability, 0, 181);
+            var outSFHull = this.DuplicateSFHull(true);
+            Array.Clear(outSFHull.Stability, 0, 181);
             var L_mostRecentHull = this.DuplicateSFHull(true);
             L_mostRecentHull.IsInBalance = this.IsInBalance;
             var L_loadCase = LoadCase;
@@ -62,11 +62,11 @@ namespace FenreDex
             double tolVol_i = tolVol;
             double tolDistance = tolLOA;
             int errorCount = 0;
-            var v_s_c = new Rhino.Geometry.Point3d(0.0, 0.0, 0.0);
+            var mTarget = new Rhino.Geometry.Point3d(0.0, 0.0, 0.0);
             var trimHistory = new List<string>();
             var L_safePreFoRZ_history = new List<double?>();
-            var L_LS_FoRZ_el = new List<double?>();
-            var allZShifts = new List<double>();
+            var trimValues = new List<double?>();
+            var outGZPack = new List<double>();
             int i_tot = 0;
             int itotMax = iTotMax;
             report.Add("----------------- Scenario -----------------");
@@ -88,9 +88,9 @@ namespace FenreDex
             report.Add("Tolerance volume: " + Math.Round(tolVol_i * refVol, 2).ToString() + " mm3 = " + Math.Round(tolVol_i * refVol / 1E09 * waterdensity, 2).ToString() + " kg");
             if (mode == 1)
             {
-                var losMsg = "Mode = 1 is under development. Please use mode = 0 from a Brep routine or mode = 2 for a Hydro Sections routine.";
-                shortReport.Add(losMsg);
-                report.Add(losMsg);
+                var message = "Mode = 1 is under development. Please use mode = 0 from a Brep routine or mode = 2 for a Hydro Sections routine.";
+                shortReport.Add(message);
+                report.Add(message);
                 outHull = null;
                 outReport = isDevMode ? report : shortReport;
                 Pform.Close();
@@ -100,9 +100,9 @@ namespace FenreDex
             {
                 if (L_mostRecentHull.HydroSections.Count == 0)
                 {
-                    var losMsg = "You can not run this component with mode = 2 with any Hydrostatic section. Use the SF_AddHydroSections component to add a sections pack to your SFHull object. Operation aborted";
-                    shortReport.Add(losMsg);
-                    report.Add(losMsg);
+                    var message = "You can not run this component with mode = 2 with any Hydrostatic section. Use the SF_AddHydroSections component to add a sections pack to your SFHull object. Operation aborted";
+                    shortReport.Add(message);
+                    report.Add(message);
                     outHull = null;
                     outReport = isDevMode ? report : shortReport;
                     Pform.Close();
@@ -130,7 +130,7 @@ namespace FenreDex
             var outCGPack = new List<Point3d>();
             var outMPack = new List<Point3d>();
             var stepValue = 1;
-            var stepHistoryValues = 50;
+            var processCounterMax = 50;
             var processCounter = 0;
             var iTimer = DateTime.Now;
             for (int i = start_i; i <= target_i; i = i + stepValue)
@@ -175,24 +175,24 @@ namespace FenreDex
                     preHull.Name = "Swordfish Hull_" + i.ToString() + "°";
                 }
 
-                int SignedHeelingAngle;
+                int heelStep;
                 if (i == start_i)
                 {
-                    SignedHeelingAngle = 0;
+                    heelStep = 0;
                 }
                 else
                 {
-                    SignedHeelingAngle = stepValue;
+                    heelStep = stepValue;
                 }
-                var XTransform = Transform.Rotation(Math.PI / 180 * Math.Abs(SignedHeelingAngle), preHull.FoR.XAxis, preHull.FoR.Origin);
+                var XTransform = Transform.Rotation(Math.PI / 180 * Math.Abs(heelStep), preHull.FoR.XAxis, preHull.FoR.Origin);
                 preHull.TransformGeo(XTransform, true);
-                var FoRZHistory = ComputePreFoRZ(L_safePreFoRZ_history, i);
-                if (FoRZHistory.HasValue)
+                var preFoRZ = ComputePreFoRZ(L_safePreFoRZ_history, i);
+                if (preFoRZ.HasValue)
                 {
                     var lastFoRZ = L_safePreFoRZ_history.Last();
                     if (lastFoRZ != null)
                     {
-                        var zShift = FoRZHistory.Value - preHull.FoR.Origin.Z;
+                        var zShift = preFoRZ.Value - preHull.FoR.Origin.Z;
                         var verticalCorrection = Rhino.Geometry.Transform.Translation(new Rhino.Geometry.Vector3d(0, 0, zShift));
                         preHull.TransformGeo(verticalCorrection, true);
                     }
@@ -322,7 +322,7 @@ namespace FenreDex
                                     shortReport.Add("Result: Failed");
                                     break;
                                 }
-                                else if (processCounter > stepHistoryValues)
+                                else if (processCounter > processCounterMax)
                                 {
                                     processCounter = 0;
                                     escapeLoop = true;
@@ -376,24 +376,24 @@ namespace FenreDex
                     {
                         escapeLoop = true;
                     }
-                    var L_reboundPlane = new Rhino.Geometry.Plane(preHull.CB, Rhino.Geometry.Vector3d.XAxis);
-                    v_s_c.X = preHull.CB.X;
-                    v_s_c.Y = preHull.CB.Y;
+                    var L_cbPlane = new Rhino.Geometry.Plane(preHull.CB, Rhino.Geometry.Vector3d.XAxis);
+                    mTarget.X = preHull.CB.X;
+                    mTarget.Y = preHull.CB.Y;
                     if (preHull.BM_l != 0)
                     {
-                        v_s_c.Z = preHull.CB.Z + preHull.BM_l;
+                        mTarget.Z = preHull.CB.Z + preHull.BM_l;
                     }
                     else
                     {
-                        v_s_c.Z = preHull.CB.Z + preHull.LOA * 2;
+                        mTarget.Z = preHull.CB.Z + preHull.LOA * 2;
                     }
-                    double L_distance = Math.Abs(L_reboundPlane.DistanceTo(preHull.CG));
+                    double L_distance = Math.Abs(L_cbPlane.DistanceTo(preHull.CG));
                     report.Add("Distance = " + Math.Round(L_distance, 2).ToString());
-                    var L_newVector = preHull.CB - v_s_c;
-                    var L_oldVector = preHull.CG - v_s_c;
-                    L_newVector.Y = 0;
-                    L_oldVector.Y = 0;
-                    double L_trimAngle = Rhino.Geometry.Vector3d.VectorAngle(L_newVector, L_oldVector);
+                    var L_cbVector = preHull.CB - mTarget;
+                    var L_cgVector = preHull.CG - mTarget;
+                    L_cbVector.Y = 0;
+                    L_cgVector.Y = 0;
+                    double L_trimAngle = Rhino.Geometry.Vector3d.VectorAngle(L_cbVector, L_cgVector);
                     var refAngle = Math.PI / 2;
                     if (L_trimAngle > refAngle)
                     {
@@ -413,7 +413,7 @@ namespace FenreDex
                     {
                         report.Add("Distance out of tolerance");
                         report.Add("Starting iteration #" + i_tot.ToString() + ". Type: TRIM");
-                        var rotationTransform = Rhino.Geometry.Transform.Rotation(signedTrimAngle, Rhino.Geometry.Vector3d.YAxis, v_s_c);
+                        var rotationTransform = Rhino.Geometry.Transform.Rotation(signedTrimAngle, Rhino.Geometry.Vector3d.YAxis, mTarget);
                         trimHistory.Add("(" + i_tot.ToString() + ") " + signedTrimAngle.ToString());
                         preHull.TransformGeo(rotationTransform, true);
                         if (devMode)
@@ -457,19 +457,19 @@ namespace FenreDex
                 {
                     preHull.ComputeHydroProp(mode, waterdensity);
                     preHull.ComputeSecondaryHydroProp(false, waterdensity);
-                    L_LS_FoRZ_el.Add(preHull.Trim);
+                    trimValues.Add(preHull.Trim);
                     L_safePreFoRZ_history.Add(preHull.FoR.Origin.Z);
-                    v_s_c.X = preHull.CB.X;
-                    v_s_c.Y = preHull.CB.Y;
-                    v_s_c.Z = preHull.CB.Z + preHull.BM_l;
+                    mTarget.X = preHull.CB.X;
+                    mTarget.Y = preHull.CB.Y;
+                    mTarget.Z = preHull.CB.Z + preHull.BM_l;
                     outHullPack.Add(preHull);
                     outFoRPack.Add(preHull.FoR);
                     outCBPack.Add(preHull.CB);
                     outCGPack.Add(preHull.CG);
-                    outMPack.Add(v_s_c);
-                    allZShifts.Add(preHull.GZ);
+                    outMPack.Add(mTarget);
+                    outGZPack.Add(preHull.GZ);
                     L_mostRecentHull = preHull;
-                    currentHull.Stability[i] = preHull;
+                    outSFHull.Stability[i] = preHull;
                     if (L_mostRecentHull.Source == 0 || L_mostRecentHull.Source == 2)
                     {
                         UpdateCustomPreview(myPrev, L_mostRecentHull, devMode);
@@ -483,7 +483,7 @@ namespace FenreDex
                     outCBPack.Add(Rhino.Geometry.Point3d.Unset);
                     outCGPack.Add(Rhino.Geometry.Point3d.Unset);
                     outMPack.Add(Rhino.Geometry.Point3d.Unset);
-                    allZShifts.Add(double.NaN);
+                    outGZPack.Add(double.NaN);
                     L_mostRecentHull = preHull;
                     if (devMode)
                     {
@@ -509,8 +509,8 @@ namespace FenreDex
             {
                 i_tot = Math.Max(i_tot - 1, 0);
             }
-            currentHull.TimingReport = timingReport;
-            outHull = currentHull;
+            outSFHull.TimingReport = timingReport;
+            outHull = outSFHull;
             report.Add("----------------- End of the script -----------------");
             report.Add("Total iterations: " + i_tot.ToString() + " of " + itotMax.ToString() + " max.");
             shortReport.Add("----------------- End of the script -----------------");
