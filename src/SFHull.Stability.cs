@@ -52,7 +52,6 @@ namespace FenreDex
             var shortReport = new List<string>();
             int target_i = target;
             int start_i = start;
-            var iTotMax = iMax;
             var isDevMode = devMode;
             myPrev.Enabled = true; // enable custom preview
             if (devMode)
@@ -68,7 +67,7 @@ namespace FenreDex
             var trimValues = new List<double?>();
             var outGZPack = new List<double>();
             int i_tot = 0;
-            int itotMax = iTotMax;
+            int itotMax = iMax;
             report.Add("----------------- Scenario -----------------");
             report.Add("Max iterations allowed: " + itotMax.ToString());
             var BBox = L_mostRecentHull.GetBoundingBox();
