@@ -99,7 +99,7 @@ namespace FenreDex
             BoundingBox bbox = outSFHull_TimeCheck.GetBoundingBox();
             
             Point3d bboxCenter = bbox.Center;
-            var bboxMin = bbox.GetCorners();
+            var bboxCorners = bbox.GetCorners();
 
             double hullLength;
             if (outSFHull_TimeCheck.IsPrimaryHP)
@@ -522,10 +522,10 @@ namespace FenreDex
                     cgVector1.Y = 0; //flatten angles to ZX
                     double angle = Vector3d.VectorAngle(cbVector1, cgVector1);   //angle is Always positive
 
-                    double angle_2 = Math.PI / 2;
+                    double rightAngle = Math.PI / 2;
 
                     //forcing angles from -180 and 180 in both directions and inverting the angles when they are over 90 deg. 
-                    if (angle > angle_2)
+                    if (angle > rightAngle)
                     {
                         angle = Math.Abs(Math.PI - angle);
                         iterationsReport.Add("L_trimAngle inverted");
