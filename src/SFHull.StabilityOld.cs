@@ -531,12 +531,11 @@ namespace FenreDex
                         iterationsReport.Add("L_trimAngle inverted");
                     }
 
-                    double angle_3 = -angle;
                     double angleD;
 
                     if (outDesign.CG.X <= outDesign.CB.X)
                     {
-                        angleD = angle_3;
+                        angleD = -angle;
                     }
                     else
                     {
