@@ -689,11 +689,11 @@ namespace FenreDex
                                 if (tagPointsTop.ContainsKey(text))
                                 {
 
-                                    var guide = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsTop[text]);
+                                    var guid = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsTop[text]);
 
-                                    if (guide != Guid.Empty)
+                                    if (guid != Guid.Empty)
                                     {
-                                        guids.Add(guide);
+                                        guids.Add(guid);
 
                                     }
                                 }
@@ -701,11 +701,11 @@ namespace FenreDex
                                 if (tagPointsFront.ContainsKey(text))
                                 {
 
-                                    var guide = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsFront[text]);
+                                    var guid = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsFront[text]);
 
-                                    if (guide != Guid.Empty)
+                                    if (guid != Guid.Empty)
                                     {
-                                        guids.Add(guide);
+                                        guids.Add(guid);
 
                                     }
                                 }
@@ -715,11 +715,11 @@ namespace FenreDex
                                 if (tagPointsTop.ContainsKey(text))
                                 {
 
-                                    var guide = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsTop[text]);
+                                    var guid = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsTop[text]);
 
-                                    if (guide != Guid.Empty)
+                                    if (guid != Guid.Empty)
                                     {
-                                        guids.Add(guide);
+                                        guids.Add(guid);
 
                                     }
                                 }
@@ -727,11 +727,11 @@ namespace FenreDex
                                 if (tagPointsSides.ContainsKey(text))
                                 {
 
-                                    var guide = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsSides[text]);
+                                    var guid = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsSides[text]);
 
-                                    if (guide != Guid.Empty)
+                                    if (guid != Guid.Empty)
                                     {
-                                        guids.Add(guide);
+                                        guids.Add(guid);
 
                                     }
                                 }
@@ -741,10 +741,10 @@ namespace FenreDex
                                 if (tagPointsFront.ContainsKey(text))
                                 {
 
-                                    var guide = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsFront[text]);
-                                    if (guide != Guid.Empty)
+                                    var guid = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsFront[text]);
+                                    if (guid != Guid.Empty)
                                     {
-                                        guids.Add(guide);
+                                        guids.Add(guid);
 
                                     }
                                 }
@@ -752,10 +752,10 @@ namespace FenreDex
                                 if (tagPointsSides.ContainsKey(text))
                                 {
 
-                                    var guide = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsSides[text]);
-                                    if (guide != Guid.Empty)
+                                    var guid = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPointsSides[text]);
+                                    if (guid != Guid.Empty)
                                     {
-                                        guids.Add(guide);
+                                        guids.Add(guid);
 
                                     }
                                 }
@@ -789,10 +789,10 @@ namespace FenreDex
                     var pointsArray = new Point3d[3] { origin3d, origin2d, origin2d2 };
                     foreach (var item in pointsArray)
                     {
-                        var guide = RhinoDoc.ActiveDoc.Objects.AddPoint(item);
-                        if (guide != Guid.Empty)
+                        var guid = RhinoDoc.ActiveDoc.Objects.AddPoint(item);
+                        if (guid != Guid.Empty)
                         {
-                            var rhinoObject = RhinoDoc.ActiveDoc.Objects.FindId(guide);
+                            var rhinoObject = RhinoDoc.ActiveDoc.Objects.FindId(guid);
                             if (rhinoObject != null)
                             {
                                 rhinoObject.Attributes.Name = "Origin";
@@ -1123,11 +1123,11 @@ namespace FenreDex
                             if (tagPoints.ContainsKey(text))
                             {
 
-                                var guide = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPoints[text]);
+                                var guid = RhinoDoc.ActiveDoc.Objects.AddTextDot(text, tagPoints[text]);
 
-                                if (guide != Guid.Empty)
+                                if (guid != Guid.Empty)
                                 {
-                                    guids.Add(guide);
+                                    guids.Add(guid);
 
                                 }
                             }
@@ -1148,10 +1148,10 @@ namespace FenreDex
                 {
                     RhinoDoc.ActiveDoc.Layers.SetCurrentLayerIndex(indexSupport, true);
 
-                    var guide = RhinoDoc.ActiveDoc.Objects.AddPoint(Point3d.Origin);
-                    if (guide != Guid.Empty)
+                    var guid = RhinoDoc.ActiveDoc.Objects.AddPoint(Point3d.Origin);
+                    if (guid != Guid.Empty)
                     {
-                        var rhinoObject = RhinoDoc.ActiveDoc.Objects.FindId(guide);
+                        var rhinoObject = RhinoDoc.ActiveDoc.Objects.FindId(guid);
                         if (rhinoObject != null)
                         {
                             rhinoObject.Attributes.Name = "Origin";
