@@ -52,8 +52,8 @@ namespace FenreDex
                 boundingBox = new BoundingBox(boundingBox.Min, new Point3d(boundingBox.Max.X, -boundingBox.Min.Y, boundingBox.Max.Z));
             }
 
-            var grids = boundingBox.Max.X - boundingBox.Min.X;
-            var gapBetweenPlans = grids / 6;
+            var hullLength = boundingBox.Max.X - boundingBox.Min.X;
+            var gapBetweenPlans = hullLength / 6;
             var offsetVector = new Vector3d(gapBetweenPlans, gapBetweenPlans, 0);
 
             if (supportLinesColor != null)
