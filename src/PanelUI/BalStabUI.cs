@@ -416,7 +416,7 @@ namespace FenreDex.PanelUI
                     SFLoadCase lc = SFPlugin.LoadCases[LoadCases1.SelectedIndex];
                     double vt = SFPlugin.MySettings.VolumeTolerance / 100;
                     double dist = SFPlugin.MySettings.DistanceTolerance / 100;
-                    double ai = SFPlugin.MySettings.WaterDensity;
+                    double waterDensity = SFPlugin.MySettings.WaterDensity;
 
                     SFPlugin.MyHull.ComputeHydroProp(IsMeshInt, SFPlugin.MySettings.WaterDensity);
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
@@ -428,7 +428,7 @@ namespace FenreDex.PanelUI
 
                     List<string> report;
 
-                    SFPlugin.MyHull.RunBalanceRoutine(lc, ai, vt, dist, maxIter, IsMeshInt, false, out balHull, out report);
+                    SFPlugin.MyHull.RunBalanceRoutine(lc, waterDensity, vt, dist, maxIter, IsMeshInt, false, out balHull, out report);
 
                     BalancedHull = balHull;
                     if (balHull == null)
@@ -484,7 +484,7 @@ namespace FenreDex.PanelUI
                     SFLoadCase lc = SFPlugin.LoadCases[LoadCases2.SelectedIndex];
                     double vt = SFPlugin.MySettings.VolumeTolerance / 100;
                     double dist = SFPlugin.MySettings.DistanceTolerance / 100;
-                    double ai = SFPlugin.MySettings.WaterDensity;
+                    double waterDensity = SFPlugin.MySettings.WaterDensity;
 
                     SFPlugin.MyHull.ComputeHydroProp(IsMeshInt, SFPlugin.MySettings.WaterDensity);
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
@@ -496,9 +496,9 @@ namespace FenreDex.PanelUI
                     List<string> report = new List<string>();
 
                     if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.New)
-                        SFPlugin.MyHull.RunStabilityRoutine(lc, ai, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
+                        SFPlugin.MyHull.RunStabilityRoutine(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
                     else if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.Legacy)
-                        SFPlugin.MyHull.RunStabilityRoutine_Old(lc, ai, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
+                        SFPlugin.MyHull.RunStabilityRoutine_Old(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
                     else
                         MessageBox.Show(this, " ERROR 34305: Invalid stability mode selected.", MessageBoxType.Error);
 
