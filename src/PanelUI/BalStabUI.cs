@@ -393,19 +393,19 @@ namespace FenreDex.PanelUI
                 this.UpdateBalancePreview(null);
 
                 bool RunCond = false;
-                int IsMeshInt = 0;
+                int mode = 0;
 
                 if (typeRadio1.SelectedIndex == 0)
                 {
                     if (SFPlugin.MyHull.Hull != null)
                     {
                         RunCond = true;
-                        IsMeshInt = 0; // is TrueHull
+                        mode = 0; // is TrueHull
                     }
                 }
                 else if (typeRadio1.SelectedIndex == 1)
                 {
-                    IsMeshInt = 2; // 2 = is sections
+                    mode = 2; // 2 = is sections
                     RunCond = true;
                     if (SFPlugin.MyHull.HydroSections.Count == 0)
                         SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, tempDisplay);
@@ -418,7 +418,7 @@ namespace FenreDex.PanelUI
                     double dist = SFPlugin.MySettings.DistanceTolerance / 100;
                     double waterDensity = SFPlugin.MySettings.WaterDensity;
 
-                    SFPlugin.MyHull.ComputeHydroProp(IsMeshInt, SFPlugin.MySettings.WaterDensity);
+                    SFPlugin.MyHull.ComputeHydroProp(mode, SFPlugin.MySettings.WaterDensity);
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
 
                     int maxIter = SFPlugin.MySettings.BalanceMaxI;
@@ -428,7 +428,7 @@ namespace FenreDex.PanelUI
 
                     List<string> report;
 
-                    SFPlugin.MyHull.RunBalanceRoutine(lc, waterDensity, vt, dist, maxIter, IsMeshInt, false, out balHull, out report);
+                    SFPlugin.MyHull.RunBalanceRoutine(lc, waterDensity, vt, dist, maxIter, mode, false, out balHull, out report);
 
                     BalancedHull = balHull;
                     if (balHull == null)
@@ -461,19 +461,19 @@ namespace FenreDex.PanelUI
                 RhinoDoc.ActiveDoc.Views.Redraw();
 
                 bool RunCond = false;
-                int IsMeshInt = 0;
+                int mode = 0;
 
                 if (typeRadio2.SelectedIndex == 0)
                 {
                     if (SFPlugin.MyHull.Hull != null)
                     {
                         RunCond = true;
-                        IsMeshInt = 0; // is TrueHull
+                        mode = 0; // is TrueHull
                     }
                 }
                 else if (typeRadio2.SelectedIndex == 1)
                 {
-                    IsMeshInt = 2; // 2 = is sections
+                    mode = 2; // 2 = is sections
                     RunCond = true;
                     if (SFPlugin.MyHull.HydroSections.Count == 0)
                         SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, tempDisplay);
@@ -486,7 +486,7 @@ namespace FenreDex.PanelUI
                     double dist = SFPlugin.MySettings.DistanceTolerance / 100;
                     double waterDensity = SFPlugin.MySettings.WaterDensity;
 
-                    SFPlugin.MyHull.ComputeHydroProp(IsMeshInt, SFPlugin.MySettings.WaterDensity);
+                    SFPlugin.MyHull.ComputeHydroProp(mode, SFPlugin.MySettings.WaterDensity);
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
 
                     int maxIter = SFPlugin.MySettings.StabilityMaxI;
@@ -496,9 +496,9 @@ namespace FenreDex.PanelUI
                     List<string> report = new List<string>();
 
                     if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.New)
-                        SFPlugin.MyHull.RunStabilityRoutine(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
+                        SFPlugin.MyHull.RunStabilityRoutine(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, mode, false, tempDisplay, out stabHull, out report);
                     else if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.Legacy)
-                        SFPlugin.MyHull.RunStabilityRoutine_Old(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
+                        SFPlugin.MyHull.RunStabilityRoutine_Old(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, mode, false, tempDisplay, out stabHull, out report);
                     else
                         MessageBox.Show(this, " ERROR 34305: Invalid stability mode selected.", MessageBoxType.Error);
 
