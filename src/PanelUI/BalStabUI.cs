@@ -621,8 +621,8 @@ namespace FenreDex.PanelUI
             B_LoadCaseBtn.Click += (s, e) =>
             {
                 var LoadCaseUI = new LoadCaseDialog(null);
-                var rp = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
-                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, rp);
+                var mainWindow = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
+                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, mainWindow);
             };
 
             // ② Stability    
@@ -724,8 +724,8 @@ namespace FenreDex.PanelUI
             S_LoadCaseBtn.Click += (s, e) =>
             {
                 var LoadCaseUI = new LoadCaseDialog(null);
-                var rp = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
-                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, rp);
+                var mainWindow = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
+                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, mainWindow);
             };
 
             // ③ Creation (tabs)
