@@ -526,8 +526,7 @@ namespace FenreDex.PanelUI
         {
             // ① Balance
 
-            var Content1 = Input1;
-            Content1.Content = new TableLayout
+            Input1.Content = new TableLayout
             {
                 Rows =
                 {
@@ -559,7 +558,6 @@ namespace FenreDex.PanelUI
                     new TableRow(new TableCell(runBtn1)),
                 }
             };
-            Input1 = Content1;
 
             ProExpander1.Content = new StackLayout
             {
@@ -626,8 +624,7 @@ namespace FenreDex.PanelUI
             };
 
             // ② Stability    
-            var Content2 = Input2;
-            Content2.Content = new TableLayout
+            Input2.Content = new TableLayout
             {
                 Rows =
                 {
@@ -677,7 +674,6 @@ namespace FenreDex.PanelUI
                     new TableRow(new TableCell(runBtn2)),
                 }
             };
-            Input2 = Content2;
 
             // Main content area
             var content2 = new DynamicLayout();
