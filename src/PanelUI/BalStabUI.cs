@@ -422,7 +422,6 @@ namespace FenreDex.PanelUI
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
 
                     int maxIter = SFPlugin.MySettings.BalanceMaxI;
-                    var tmpHull = SFPlugin.MyHull;
 
                     SFHull balHull;
 
@@ -490,7 +489,6 @@ namespace FenreDex.PanelUI
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
 
                     int maxIter = SFPlugin.MySettings.StabilityMaxI;
-                    var tmpHull = SFPlugin.MyHull;
 
                     SFHull stabHull = null;
                     List<string> report = new List<string>();
