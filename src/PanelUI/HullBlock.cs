@@ -23,7 +23,7 @@ namespace FenreDex.PanelUI
 			readonly HashSet<Guid> _pendingDeletes = new HashSet<Guid>();
 
 			// THIS BLOCK
-			public TextBox textArea = new TextBox();
+			public TextBox nameBox = new TextBox();
 			public Button btnGeo = new Button { Text = "Load Geometries" };
 			public Button btnGeoUnload = new Button { Text = "Unload" };
 			public DropDown importMode = new DropDown
@@ -195,7 +195,7 @@ namespace FenreDex.PanelUI
 								Rows = {
 									new TableRow(
 										new Label { Text = "Name: ", Width = 80 },
-										textArea
+										nameBox
 									),
 									new TableRow(
 										new Label { Text = "Import from: ", Width = 80 },
@@ -244,9 +244,9 @@ namespace FenreDex.PanelUI
 
 				btnGeoUnload.Click += BtnGeoUnload_Click;
 
-				textArea.TextChanged += (s, e) =>
+				nameBox.TextChanged += (s, e) =>
 				{
-					if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = textArea.Text;
+					if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = nameBox.Text;
 				};
 
 				btnLoadCase.Click += (s, e) =>
@@ -932,7 +932,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull = new SFHull();
 				SFPlugin.MyHull.Source = 0;
 				SFPlugin.MyHull.IsMixedTracking = false;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 				// Join half hull geometry
 				Brep[] joinedBreps = Brep.JoinBreps(breps, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 				if (joinedBreps != null && joinedBreps.Length == 1 && joinedBreps[0].IsValid)
@@ -1007,7 +1007,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull = new SFHull();
 				SFPlugin.MyHull.Source = 1;
 				SFPlugin.MyHull.IsMixedTracking = false;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 				// Join hull geometry
 				bool anyOpen = false;
 				foreach (var b in breps) if (!b.IsSolid) { anyOpen = true; break; }
@@ -1098,7 +1098,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull = new SFHull();
 				SFPlugin.MyHull.Source = 1;
 				SFPlugin.MyHull.IsMixedTracking = true;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 				// Try to join half breps
 				var joinedHalf = Brep.JoinBreps(halfBreps, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 				if (joinedHalf == null || joinedHalf.Length == 0)
@@ -1257,7 +1257,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull.Source = 2;
 				SFPlugin.MyHull.IsMixedTracking = false;
 				SFPlugin.MyHull.HullMesh = joinedMesh;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 			}
 			// _________________________________________________________________________________________________
 			
@@ -1415,7 +1415,7 @@ namespace FenreDex.PanelUI
 			
 			void OnUpdateName(object s, EventArgs e)
 			{
-				if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = textArea.Text;
+				if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = nameBox.Text;
 			}
 
 			void OnBtnLoadCase(object s, EventArgs e)
