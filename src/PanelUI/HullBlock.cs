@@ -1240,16 +1240,16 @@ namespace FenreDex.PanelUI
 			{
 				resMesh.Text = "✓ One joined closed mesh";
 				resMesh.TextColor = SFPlugin.GreenColor;
-				var displaySections = false;
+				var anyOpen = false;
 				var joinedMesh = new Mesh();
 				foreach (var m in meshList)
 				{
-					if (!m.IsClosed && !displaySections)
+					if (!m.IsClosed && !anyOpen)
 					{
 						resMesh.Text = "⚠ Not Closed!";
 						resMesh.TextColor = Colors.Orange;
 						resMesh.ToolTip = "This could generate open HydroSections";
-						displaySections = true;
+						anyOpen = true;
 					}
 					joinedMesh.Append(m);
 				}
