@@ -815,8 +815,8 @@ namespace FenreDex.PanelUI
 					else
 					{
 						var obj = doc.Objects.FindId(id);
-						if (obj?.Geometry is Mesh b)
-							m = b.DuplicateMesh();
+						if (obj?.Geometry is Mesh mesh)
+							m = mesh.DuplicateMesh();
 					}
 
 					if (m != null && m.IsValid)
