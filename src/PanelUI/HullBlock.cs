@@ -628,7 +628,7 @@ namespace FenreDex.PanelUI
 				int idx = _trackedIds.IndexOf(changedOldId);
 				if (idx >= 0)
 				{
-					Guid newId = (newObj as Rhino.DocObjects.ModelComponent)?.Id ?? Guid.Empty;
+					Guid newId = newObj?.Id ?? Guid.Empty;
 					if (newId != Guid.Empty && newId != changedOldId)
 					{
 						_trackedIds[idx] = newId;
