@@ -609,8 +609,7 @@ namespace FenreDex.PanelUI
 				// Throttle recalculation and actual list modification to Idle to avoid reentrancy.
 				QueueRecalc(() =>
 				{
-					var doc = RhinoDoc.ActiveDoc;
-					ReconcileAndRefresh(doc);
+					ReconcileAndRefresh(RhinoDoc.ActiveDoc);
 				});
 			}
 
