@@ -84,7 +84,7 @@ namespace FenreDex.PanelUI
 
       _advPanel = new AdvRotatorPanel(30, "panel_main")
       {
-        Padding = (Padding)2,
+        Padding = 2,
         Cursor = Cursors.Pointer
       };
 
