@@ -108,9 +108,7 @@ namespace FenreDex.PanelUI
           SFPlugin.DesignHullModal.BringToFront();
         else
         {
-          var prevParams = SFPlugin.LastDesignParams;
-
-          var sailingHullDialog = new SailingHullDialog(prevParams);
+          var sailingHullDialog = new SailingHullDialog(SFPlugin.LastDesignParams);
           SFPlugin.DesignHullModal = sailingHullDialog;
           sailingHullDialog.Show();
 
