@@ -393,19 +393,19 @@ namespace FenreDex.PanelUI
                 this.UpdateBalancePreview(null);
 
                 bool RunCond = false;
-                int IsMeshInt = 0;
+                int mode = 0;
 
                 if (typeRadio1.SelectedIndex == 0)
                 {
                     if (SFPlugin.MyHull.Hull != null)
                     {
                         RunCond = true;
-                        IsMeshInt = 0; // is TrueHull
+                        mode = 0; // is TrueHull
                     }
                 }
                 else if (typeRadio1.SelectedIndex == 1)
                 {
-                    IsMeshInt = 2; // 2 = is sections
+                    mode = 2; // 2 = is sections
                     RunCond = true;
                     if (SFPlugin.MyHull.HydroSections.Count == 0)
                         SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, tempDisplay);
@@ -416,19 +416,18 @@ namespace FenreDex.PanelUI
                     SFLoadCase lc = SFPlugin.LoadCases[LoadCases1.SelectedIndex];
                     double vt = SFPlugin.MySettings.VolumeTolerance / 100;
                     double dist = SFPlugin.MySettings.DistanceTolerance / 100;
-                    double ai = SFPlugin.MySettings.WaterDensity;
+                    double waterDensity = SFPlugin.MySettings.WaterDensity;
 
-                    SFPlugin.MyHull.ComputeHydroProp(IsMeshInt, SFPlugin.MySettings.WaterDensity);
+                    SFPlugin.MyHull.ComputeHydroProp(mode, SFPlugin.MySettings.WaterDensity);
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
 
                     int maxIter = SFPlugin.MySettings.BalanceMaxI;
-                    var tmpHull = SFPlugin.MyHull;
 
                     SFHull balHull;
 
                     List<string> report;
 
-                    SFPlugin.MyHull.RunBalanceRoutine(lc, ai, vt, dist, maxIter, IsMeshInt, false, out balHull, out report);
+                    SFPlugin.MyHull.RunBalanceRoutine(lc, waterDensity, vt, dist, maxIter, mode, false, out balHull, out report);
 
                     BalancedHull = balHull;
                     if (balHull == null)
@@ -461,19 +460,19 @@ namespace FenreDex.PanelUI
                 RhinoDoc.ActiveDoc.Views.Redraw();
 
                 bool RunCond = false;
-                int IsMeshInt = 0;
+                int mode = 0;
 
                 if (typeRadio2.SelectedIndex == 0)
                 {
                     if (SFPlugin.MyHull.Hull != null)
                     {
                         RunCond = true;
-                        IsMeshInt = 0; // is TrueHull
+                        mode = 0; // is TrueHull
                     }
                 }
                 else if (typeRadio2.SelectedIndex == 1)
                 {
-                    IsMeshInt = 2; // 2 = is sections
+                    mode = 2; // 2 = is sections
                     RunCond = true;
                     if (SFPlugin.MyHull.HydroSections.Count == 0)
                         SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, tempDisplay);
@@ -484,21 +483,20 @@ namespace FenreDex.PanelUI
                     SFLoadCase lc = SFPlugin.LoadCases[LoadCases2.SelectedIndex];
                     double vt = SFPlugin.MySettings.VolumeTolerance / 100;
                     double dist = SFPlugin.MySettings.DistanceTolerance / 100;
-                    double ai = SFPlugin.MySettings.WaterDensity;
+                    double waterDensity = SFPlugin.MySettings.WaterDensity;
 
-                    SFPlugin.MyHull.ComputeHydroProp(IsMeshInt, SFPlugin.MySettings.WaterDensity);
+                    SFPlugin.MyHull.ComputeHydroProp(mode, SFPlugin.MySettings.WaterDensity);
                     SFPlugin.MyHull.ComputeSecondaryHydroProp(false, SFPlugin.MySettings.WaterDensity);
 
                     int maxIter = SFPlugin.MySettings.StabilityMaxI;
-                    var tmpHull = SFPlugin.MyHull;
 
                     SFHull stabHull = null;
                     List<string> report = new List<string>();
 
                     if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.New)
-                        SFPlugin.MyHull.RunStabilityRoutine(lc, ai, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
+                        SFPlugin.MyHull.RunStabilityRoutine(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, mode, false, tempDisplay, out stabHull, out report);
                     else if (SFPlugin.CurrentStabilityMode == SFPlugin.StabilityMode.Legacy)
-                        SFPlugin.MyHull.RunStabilityRoutine_Old(lc, ai, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, IsMeshInt, false, tempDisplay, out stabHull, out report);
+                        SFPlugin.MyHull.RunStabilityRoutine_Old(lc, waterDensity, (int)S_Start.Value, (int)S_End.Value, vt, dist, maxIter, mode, false, tempDisplay, out stabHull, out report);
                     else
                         MessageBox.Show(this, " ERROR 34305: Invalid stability mode selected.", MessageBoxType.Error);
 
@@ -526,8 +524,7 @@ namespace FenreDex.PanelUI
         {
             // ① Balance
 
-            var Content1 = Input1;
-            Content1.Content = new TableLayout
+            Input1.Content = new TableLayout
             {
                 Rows =
                 {
@@ -559,7 +556,6 @@ namespace FenreDex.PanelUI
                     new TableRow(new TableCell(runBtn1)),
                 }
             };
-            Input1 = Content1;
 
             ProExpander1.Content = new StackLayout
             {
@@ -621,13 +617,12 @@ namespace FenreDex.PanelUI
             B_LoadCaseBtn.Click += (s, e) =>
             {
                 var LoadCaseUI = new LoadCaseDialog(null);
-                var rp = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
-                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, rp);
+                var mainWindow = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
+                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, mainWindow);
             };
 
             // ② Stability    
-            var Content2 = Input2;
-            Content2.Content = new TableLayout
+            Input2.Content = new TableLayout
             {
                 Rows =
                 {
@@ -677,7 +672,6 @@ namespace FenreDex.PanelUI
                     new TableRow(new TableCell(runBtn2)),
                 }
             };
-            Input2 = Content2;
 
             // Main content area
             var content2 = new DynamicLayout();
@@ -724,8 +718,8 @@ namespace FenreDex.PanelUI
             S_LoadCaseBtn.Click += (s, e) =>
             {
                 var LoadCaseUI = new LoadCaseDialog(null);
-                var rp = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
-                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, rp);
+                var mainWindow = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
+                LoadCaseUI.ShowSemiModal(RhinoDoc.ActiveDoc, mainWindow);
             };
 
             // ③ Creation (tabs)

@@ -23,7 +23,7 @@ namespace FenreDex.PanelUI
 			readonly HashSet<Guid> _pendingDeletes = new HashSet<Guid>();
 
 			// THIS BLOCK
-			public TextBox textArea = new TextBox();
+			public TextBox nameBox = new TextBox();
 			public Button btnGeo = new Button { Text = "Load Geometries" };
 			public Button btnGeoUnload = new Button { Text = "Unload" };
 			public DropDown importMode = new DropDown
@@ -195,7 +195,7 @@ namespace FenreDex.PanelUI
 								Rows = {
 									new TableRow(
 										new Label { Text = "Name: ", Width = 80 },
-										textArea
+										nameBox
 									),
 									new TableRow(
 										new Label { Text = "Import from: ", Width = 80 },
@@ -244,9 +244,9 @@ namespace FenreDex.PanelUI
 
 				btnGeoUnload.Click += BtnGeoUnload_Click;
 
-				textArea.TextChanged += (s, e) =>
+				nameBox.TextChanged += (s, e) =>
 				{
-					if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = textArea.Text;
+					if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = nameBox.Text;
 				};
 
 				btnLoadCase.Click += (s, e) =>
@@ -609,8 +609,7 @@ namespace FenreDex.PanelUI
 				// Throttle recalculation and actual list modification to Idle to avoid reentrancy.
 				QueueRecalc(() =>
 				{
-					var doc = RhinoDoc.ActiveDoc;
-					ReconcileAndRefresh(doc);
+					ReconcileAndRefresh(RhinoDoc.ActiveDoc);
 				});
 			}
 
@@ -628,7 +627,7 @@ namespace FenreDex.PanelUI
 				int idx = _trackedIds.IndexOf(changedOldId);
 				if (idx >= 0)
 				{
-					Guid newId = (newObj as Rhino.DocObjects.ModelComponent)?.Id ?? Guid.Empty;
+					Guid newId = newObj?.Id ?? Guid.Empty;
 					if (newId != Guid.Empty && newId != changedOldId)
 					{
 						_trackedIds[idx] = newId;
@@ -815,8 +814,8 @@ namespace FenreDex.PanelUI
 					else
 					{
 						var obj = doc.Objects.FindId(id);
-						if (obj?.Geometry is Mesh b)
-							m = b.DuplicateMesh();
+						if (obj?.Geometry is Mesh mesh)
+							m = mesh.DuplicateMesh();
 					}
 
 					if (m != null && m.IsValid)
@@ -932,7 +931,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull = new SFHull();
 				SFPlugin.MyHull.Source = 0;
 				SFPlugin.MyHull.IsMixedTracking = false;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 				// Join half hull geometry
 				Brep[] joinedBreps = Brep.JoinBreps(breps, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 				if (joinedBreps != null && joinedBreps.Length == 1 && joinedBreps[0].IsValid)
@@ -1007,7 +1006,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull = new SFHull();
 				SFPlugin.MyHull.Source = 1;
 				SFPlugin.MyHull.IsMixedTracking = false;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 				// Join hull geometry
 				bool anyOpen = false;
 				foreach (var b in breps) if (!b.IsSolid) { anyOpen = true; break; }
@@ -1098,7 +1097,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull = new SFHull();
 				SFPlugin.MyHull.Source = 1;
 				SFPlugin.MyHull.IsMixedTracking = true;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 				// Try to join half breps
 				var joinedHalf = Brep.JoinBreps(halfBreps, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 				if (joinedHalf == null || joinedHalf.Length == 0)
@@ -1240,16 +1239,16 @@ namespace FenreDex.PanelUI
 			{
 				resMesh.Text = "✓ One joined closed mesh";
 				resMesh.TextColor = SFPlugin.GreenColor;
-				var displaySections = false;
+				var anyOpen = false;
 				var joinedMesh = new Mesh();
 				foreach (var m in meshList)
 				{
-					if (!m.IsClosed && !displaySections)
+					if (!m.IsClosed && !anyOpen)
 					{
 						resMesh.Text = "⚠ Not Closed!";
 						resMesh.TextColor = Colors.Orange;
 						resMesh.ToolTip = "This could generate open HydroSections";
-						displaySections = true;
+						anyOpen = true;
 					}
 					joinedMesh.Append(m);
 				}
@@ -1257,7 +1256,7 @@ namespace FenreDex.PanelUI
 				SFPlugin.MyHull.Source = 2;
 				SFPlugin.MyHull.IsMixedTracking = false;
 				SFPlugin.MyHull.HullMesh = joinedMesh;
-				SFPlugin.MyHull.Name = textArea.Text;
+				SFPlugin.MyHull.Name = nameBox.Text;
 			}
 			// _________________________________________________________________________________________________
 			
@@ -1415,7 +1414,7 @@ namespace FenreDex.PanelUI
 			
 			void OnUpdateName(object s, EventArgs e)
 			{
-				if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = textArea.Text;
+				if (SFPlugin.MyHull != null) SFPlugin.MyHull.Name = nameBox.Text;
 			}
 
 			void OnBtnLoadCase(object s, EventArgs e)

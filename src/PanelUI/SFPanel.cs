@@ -84,7 +84,7 @@ namespace FenreDex.PanelUI
 
       _advPanel = new AdvRotatorPanel(30, "panel_main")
       {
-        Padding = (Padding)2,
+        Padding = 2,
         Cursor = Cursors.Pointer
       };
 
@@ -108,9 +108,7 @@ namespace FenreDex.PanelUI
           SFPlugin.DesignHullModal.BringToFront();
         else
         {
-          var prevParams = SFPlugin.LastDesignParams;
-
-          var sailingHullDialog = new SailingHullDialog(prevParams);
+          var sailingHullDialog = new SailingHullDialog(SFPlugin.LastDesignParams);
           SFPlugin.DesignHullModal = sailingHullDialog;
           sailingHullDialog.Show();
 
