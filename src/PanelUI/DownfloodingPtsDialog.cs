@@ -169,21 +169,21 @@ namespace FenreDex.PanelUI
             grid.Columns.Add(new GridColumn
             {
                 HeaderText = "X [mm]",
-                DataCell = new TextBoxCell { Binding = Binding.Delegate<DfRecord, string>(r => dn(r.X), (r, v) => r.X = dq(v, r.X)) },
+                DataCell = new TextBoxCell { Binding = Binding.Delegate<DfRecord, string>(r => ToStr(r.X), (r, v) => r.X = ToDouble(v, r.X)) },
                 Editable = true,
                 Width = 110
             });
             grid.Columns.Add(new GridColumn
             {
                 HeaderText = "Y [mm]",
-                DataCell = new TextBoxCell { Binding = Binding.Delegate<DfRecord, string>(r => dn(r.Y), (r, v) => r.Y = dq(v, r.Y)) },
+                DataCell = new TextBoxCell { Binding = Binding.Delegate<DfRecord, string>(r => ToStr(r.Y), (r, v) => r.Y = ToDouble(v, r.Y)) },
                 Editable = true,
                 Width = 110
             });
             grid.Columns.Add(new GridColumn
             {
                 HeaderText = "Z [mm]",
-                DataCell = new TextBoxCell { Binding = Binding.Delegate<DfRecord, string>(r => dn(r.Z), (r, v) => r.Z = dq(v, r.Z)) },
+                DataCell = new TextBoxCell { Binding = Binding.Delegate<DfRecord, string>(r => ToStr(r.Z), (r, v) => r.Z = ToDouble(v, r.Z)) },
                 Editable = true,
                 Width = 110
             });
@@ -400,8 +400,8 @@ namespace FenreDex.PanelUI
         // -----------------------------
         // Culture-tolerant helpers (avoid clobbering on exceptions)
         // -----------------------------
-        internal static string dn(double d) => d.ToString("0.###", CultureInfo.CurrentCulture);
-        internal static double dq(string? s, double fallback)
+        internal static string ToStr(double d) => d.ToString("0.###", CultureInfo.CurrentCulture);
+        internal static double ToDouble(string? s, double fallback)
         {
             return double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out var v) ? v : fallback;
         }
