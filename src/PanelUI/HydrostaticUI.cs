@@ -414,18 +414,18 @@ namespace FenreDex.PanelUI
 
             if (SFPlugin.MyHull.Source == 0 && CustomHull.HalfHull != null)
             {
-                var meshId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HalfHull, att);
-                objs.Add(meshId);
+                var hullId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HalfHull, att);
+                objs.Add(hullId);
             }
             else if (SFPlugin.MyHull.Source == 1 && CustomHull.Hull != null)
             {
-                var meshId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.Hull, att);
-                objs.Add(meshId);
+                var hullId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.Hull, att);
+                objs.Add(hullId);
             }
             else if (SFPlugin.MyHull.Source == 2 && CustomHull.HullMesh != null)
             {
-                var meshId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HullMesh, att);
-                objs.Add(meshId);
+                var hullId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HullMesh, att);
+                objs.Add(hullId);
             }
 
             RhinoDoc.ActiveDoc.Groups.AddToGroup(groupIdx, objs);
