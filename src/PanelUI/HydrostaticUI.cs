@@ -458,9 +458,9 @@ namespace FenreDex.PanelUI
                 return;
 
             if (typeRadio.SelectedKey == "Brep")
-                type = 0;
+                type = ModeType.Brep;
             else if (typeRadio.SelectedKey == "Sections")
-                type = 2;
+                type = ModeType.Sections;
 
             if (SFPlugin.MyHull != null)
                 UpdateHydrostatics();

@@ -268,7 +268,7 @@ namespace FenreDex.PanelUI
             MessageBox.Show(this, "Settings not available.", MessageBoxType.Error);
             return;
           }
-          int defaultSections = 2;
+          int defaultSections = ModeType.Sections;
           SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, SFPlugin.DynamicDisplay, null, false);
           SFPlugin.MyHull.ComputeHydroProp(defaultSections, SFPlugin.MySettings.WaterDensity);
         }
