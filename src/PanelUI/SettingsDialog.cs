@@ -92,7 +92,7 @@ namespace FenreDex.PanelUI
             this.SectionQuality = new DropDown
             {
                 Items = { "Fast", "Low", "Medium", "High" },
-                SelectedIndex = (int)SFPlugin.MySettings.SectionQualityIndex,
+                SelectedIndex = SFPlugin.MySettings.SectionQualityIndex,
             };
 
             this.VolumeTol = new NumericStepper
@@ -423,7 +423,7 @@ namespace FenreDex.PanelUI
                                 {
                                     Orientation = Orientation.Horizontal,
                                     Spacing = 30,
-                                    Items = {(StackLayoutItem) btnHydro,(StackLayoutItem) btnBalance,(StackLayoutItem) btnStability }
+                                    Items = { btnHydro, btnBalance, btnStability }
                                 }
                             }
                         },
@@ -446,7 +446,7 @@ namespace FenreDex.PanelUI
             {
                 Orientation = Orientation.Horizontal,
                 Spacing = 6,
-                Items = {(StackLayoutItem) saveAsDefaultBtn,(StackLayoutItem) btnOk, (StackLayoutItem) btnCancel }
+                Items = { saveAsDefaultBtn, btnOk, btnCancel }
             };
 
             TableLayout dlBtn = new TableLayout { Padding = new Padding(0, 6, 0, 0) };
