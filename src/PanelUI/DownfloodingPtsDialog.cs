@@ -112,9 +112,8 @@ namespace FenreDex.PanelUI
         // -----------------------------
         private void RefreshGrid()
         {
-            var current = rows;
             grid.DataStore = null;
-            grid.DataStore = current;
+            grid.DataStore = rows;
             grid.UnselectAll();
             UpdateButtons();
         }

@@ -312,8 +312,7 @@ namespace FenreDex.PanelUI
         {
             if (_rawRows == null || _rawRows.Count == 0) return;
 
-            var all = string.Join(Environment.NewLine, _rawRows);
-            Clipboard.Instance.Text = all;  // <-- proprietà C#
+            Clipboard.Instance.Text = string.Join(Environment.NewLine, _rawRows);  // <-- proprietà C#
         }
 
         // Compat: se esistono già chiamate a CopyAllToClipboard(), ora copio come CSV "splittato"

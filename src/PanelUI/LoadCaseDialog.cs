@@ -31,9 +31,8 @@ namespace FenreDex.PanelUI
     readonly Button btnCancel = new Button { Text = "Cancel" };
     void RefreshGrid()
     {
-      var copy = rows;
       grid.DataStore = null;
-      grid.DataStore = copy;
+      grid.DataStore = rows;
       grid.UnselectAll();
       UpdateButtons();
     }
@@ -64,8 +63,7 @@ namespace FenreDex.PanelUI
         foreach (Record row in grid.DataStore)
         {
           var p = new Point3d(row.CGX, row.CGY, row.CGZ);
-          var lc = new SFLoadCase { Name = row.Name, Weight = row.Weight, CG = p };
-          SFPlugin.LoadCases.Add(lc);
+          SFPlugin.LoadCases.Add(new SFLoadCase { Name = row.Name, Weight = row.Weight, CG = p });
         }
         if (button != null)
           button.Text = $"Load Cases ({grid.DataStore.Count()}) ";
@@ -394,11 +392,8 @@ namespace FenreDex.PanelUI
     void ShowPts()
     {
       SFPlugin._LoadCases.Items.Clear();
-      var lcs =
-      rows.Where(r => r.Show)
-      .ToList();
 
-      foreach (var lc in lcs)
+      foreach (var lc in rows.Where(r => r.Show))
       {
         SFPlugin._LoadCases.Items.Add(
             new LoadCaseConduit.Item
