@@ -414,18 +414,18 @@ namespace FenreDex.PanelUI
 
             if (SFPlugin.MyHull.Source == 0 && CustomHull.HalfHull != null)
             {
-                var meshId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HalfHull, att);
-                objs.Add(meshId);
+                var hullId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HalfHull, att);
+                objs.Add(hullId);
             }
             else if (SFPlugin.MyHull.Source == 1 && CustomHull.Hull != null)
             {
-                var meshId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.Hull, att);
-                objs.Add(meshId);
+                var hullId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.Hull, att);
+                objs.Add(hullId);
             }
             else if (SFPlugin.MyHull.Source == 2 && CustomHull.HullMesh != null)
             {
-                var meshId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HullMesh, att);
-                objs.Add(meshId);
+                var hullId = RhinoDoc.ActiveDoc.Objects.Add(CustomHull.HullMesh, att);
+                objs.Add(hullId);
             }
 
             RhinoDoc.ActiveDoc.Groups.AddToGroup(groupIdx, objs);
@@ -458,9 +458,9 @@ namespace FenreDex.PanelUI
                 return;
 
             if (typeRadio.SelectedKey == "Brep")
-                type = 0;
+                type = ModeType.Brep;
             else if (typeRadio.SelectedKey == "Sections")
-                type = 2;
+                type = ModeType.Sections;
 
             if (SFPlugin.MyHull != null)
                 UpdateHydrostatics();
