@@ -326,12 +326,12 @@ namespace FenreDex.GraphEditor
             if (cfgY1 != null) FillSeriesData(cfgY1);
             if (cfgY2 != null) FillSeriesData(cfgY2);
 
-            int trimLen = FindLastValidIndex(cfgY1?.Data, cfgY2?.Data);
-            if (trimLen >= 0)
+            int lastValidIdx = FindLastValidIndex(cfgY1?.Data, cfgY2?.Data);
+            if (lastValidIdx >= 0)
             {
-                angles = TruncateArray(_heelAngles, trimLen + 1);
-                if (cfgY1 != null) cfgY1.Data = TruncateArray(cfgY1.Data, trimLen + 1);
-                if (cfgY2 != null) cfgY2.Data = TruncateArray(cfgY2.Data, trimLen + 1);
+                angles = TruncateArray(_heelAngles, lastValidIdx + 1);
+                if (cfgY1 != null) cfgY1.Data = TruncateArray(cfgY1.Data, lastValidIdx + 1);
+                if (cfgY2 != null) cfgY2.Data = TruncateArray(cfgY2.Data, lastValidIdx + 1);
             }
             else
             {
