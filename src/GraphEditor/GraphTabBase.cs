@@ -199,14 +199,12 @@ namespace FenreDex.GraphEditor
                 Content = btnSaveImage
             })));
 
-            var rightPanel = rightLayout;
-
             var mainSplitter = new Splitter
             {
                 Orientation = Orientation.Horizontal,
                 Position = 620,
                 Panel1 = _chartPanel,
-                Panel2 = rightPanel,
+                Panel2 = rightLayout,
                 Panel1MinimumSize = 300,
                 Panel2MinimumSize = 220
             };
@@ -471,9 +469,7 @@ namespace FenreDex.GraphEditor
 
         private static int FindLastValidIndex(double[] first, double[] second)
         {
-            int firstIdx = LastValidIndex(first);
-            int secondIdx = LastValidIndex(second);
-            return Math.Max(firstIdx, secondIdx);
+            return Math.Max(LastValidIndex(first), LastValidIndex(second));
         }
 
         private static int LastValidIndex(double[] data)
