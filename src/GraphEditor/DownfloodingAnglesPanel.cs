@@ -49,9 +49,8 @@ namespace FenreDex.GraphEditor
             }
             else
             {
-                foreach (var captured in points)
+                foreach (var pt in points)
                 {
-                    var pt = captured;
                     var cb = new CheckBox { Text = pt.Name, ThreeState = false };
                     var picker = new ColorPicker { Value = Colors.OrangeRed, Width = 32 };
 
