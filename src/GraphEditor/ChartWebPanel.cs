@@ -40,8 +40,7 @@ namespace FenreDex.GraphEditor
             {
                 try
                 {
-                    var plotlyUri = PlotlyResources.GetUri();
-                    html = PlotlyHtmlBuilder.Build(config, heelAngles, plotlyUri);
+                    html = PlotlyHtmlBuilder.Build(config, heelAngles, PlotlyResources.GetUri());
                 }
                 catch (Exception ex)
                 {
@@ -183,8 +182,7 @@ namespace FenreDex.GraphEditor
                 return null;
             var q = uri.Query;
             if (q.StartsWith("?")) q = q.Substring(1);
-            var parts = q.Split('&');
-            foreach (var p in parts)
+            foreach (var p in q.Split('&'))
             {
                 var i = p.IndexOf('=');
                 if (i <= 0) continue;
@@ -213,8 +211,7 @@ namespace FenreDex.GraphEditor
 
             try
             {
-                var b64 = dataUrl.Substring(prefix.Length);
-                var bytes = Convert.FromBase64String(b64);
+                var bytes = Convert.FromBase64String(dataUrl.Substring(prefix.Length));
                 File.WriteAllBytes(filePath, bytes);
                 return true;
             }
