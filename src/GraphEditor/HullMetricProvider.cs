@@ -192,8 +192,7 @@ namespace FenreDex.GraphEditor
             double?[] tmp;
             string unit;
             GetValues("gmt", hull, out tmp, out unit);
-            double[] source = ToDoubleArray(tmp);
-            return TruncateArray(source, length);
+            return TruncateArray(ToDoubleArray(tmp), length);
         }
 
         /// <summary>
