@@ -22,9 +22,7 @@ namespace FenreDex.GraphEditor
                          && !string.IsNullOrEmpty(config.Y2.MetricKey);
 
             string jsSrc = BuildJs(config, heelAngles, hasY2);
-            string template = LoadTemplate("chart.html");
-
-            return template
+            return LoadTemplate("chart.html")
                 .Replace("{{PLOTLY_SRC}}", plotlyUri.AbsoluteUri)
                 .Replace("{{CHART_SCRIPT}}", jsSrc);
         }
@@ -241,8 +239,7 @@ namespace FenreDex.GraphEditor
             string dfShapes = BuildDfShapes(config.DownfloodingMarkers, config.AvsAngle, config.AvsColor);
             string dfAnno = BuildDfAnnotations(config.DownfloodingMarkers, config.AvsAngle, config.AvsColor);
 
-            string template = LoadTemplate("chart.js");
-            return template
+            return LoadTemplate("chart.js")
                 .Replace("{{HEEL_ANGLES}}", ToJsArray(heelAngles))
                 .Replace("{{Y1_DATA}}", ToJsArray(y1Series?.Data))
                 .Replace("{{Y1_MODE}}", JsMode(y1Series?.Style ?? LineStyle.Line))
