@@ -199,14 +199,12 @@ namespace FenreDex.GraphEditor
                 Content = btnSaveImage
             })));
 
-            var rightPanel = rightLayout;
-
             var mainSplitter = new Splitter
             {
                 Orientation = Orientation.Horizontal,
                 Position = 620,
                 Panel1 = _chartPanel,
-                Panel2 = rightPanel,
+                Panel2 = rightLayout,
                 Panel1MinimumSize = 300,
                 Panel2MinimumSize = 220
             };
@@ -326,12 +324,12 @@ namespace FenreDex.GraphEditor
             if (cfgY1 != null) FillSeriesData(cfgY1);
             if (cfgY2 != null) FillSeriesData(cfgY2);
 
-            int trimLen = FindLastValidIndex(cfgY1?.Data, cfgY2?.Data);
-            if (trimLen >= 0)
+            int lastValidIdx = FindLastValidIndex(cfgY1?.Data, cfgY2?.Data);
+            if (lastValidIdx >= 0)
             {
-                angles = TruncateArray(_heelAngles, trimLen + 1);
-                if (cfgY1 != null) cfgY1.Data = TruncateArray(cfgY1.Data, trimLen + 1);
-                if (cfgY2 != null) cfgY2.Data = TruncateArray(cfgY2.Data, trimLen + 1);
+                angles = TruncateArray(_heelAngles, lastValidIdx + 1);
+                if (cfgY1 != null) cfgY1.Data = TruncateArray(cfgY1.Data, lastValidIdx + 1);
+                if (cfgY2 != null) cfgY2.Data = TruncateArray(cfgY2.Data, lastValidIdx + 1);
             }
             else
             {
@@ -471,9 +469,7 @@ namespace FenreDex.GraphEditor
 
         private static int FindLastValidIndex(double[] first, double[] second)
         {
-            int firstIdx = LastValidIndex(first);
-            int secondIdx = LastValidIndex(second);
-            return Math.Max(firstIdx, secondIdx);
+            return Math.Max(LastValidIndex(first), LastValidIndex(second));
         }
 
         private static int LastValidIndex(double[] data)
