@@ -37,8 +37,8 @@ namespace FenreDex.Display
             {
                 var bbox = Surface.GetBoundingBox(true);
 
-                var diaginal = bbox.Diagonal.X;
-                var scaleSphere = ((diaginal / 1000) * 2);
+                var diagonal = bbox.Diagonal.X;
+                var scaleSphere = ((diagonal / 1000) * 2);
 
                 var material = new DisplayMaterial(Color.Red, 0.5);
                 e.Display.DrawBrepShaded(Surface.ToBrep(), material);
