@@ -44,12 +44,12 @@ namespace FenreDex.Display
         protected override void PostDrawObjects(DrawEventArgs e)
         {
             bool showXY = false;
+            bool showPt1 = false;
             bool showPt2 = false;
             bool showPt3 = false;
-            bool showPt4 = false;
             if (currentMode == 1) { showXY = true; }
-            else if (currentMode == 2) { showPt2 = true; showPt3 = true; }
-            else if (currentMode == 3) { showPt2 = true; showPt3 = true; showPt4 = true; }
+            else if (currentMode == 2) { showPt1 = true; showPt2 = true; }
+            else if (currentMode == 3) { showPt1 = true; showPt2 = true; showPt3 = true; }
 
             double zt = 500;
 
@@ -64,7 +64,7 @@ namespace FenreDex.Display
             }
 
 
-            if (showPt2)
+            if (showPt1)
             {
                 if (Pt1 != null && d1 != null) // TWL aft
                 {
@@ -77,7 +77,7 @@ namespace FenreDex.Display
                 }
             }
 
-            if (showPt3)
+            if (showPt2)
             {
                 if (Pt2 != null && d2 != null) // TWL fore
                 {
@@ -90,7 +90,7 @@ namespace FenreDex.Display
                 }
             }
 
-            if (showPt4)
+            if (showPt3)
             {
                 if (Pt3 != null && d3 != null) // TWL port/stbd
                 {
