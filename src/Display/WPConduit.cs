@@ -200,7 +200,6 @@ namespace FenreDex.Display
 
             pln0 = new Plane(newP1, newP2 - newP1, newP3 - newP1);
             Pln = pln0;
-            Pln = pln0;
             
             Curve cn = GetProjectedCurve(pln0);
             if (cn == null) { return null; }
