@@ -98,8 +98,8 @@ namespace FenreDex.Design
             crv2.Translate(new Vector3d((-Bp * LOA), 0, 0));
 
             BoundingBox bBox = crv2.GetBoundingBox(true);
-            double boardOverBeam = BOA / 2;
-            double sca = boardOverBeam / bBox.Diagonal.Y;
+            double halfBeam = BOA / 2;
+            double sca = halfBeam / bBox.Diagonal.Y;
             crv2.Transform(Transform.Scale(Plane.WorldXY, 1, sca, 1));
 
             ref2 = new Point3d(prof2[0]);
