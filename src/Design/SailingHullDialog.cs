@@ -37,7 +37,7 @@ namespace FenreDex.Design
         public Label DisplacementLabel = new Label { Text = "Displacement: N/A", Width = 200, VerticalAlignment = VerticalAlignment.Center};
 
 
-        private readonly Button _printButton;
+        private readonly Button _generateButton;
         private readonly Button _closeButton;
 
         public DesignConduit Preview = new DesignConduit();
@@ -85,8 +85,8 @@ namespace FenreDex.Design
 
             _lockRatioCheck = new CheckBox { Checked = true, Text = "🔗" };
 
-            _printButton = new Button { Text = "Generate", Height = 30, Width = 350};
-            _printButton.Click += OnGenerateClicked;
+            _generateButton = new Button { Text = "Generate", Height = 30, Width = 350};
+            _generateButton.Click += OnGenerateClicked;
 
             _closeButton = new Button { Text = "Close", Height = 30};
             _closeButton.Click += (s, e) => this.Close();
@@ -336,7 +336,7 @@ namespace FenreDex.Design
                 Rows =
                 {
                     new TableRow(content) { ScaleHeight = true  },   // scrollabile
-                    new TableRow(_printButton),           // bottone Generate
+                    new TableRow(_generateButton),        // bottone Generate
                     new TableRow(_advPanel)               // Adv sempre fisso sotto
                 }
             };
