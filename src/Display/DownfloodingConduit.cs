@@ -40,9 +40,8 @@ namespace FenreDex.Display
                 {
                     if (item != null)
                     {
-                        string dt = item.Name;
                         Point3d pt = new Point3d(item.Point.X, item.Point.Y, item.Point.Z + 100);
-                        e.Display.Draw2dText(dt, Color.Black, pt, true, 20);
+                        e.Display.Draw2dText(item.Name, Color.Black, pt, true, 20);
                         e.Display.DrawSphere(new Sphere(item.Point, 50), Color.Black);
                     }
                 }
