@@ -428,8 +428,7 @@ namespace FenreDex.Design
                 double ratio = _ratioInput.Value;
 
                 if (ratio <= 0) ratio = 1.0;
-                double nominal = loa / ratio;
-                _boaInput.Value = nominal;
+                _boaInput.Value = loa / ratio;
 
             }
             finally
