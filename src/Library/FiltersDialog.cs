@@ -196,8 +196,7 @@ namespace FenreDex.Library
 				{
 					_isUpdatingChecks = true;
 
-					var isChecked = item.Checked;
-					SetCheckedRecursive(item, isChecked);
+					SetCheckedRecursive(item, item.Checked);
 				}
 				finally
 				{
