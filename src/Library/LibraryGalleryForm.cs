@@ -59,9 +59,7 @@ namespace FenreDex.Library
 		{
 			_pageReady = false;
 
-			string html = BuildHtml();
-
-			_web.LoadHtml(html, new Uri("http://localhost/"));
+			_web.LoadHtml(BuildHtml(), new Uri("http://localhost/"));
 		}
 
 		private void Web_DocumentLoaded(object sender, WebViewLoadedEventArgs e)
@@ -157,9 +155,7 @@ namespace FenreDex.Library
 
 			if (uri.Host.Equals("set-sort", StringComparison.OrdinalIgnoreCase))
 			{
-				string sort = GetQueryValue(uri, "sort");
-
-				_currentSort = sort;
+				_currentSort = GetQueryValue(uri, "sort");
 				_currentSkip = 0;
 
 
@@ -355,8 +351,7 @@ namespace FenreDex.Library
 
 		private void RenderModels()
 		{
-			var request = BuildModelsRequest();
-			FetchAndRenderModelsAsync(request);
+			FetchAndRenderModelsAsync(BuildModelsRequest());
 		}
 
 
@@ -426,8 +421,7 @@ namespace FenreDex.Library
 
 		private void UpdatePageSelect(int pages)
 		{
-			string script = "window.updatePageSelect(" + pages + ");";
-			_web.ExecuteScript(script);
+			_web.ExecuteScript("window.updatePageSelect(" + pages + ");");
 		}
 
 
