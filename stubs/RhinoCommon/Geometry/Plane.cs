@@ -16,7 +16,7 @@ namespace Rhino.Geometry
         public Plane(Point3d origin, Vector3d normal)
         {
             var z = normal; z.Unitize();
-            var x = Math.Abs(z.Z) > 0.9 ? new Vector3d(1, 0, 0) + z * -z.X : Vector3d.Cross(Vector3d.ZAxis, z);
+            var x = Math.Abs(z.Z) > 0.9 ? Vector3d.XAxis + z * -z.X : Vector3d.Cross(Vector3d.ZAxis, z);
             x.Unitize();
             this.origin = origin; xAxis = x; zAxis = z; yAxis = Vector3d.Cross(z, x);
         }
