@@ -74,7 +74,7 @@ namespace FenreDex
             DownfloodingPts = new List<DownfloodingPt>();
 
 
-            _LoadCases = new LoadCaseConduit(); // new, empty conduit
+            _LoadCaseConduit = new LoadCaseConduit(); // new, empty conduit
             _HullDisplay = new SFDisplay();
 
             _HydroConduit = new HydroHullConduit();
@@ -139,7 +139,7 @@ namespace FenreDex
 
         public static SFSettings MySettings { get; set; }
 
-        public static LoadCaseConduit _LoadCases { get; set; }
+        public static LoadCaseConduit _LoadCaseConduit { get; set; }
 
         public static HydroHullConduit _HydroConduit { get; set; }
 
@@ -406,7 +406,7 @@ namespace FenreDex
 
             // Disable conduits
             _HullDisplay.Enabled = false;
-            _LoadCases.Enabled = false;
+            _LoadCaseConduit.Enabled = false;
             _HydroConduit.Enabled = false;
             _BalanceConduit.Enabled = false;
             _StabilityConduit.Enabled = false;

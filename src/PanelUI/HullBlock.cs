@@ -254,7 +254,7 @@ namespace FenreDex.PanelUI
 					LoadCaseDialog loadCaseModal = new LoadCaseDialog(btnLoadCase);
 					Window mainWindow = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
 					loadCaseModal.ShowSemiModal(RhinoDoc.ActiveDoc, mainWindow);
-					SFPlugin._LoadCases.Enabled = true;
+					SFPlugin._LoadCaseConduit.Enabled = true;
 				};
 
 				btnDownflooding.Click += (s, e) =>
@@ -1423,7 +1423,7 @@ namespace FenreDex.PanelUI
 				var mainWindow = RhinoEtoApp.MainWindowForDocument(RhinoDoc.ActiveDoc);
 				loadCaseModal.ShowSemiModal(RhinoDoc.ActiveDoc, mainWindow);
 
-				SFPlugin._LoadCases.Enabled = true;
+				SFPlugin._LoadCaseConduit.Enabled = true;
 
 			}
 

@@ -88,8 +88,8 @@ namespace FenreDex.PanelUI
     }
     protected override void OnClosing(CancelEventArgs e)
     {
-      SFPlugin._LoadCases.Items.Clear();
-      SFPlugin._LoadCases.Enabled = false;
+      SFPlugin._LoadCaseConduit.Items.Clear();
+      SFPlugin._LoadCaseConduit.Enabled = false;
       RhinoDoc.ActiveDoc?.Views.Redraw();
       base.OnClosing(e);
     }
@@ -232,7 +232,7 @@ namespace FenreDex.PanelUI
                   actionBar
               }
       };
-      SFPlugin._LoadCases.Enabled = true;
+      SFPlugin._LoadCaseConduit.Enabled = true;
     }
     void UpdateButtons()
     {
@@ -391,11 +391,11 @@ namespace FenreDex.PanelUI
     }
     void ShowPts()
     {
-      SFPlugin._LoadCases.Items.Clear();
+      SFPlugin._LoadCaseConduit.Items.Clear();
 
       foreach (var lc in rows.Where(r => r.Show))
       {
-        SFPlugin._LoadCases.Items.Add(
+        SFPlugin._LoadCaseConduit.Items.Add(
             new LoadCaseConduit.Item
             {
               Name = lc.Name,

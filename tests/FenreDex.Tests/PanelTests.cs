@@ -137,7 +137,7 @@ public class PanelTests
     {
         Host.Start();
         UsageLogManager.Initialize(); // as OnLoad does behind the version check
-        var conduits = new Rhino.Display.DisplayConduit[] { SFPlugin._HullDisplay, SFPlugin._LoadCases, SFPlugin._HydroConduit, SFPlugin._BalanceConduit, SFPlugin._StabilityConduit, SFPlugin._StabilityGridConduit, SFPlugin._WpConduit };
+        var conduits = new Rhino.Display.DisplayConduit[] { SFPlugin._HullDisplay, SFPlugin._LoadCaseConduit, SFPlugin._HydroConduit, SFPlugin._BalanceConduit, SFPlugin._StabilityConduit, SFPlugin._StabilityGridConduit, SFPlugin._WpConduit };
         foreach (var c in conduits) c.Enabled = true;
         SFPlugin.Instance.HostShutdown();
         Assert.False(UsageLogManager.SessionOpen);
