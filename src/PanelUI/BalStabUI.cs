@@ -393,19 +393,19 @@ namespace FenreDex.PanelUI
                 this.UpdateBalancePreview(null);
 
                 bool RunCond = false;
-                int mode = 0;
+                int mode = ModeType.Brep;
 
                 if (typeRadio1.SelectedIndex == 0)
                 {
                     if (SFPlugin.MyHull.Hull != null)
                     {
                         RunCond = true;
-                        mode = 0; // is TrueHull
+                        mode = ModeType.Brep; // is TrueHull
                     }
                 }
                 else if (typeRadio1.SelectedIndex == 1)
                 {
-                    mode = 2; // 2 = is sections
+                    mode = ModeType.Sections; // 2 = is sections
                     RunCond = true;
                     if (SFPlugin.MyHull.HydroSections.Count == 0)
                         SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, tempDisplay);
@@ -460,19 +460,19 @@ namespace FenreDex.PanelUI
                 RhinoDoc.ActiveDoc.Views.Redraw();
 
                 bool RunCond = false;
-                int mode = 0;
+                int mode = ModeType.Brep;
 
                 if (typeRadio2.SelectedIndex == 0)
                 {
                     if (SFPlugin.MyHull.Hull != null)
                     {
                         RunCond = true;
-                        mode = 0; // is TrueHull
+                        mode = ModeType.Brep; // is TrueHull
                     }
                 }
                 else if (typeRadio2.SelectedIndex == 1)
                 {
-                    mode = 2; // 2 = is sections
+                    mode = ModeType.Sections; // 2 = is sections
                     RunCond = true;
                     if (SFPlugin.MyHull.HydroSections.Count == 0)
                         SFPlugin.MyHull.CreateHydroSections(1, SFPlugin.MySettings.SectionQualityNumber, tempDisplay);
