@@ -100,7 +100,7 @@ namespace FenreDex.PanelUI
                             RhinoDoc.ActiveDoc.EndUndoRecord(record);
                         }
                     }
-                    _ = RhinoDoc.ActiveDoc.Views.Redraw();
+                    RhinoDoc.ActiveDoc.Views.Redraw();
                     return;
                 }
                 MessageBox.Show("SFHull is null.", " - Design Grid Warning", MessageBoxType.Warning);
@@ -126,7 +126,7 @@ namespace FenreDex.PanelUI
                             RhinoDoc.ActiveDoc.EndUndoRecord(record);
                         }
                     }
-                    _ = RhinoDoc.ActiveDoc.Views.Redraw();
+                    RhinoDoc.ActiveDoc.Views.Redraw();
                     return;
                 }
                 MessageBox.Show("SFHull is null.", " - Design Grid Warning", MessageBoxType.Warning);

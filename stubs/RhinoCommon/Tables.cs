@@ -255,12 +255,11 @@ namespace Rhino.DocObjects.Tables
         public DisplayPipeline LastPipeline { get; private set; }
 
         /// <summary>Runs every enabled DisplayConduit (bounding box, pre/post draw, foreground) against a new pipeline.</summary>
-        public bool Redraw()
+        public void Redraw()
         {
             var pipeline = new DisplayPipeline();
             DisplayConduit.DrawAll(pipeline, ActiveView.ActiveViewport, _doc);
             LastPipeline = pipeline;
-            return true;
         }
     }
 }
