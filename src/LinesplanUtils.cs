@@ -59,20 +59,20 @@ namespace FenreDex
             if (supportLinesColor != null)
             {
                 var XLine = new Line(boundingBox.Min, boundingBox.Max);
-                var supportLinesTop = XLine.ToNurbsCurve();
+                Curve supportLinesTop = XLine.ToNurbsCurve();
 
                 supportLinesTop = Curve.ProjectToPlane(supportLinesTop, Plane.WorldXY);
                 supportLinesTop = Curve.ProjectToPlane(supportLinesTop, Plane.WorldZX);
                 var supportLinesTop2 = supportLinesTop;
                 supportLinesTop2.Transform(Transform.Scale(supportLinesTop2.PointAt(supportLinesTop2.Domain.Max / 2), (supportLinesTop.GetLength() + gapBetweenPlans / 1.3) / supportLinesTop.GetLength()));
 
-                var supportLinesFront = XLine.ToNurbsCurve();
+                Curve supportLinesFront = XLine.ToNurbsCurve();
                 supportLinesFront = Curve.ProjectToPlane(supportLinesFront, Plane.WorldYZ);
                 supportLinesFront = Curve.ProjectToPlane(supportLinesFront, Plane.WorldZX);
                 var supportLinesFront2 = supportLinesFront;
                 supportLinesFront2.Transform(Transform.Scale(supportLinesFront2.PointAt(supportLinesFront2.Domain.Max / 2), (supportLinesFront.GetLength() + gapBetweenPlans / 1.3) / supportLinesFront.GetLength()));
 
-                var supportLinesSides = XLine.ToNurbsCurve();
+                Curve supportLinesSides = XLine.ToNurbsCurve();
                 supportLinesSides = Curve.ProjectToPlane(supportLinesSides, Plane.WorldXY);
                 supportLinesSides = Curve.ProjectToPlane(supportLinesSides, Plane.WorldYZ);
                 var supportLinesSides2 = supportLinesSides;

@@ -295,7 +295,7 @@ namespace Rhino.Geometry
                 .Select(p => (Curve)new NurbsCurve(p[0].DistanceTo(a) > p[p.Count - 1].DistanceTo(a) ? Enumerable.Reverse(p) : p)).ToArray();
         }
 
-        public static NurbsCurve ProjectToPlane(Curve curve, Plane plane)
+        public static Curve ProjectToPlane(Curve curve, Plane plane)
         {
             if (curve == null) return null;
             return new NurbsCurve(curve.Points.Select(plane.ClosestPoint));
