@@ -527,7 +527,7 @@ namespace FenreDex
 
         private double ComputeHybridZShiftSimple(double currentDiff, double currentZ, double wpa, double? prevDiff, double? prevZ, BoundingBox bbox, List<string> report = null)
         {
-            const double epsilon = 2.3283064365386963e-10;
+            const double epsilon = RhinoMath.ZeroTolerance;
             double z_v_shift = 0;
             if (Math.Abs(wpa) > epsilon)
             {

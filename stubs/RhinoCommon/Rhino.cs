@@ -77,6 +77,11 @@ namespace Rhino
         public void Dispose() { }
     }
 
+    public static class RhinoMath
+    {
+        public const double ZeroTolerance = 2.3283064365386963e-10;
+    }
+
     public static class RhinoApp
     {
         /// <summary>Rhino 8.19.</summary>
